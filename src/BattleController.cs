@@ -209,7 +209,7 @@ public class BattleController : MonoBehaviour
         }
         else
         {
-            WITH.Debug.LogError("commonTempData empty");
+            Garvevik.Debug.LogError("commonTempData empty");
         }
         // Stage numbers below 100 are main stages and numbers from 100 up are side stages offset
         // by 100. A stage past the player's progress is pulled back to the newest unlocked one.
@@ -235,7 +235,7 @@ public class BattleController : MonoBehaviour
 
         if (stageData == null)
         {
-            WITH.Debug.LogError("stageData empty");
+            Garvevik.Debug.LogError("stageData empty");
             Quit("Title");
             yield break;
         }
@@ -267,7 +267,7 @@ public class BattleController : MonoBehaviour
         }
         if (!resCreatePlayer || !reschangeMap || emitter == null || StageBaseData == null)
         {
-            WITH.Debug.Log("CheckData Error!!");
+            Garvevik.Debug.Log("CheckData Error!!");
         }
 
         // Builds every wave's enemies at once. CreateEnemy reads each entry's wave and sorts it
@@ -599,7 +599,7 @@ public class BattleController : MonoBehaviour
                 }
                 else
                 {
-                    WITH.Debug.Log("PlayerNotFound : Player/Prefabs/");
+                    Garvevik.Debug.Log("PlayerNotFound : Player/Prefabs/");
                 }
             }
 
@@ -610,7 +610,7 @@ public class BattleController : MonoBehaviour
         }
         else
         {
-            WITH.Debug.Log("unitSet Abnormal");
+            Garvevik.Debug.Log("unitSet Abnormal");
         }
         return playerCreated;
     }
@@ -619,7 +619,7 @@ public class BattleController : MonoBehaviour
     {
         if (totalWave < waveNo)
         {
-            WITH.Debug.Log("mapSection no:" + waveNo + "Empty");
+            Garvevik.Debug.Log("mapSection no:" + waveNo + "Empty");
             yield break;
         }
         string findObjName = null;
@@ -753,7 +753,7 @@ public class BattleController : MonoBehaviour
         }
         else
         {
-            WITH.Debug.Log("Map/Prefabs/map" + mapNumber + "Empty");
+            Garvevik.Debug.Log("Map/Prefabs/map" + mapNumber + "Empty");
         }
         return changeMap;
     }
@@ -909,14 +909,14 @@ public class BattleController : MonoBehaviour
     {
         if (!SingletonMonoBehaviour<CommonController>.Instance.mainReady)
         {
-            WITH.Debug.LogError("ClearProcess break!!");
+            Garvevik.Debug.LogError("ClearProcess break!!");
             yield break;
         }
 
         // AP is charged on clear. A failed charge is only logged and the clear still goes ahead.
         if (!SingletonMonoBehaviour<CommonController>.Instance.changeAP(-StageBaseData.useAP))
         {
-            WITH.Debug.LogError("changeAP fail");
+            Garvevik.Debug.LogError("changeAP fail");
         }
 
         int nowRank = SingletonMonoBehaviour<CommonController>.Instance.mydata.Rank;
@@ -956,7 +956,7 @@ public class BattleController : MonoBehaviour
         {
             if (breakTime < 0)
             {
-                WITH.Debug.LogWarning("cutInWaitLoop Break!");
+                Garvevik.Debug.LogWarning("cutInWaitLoop Break!");
                 break;
             }
             breakTime -= RealTime.deltaTime;
@@ -969,7 +969,7 @@ public class BattleController : MonoBehaviour
         {
             if (breakTime < 0)
             {
-                WITH.Debug.LogWarning("winFlagLoop Break!");
+                Garvevik.Debug.LogWarning("winFlagLoop Break!");
                 unitController.WinActionForce();
                 break;
             }
@@ -1559,7 +1559,7 @@ public class BattleController : MonoBehaviour
 
         if (!SingletonMonoBehaviour<CommonController>.Instance.dataManager.DataSave<GameDataList.DefeatList>(SingletonMonoBehaviour<CommonController>.Instance.defeatList))
         {
-            WITH.Debug.Log("defeatList SaveError! ");
+            Garvevik.Debug.Log("defeatList SaveError! ");
         }
         // The achievement for a milestone stage is sent when it has no entry yet or is not yet
         // marked as sent.
@@ -1571,7 +1571,7 @@ public class BattleController : MonoBehaviour
                 SingletonMonoBehaviour<AchieveManager>.Instance.CompleteAchievement(Achieve_Stage[nowStage]);
                 if (!SingletonMonoBehaviour<CommonController>.Instance.dataManager.DataSave<GameDataList.AchieveList>(SingletonMonoBehaviour<CommonController>.Instance.achieveList))
                 {
-                    WITH.Debug.Log("achieveList SaveError! ");
+                    Garvevik.Debug.Log("achieveList SaveError! ");
                 }
                 SingletonMonoBehaviour<CommonController>.Instance.saveAchieve = false;
             }
@@ -1579,7 +1579,7 @@ public class BattleController : MonoBehaviour
 
         if (!SingletonMonoBehaviour<CommonController>.Instance.dataManager.DataSave<GameDataList.UnitList>(SingletonMonoBehaviour<CommonController>.Instance.unitList))
         {
-            WITH.Debug.Log("UnitData SaveError! ");
+            Garvevik.Debug.Log("UnitData SaveError! ");
         }
 
         // Progress moves forward only on a first clear, and only after the score, defeat,
@@ -1717,7 +1717,7 @@ public class BattleController : MonoBehaviour
         }
         else
         {
-            WITH.Debug.Log("changeAP fail");
+            Garvevik.Debug.Log("changeAP fail");
         }
         Transform loseTrans = SingletonMonoBehaviour<CommonController>.Instance.windowController.SceneWindows[3].transform;
         // Waits until the lose banner's scale has shrunk to 1, meaning its intro animation is
@@ -1877,7 +1877,7 @@ public class BattleController : MonoBehaviour
             }
             else
             {
-                WITH.Debug.Log("changeAP fail");
+                Garvevik.Debug.Log("changeAP fail");
             }
             float breakTime = 0.5f;
             while (breakTime > 0f)

@@ -120,7 +120,7 @@ public class BattleSkillController : MonoBehaviour {
 			}
 			else
 			{
-				WITH.Debug.Log("number out of range:" + number);
+				Garvevik.Debug.Log("number out of range:" + number);
 			}
 			
 			// Set even when the slot index was out of range.
@@ -238,7 +238,7 @@ public class BattleSkillController : MonoBehaviour {
 		}
 		else
 		{
-			WITH.Debug.Log("useSkill fail");
+			Garvevik.Debug.Log("useSkill fail");
 		}
 		
 		return result;
@@ -251,17 +251,17 @@ public class BattleSkillController : MonoBehaviour {
 		// has already enabled.
 		if(!skillArr[number].isSet || !skillArr[number].enable || skillArr[number].skillBtn == null  || skillArr[number].SkillSprite == null)
 		{
-			WITH.Debug.Log("MaskTimer break1");
+			Garvevik.Debug.Log("MaskTimer break1");
 			yield break;
 		}
 		
 		// A zero waitTime would make the fill divide by zero, so no cooldown is shown.
 		if(skillArr[number].waitTime == 0)
 		{
-			WITH.Debug.Log("MaskTimer break2");
+			Garvevik.Debug.Log("MaskTimer break2");
 			yield break;
 		}
-		WITH.Debug.Log("MaskTimer Start");
+		Garvevik.Debug.Log("MaskTimer Start");
 		float Timer = 0;
 		
 		if(setTimer > 0)

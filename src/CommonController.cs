@@ -310,7 +310,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 			// A corrupt save is never used. The player either resets it and restarts from the
 			// splash scene, or the app quits, and setup stops here in both cases.
 			if(!dataManager.FirstLoadData()){
-				WITH.Debug.LogError("データ異常初期化");
+				Garvevik.Debug.LogError("データ異常初期化");
 				//セーブデータが異常の場合、初期化か終了か選ばせてから必ず初期化させる
 				windowController = GameObject.FindWithTag("WindowCont").GetComponent<WindowController>();
 				yield return StartCoroutine(windowController.fade.FadeIn(0.1f, true));
@@ -438,14 +438,14 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 		if(mydata == null || reLoad){
 			mydata = dataManager.DataLoad<GameDataList.MyData>(new GameDataList.MyData());
 			if(mydata == null){
-				WITH.Debug.Log("mydata Empty");
+				Garvevik.Debug.Log("mydata Empty");
 			}
 		}
 
 		if(unitList == null || reLoad){
 			unitList = dataManager.DataLoad<GameDataList.UnitList>(new GameDataList.UnitList());
 			if(unitList == null && mydata != null){
-				WITH.Debug.Log("unitList Empty");
+				Garvevik.Debug.Log("unitList Empty");
 			}
 		}
 
@@ -454,7 +454,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 				questScoreList = dataManager.DataLoad<GameDataList.HIScoreList>(new GameDataList.HIScoreList());
 			}
 			if(questScoreList == null){
-				WITH.Debug.Log("questScoreList Empty");
+				Garvevik.Debug.Log("questScoreList Empty");
 			}
 		}
 
@@ -741,7 +741,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 			}
 			AdjustTimeStart();
 		}
-		WITH.Debug.Log ("APPLICATION PAUSE :" + value);
+		Garvevik.Debug.Log ("APPLICATION PAUSE :" + value);
 	}
 
 	void OnApplicationFocus(bool value){
@@ -785,7 +785,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 			}
 		}
 
-		WITH.Debug.Log ("APPLICATION FOCUS :" + value);
+		Garvevik.Debug.Log ("APPLICATION FOCUS :" + value);
 
 	}
 
@@ -795,21 +795,21 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 	/// </summary>
 	private void AdjustTimeStart(){
 			if(!dataManager.existUserID() || !dataManager.existUUID()){
-				WITH.Debug.Log("*************UserID OR UUID EMPTY**************");
+				Garvevik.Debug.Log("*************UserID OR UUID EMPTY**************");
 			} else {
 				if(adjustTime && AdjTimeCoroutine == null){
 					if(windowController.loading.activeSelf == false){
-						WITH.Debug.Log("*************AdjustTimeStart**************");
+						Garvevik.Debug.Log("*************AdjustTimeStart**************");
 
 						AdjTimeCoroutine = AdjustNowTime();
 						
 						float subTime = (float)DateTime.Now.Subtract(tempDate).TotalSeconds;
-						WITH.Debug.Log("subtime:" + subTime);
+						Garvevik.Debug.Log("subtime:" + subTime);
 						tempDate = DateTime.Now;
 
 						StartCoroutine(AdjTimeCoroutine);
 					}else {
-						WITH.Debug.Log("loading");
+						Garvevik.Debug.Log("loading");
 					}
 				}
 			}
@@ -828,7 +828,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 		// The marker is cleared whatever the result, so a failed sync can be retried on the next
 		// pause or focus.
 		AdjTimeCoroutine = null;
-		WITH.Debug.Log ("ADJTIME :" + result);
+		Garvevik.Debug.Log ("ADJTIME :" + result);
 	}
 	
 	///アプリがバックグラウンドからアクティブになったときにマナーモードか否かを設定する

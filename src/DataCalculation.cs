@@ -452,7 +452,7 @@ public class DataCalculation : MonoBehaviour
 			};
 		}
 
-		WITH.Debug.Log("GetPlayerStatus Fail!!:" + PlayerId + " LV:" + Lv);
+		Garvevik.Debug.Log("GetPlayerStatus Fail!!:" + PlayerId + " LV:" + Lv);
 		return null;
 	}
 

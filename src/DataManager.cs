@@ -297,7 +297,7 @@ public class DataManager : MonoBehaviour
 		//返答
 		bool returnflg = true;
 		bool loadFlg = false;
-		WITH.Debug.Log ("**********CheckSavedData Start!*********");
+		Garvevik.Debug.Log ("**********CheckSavedData Start!*********");
 
 		//セーブデータ確認
 		for (int i = 0; i < CheckList.Length; i++)
@@ -331,7 +331,7 @@ public class DataManager : MonoBehaviour
 	{
 		bool returnflg = true;
 
-		WITH.Debug.Log ("**********FirstLoad Start!*********");
+		Garvevik.Debug.Log ("**********FirstLoad Start!*********");
 
 		for (int i = 0; i < CheckList.Length; i++)
 		{
@@ -473,47 +473,47 @@ public class DataManager : MonoBehaviour
 		{
 		//セーブデータの初期化
 		case "MyData":
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.MyData ());
 			break;
 
 		case "UnitSet":   
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.UnitSet ());
 			break;
 
 		case "UnitList":   
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.UnitList ());
 			break;
 
 		case "SettingData":   
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.SettingData ());
 			break;
 
 		case "CommonTempData":   
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.CommonTempData ());
 			break;
 
 		case "HIScoreList":   
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.HIScoreList ());
 			break;
 
 		case "DefeatList":   
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.DefeatList ());
 			break;
 
 		case "AchieveList":   
-			WITH.Debug.Log (key + "Create!");
+			Garvevik.Debug.Log (key + "Create!");
 			DataSave (new GameDataList.AchieveList ());
 			break;
 
 		default:
-			WITH.Debug.Log (key + " CreateFail");
+			Garvevik.Debug.Log (key + " CreateFail");
 			ret = false;
 			break;
 		}
@@ -546,7 +546,7 @@ public class DataManager : MonoBehaviour
 		// A serializer failure gives null here, so the previous stored value is kept as it was.
 		if (string.IsNullOrEmpty (strdata) || string.IsNullOrEmpty (Savekey))
 		{
-			WITH.Debug.Log ("DataSave Fail:" + Savekey);
+			Garvevik.Debug.Log ("DataSave Fail:" + Savekey);
 			return false;
 		}
 
@@ -579,7 +579,7 @@ public class DataManager : MonoBehaviour
 			}
 		}
 
-		WITH.Debug.Log ("DataLoad NG : " + key);
+		Garvevik.Debug.Log ("DataLoad NG : " + key);
 		//NG
 		return default(T);
 	}
@@ -615,7 +615,7 @@ public class DataManager : MonoBehaviour
 
 	public GameObject LoadGameObjectResources(string path)
 	{
-		WITH.Debug.Log (path);
+		Garvevik.Debug.Log (path);
 
 		GameObject returnflg = (GameObject)Resources.Load (path);
 		return returnflg;
@@ -651,7 +651,7 @@ public class DataManager : MonoBehaviour
 			}
 		}
 
-		WITH.Debug.Log ("ParamLoadResources Fail!:" + fileName);
+		Garvevik.Debug.Log ("ParamLoadResources Fail!:" + fileName);
 		return returnflg;
 	}
 
@@ -707,7 +707,7 @@ public class DataManager : MonoBehaviour
 			}
 		}
 
-		WITH.Debug.Log ("NG");
+		Garvevik.Debug.Log ("NG");
 		return returnflg;
 	}
 
@@ -717,7 +717,7 @@ public class DataManager : MonoBehaviour
 		// パスやオブジェクトがnullの場合は処理しない
 		if (path == null || data == null)
 		{
-			WITH.Debug.Log ("param abnoraml");
+			Garvevik.Debug.Log ("param abnoraml");
 			return false;
 		}
 
@@ -730,7 +730,7 @@ public class DataManager : MonoBehaviour
 		//パスが存在しない場合は処理しない
 		if (!Directory.Exists (path))
 		{
-			WITH.Debug.Log ("Directory not found");
+			Garvevik.Debug.Log ("Directory not found");
 			return false;
 		}
 		try
@@ -738,7 +738,7 @@ public class DataManager : MonoBehaviour
 			File.WriteAllBytes (path + fileName, data);
 		} catch (Exception e)
 		{
-			WITH.Debug.Log ("OutPutFile Fail!: " + e);
+			Garvevik.Debug.Log ("OutPutFile Fail!: " + e);
 			return false;
 		} finally
 		{
@@ -753,7 +753,7 @@ public class DataManager : MonoBehaviour
 		// パスやオブジェクトがnullの場合は処理しない
 		if (path == null || fileName == null)
 		{
-			WITH.Debug.Log ("param abnoraml");
+			Garvevik.Debug.Log ("param abnoraml");
 			return null;
 		}
 
@@ -766,7 +766,7 @@ public class DataManager : MonoBehaviour
 		//ファイルが存在しない場合は処理しない
 		if (!File.Exists (path + fileName))
 		{
-			WITH.Debug.Log ("file not found");
+			Garvevik.Debug.Log ("file not found");
 			return null;
 		}
 		try
@@ -774,7 +774,7 @@ public class DataManager : MonoBehaviour
 			returnflg = File.ReadAllBytes (path + fileName);
 		} catch (Exception e)
 		{
-			WITH.Debug.Log ("ReedFile Fail!: " + e);
+			Garvevik.Debug.Log ("ReedFile Fail!: " + e);
 			return null;
 		} finally
 		{
@@ -804,14 +804,14 @@ public class DataManager : MonoBehaviour
 				//暗号化処理
 				returnflg = EncryptManager.Encrypt (tmpflg);
 
-				WITH.Debug.Log (returnflg);
+				Garvevik.Debug.Log (returnflg);
 			} else
 			{
 				returnflg = tmpflg;
 			}
 		} catch (Exception e)
 		{
-			WITH.Debug.Log ("ToJson Fail!: " + e);
+			Garvevik.Debug.Log ("ToJson Fail!: " + e);
 
 			returnflg = null;
 			return returnflg;
@@ -834,7 +834,7 @@ public class DataManager : MonoBehaviour
 			{
 				tmpflg = EncryptManager.Decrypt (data);
 
-				WITH.Debug.Log (tmpflg);
+				Garvevik.Debug.Log (tmpflg);
 			} else
 			{
 				tmpflg = data;
@@ -846,7 +846,7 @@ public class DataManager : MonoBehaviour
 			
 		} catch (Exception e)
 		{
-			WITH.Debug.Log ("ToObject Fail! : " + key +" : "+ e);
+			Garvevik.Debug.Log ("ToObject Fail! : " + key +" : "+ e);
 
 			returnflg = default(T);
 			return returnflg;
@@ -866,7 +866,7 @@ public class DataManager : MonoBehaviour
 		GameDataList.QuestList questlist = new QuestList ();
 
 
-		WITH.Debug.Log (Application.persistentDataPath);
+		Garvevik.Debug.Log (Application.persistentDataPath);
 
 		bool ret = DataSaveExternal<StageData> (stage, Application.persistentDataPath, null);
 		bool ret2 = DataSaveExternal<SkillData> (skilllist, Application.persistentDataPath , null);
@@ -880,7 +880,7 @@ public class DataManager : MonoBehaviour
 	//これを走らせるとゲーム開始時の状態に戻ります
 	public void InitializePlayerPrefs()
 	{
-		WITH.Debug.Log ("**************InitializePlayerPrefs***************");
+		Garvevik.Debug.Log ("**************InitializePlayerPrefs***************");
 		//一括クリア
 		PlayerPrefsAllClear (false);
 

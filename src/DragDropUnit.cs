@@ -40,13 +40,13 @@ public class DragDropUnit : UIDragDropItem {
 				unitSetController.ChangeState(3,IdNo);
 			}
 			
-			WITH.Debug.Log("ispressed : " + isPressed);
+			Garvevik.Debug.Log("ispressed : " + isPressed);
 		}
 	}
 	
 	protected override void OnDragDropRelease (GameObject target)
 	{
-		WITH.Debug.Log ("OnDragDropRelease" + target);
+		Garvevik.Debug.Log ("OnDragDropRelease" + target);
 		
 		if(unitSetController == null){
 			unitSetController = GameObject.Find("UIRoot/UnitWindow").GetComponent<UnitSetController>();
@@ -64,7 +64,7 @@ public class DragDropUnit : UIDragDropItem {
 			string targetName = target.name;
 			bool effectPlay = true;
 			
-			WITH.Debug.Log(targetName);
+			Garvevik.Debug.Log(targetName);
 			
 			if(ActiveChildNo >= 5){
 				// Baseからセットへ

@@ -457,7 +457,7 @@ public class EffectController : MonoBehaviour
     /// <param name="speed">エフェクトの移動速度</param> 
     /// <param name="time">エフェクト描画時間</param>
     /// <param name="mode">(0)到着後 (1)move時間後 (2)パーティクル再生終了後 にエフェクト非表示</param>
-    public GameObject UIEffectPlay(string effectName, Vector3 fromPosition, Vector3 toPosition, GameObject target, float speed, float time, int mode)
+    public GameObject UIEffectPlay(string effectName, Vector3 fromPosition, Vector3 toPosition, GameObject target = null, float speed = 0f, float time = 0f, int mode = 2)
     {
         GameObject effectObj = null;
         foreach (Transform child in UIEffectRoot.transform)

@@ -24,7 +24,7 @@ public class EncryptManager : SingletonMonoBehaviour<EncryptManager>//UnityÁî®„Å
     {
         if(this != EncryptManager.Instance)
         {
-            WITH.Debug.Log("duplicate " + gameObject);
+            Garvevik.Debug.Log("duplicate " + gameObject);
         }
     }
 
@@ -83,7 +83,7 @@ public class EncryptManager : SingletonMonoBehaviour<EncryptManager>//UnityÁî®„Å
         byte[] bytesSalt = null;
         if(string.IsNullOrEmpty(instance.password))
         {
-            WITH.Debug.LogError("please set Password");
+            Garvevik.Debug.LogError("please set Password");
         }
         else
         {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using WITH;
 
 public class EnemyController : MonoBehaviour {
 
@@ -496,7 +495,7 @@ public class EnemyController : MonoBehaviour {
 			// moveNum limits how many sidesteps the unit may take. At 0, a detected threat no
 			// longer triggers a dodge.
 			if(status.moveNum > 0) {
-				WITH.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Avoid !!!!!!!");
+				Garvevik.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Avoid !!!!!!!");
 				status.moveNum--;
 
 				status.movePattern		= 2;

@@ -88,7 +88,7 @@ public class InputController : MonoBehaviour
 		float zOfst = Mathf.Sin(cameraAngle.x * Mathf.PI/180f) * heightOfst;
 		float yOfst = Mathf.Cos(cameraAngle.x * Mathf.PI/180f) * heightOfst;
 
-		WITH.Debug.Log("Aspect_Base :" + BaseScreenAspect + "  / Window_Aspect :" + windowAspect +  "  / Rate :" + callRate + "  /  Camera_Height :" + cameraHeight + "  /  Screen_Height :" + Screen.height);
+		Garvevik.Debug.Log("Aspect_Base :" + BaseScreenAspect + "  / Window_Aspect :" + windowAspect +  "  / Rate :" + callRate + "  /  Camera_Height :" + cameraHeight + "  /  Screen_Height :" + Screen.height);
 		
 		Vector3 cameraPos = Camera.main.transform.position;
 		cameraPos.y += yOfst;

@@ -122,7 +122,7 @@ public class InputNameController : MonoBehaviour
 				}
 				else
 				{
-					WITH.Debug.LogError("Coroutine Used");
+					Garvevik.Debug.LogError("Coroutine Used");
 				}
 			}
 			else
@@ -130,7 +130,7 @@ public class InputNameController : MonoBehaviour
 				nameLabel.text = null;
 				nameInput.value = null;
 				nameInput.value = GameDataList.defaultName.randomName[0];
-				WITH.Debug.LogError("InputName Length abnormal" + text.Length);
+				Garvevik.Debug.LogError("InputName Length abnormal" + text.Length);
 			}
 		}
 		else
@@ -138,7 +138,7 @@ public class InputNameController : MonoBehaviour
 			nameLabel.text = null;
 			nameInput.value = null;
 			nameInput.value = GameDataList.defaultName.randomName[0];
-			WITH.Debug.LogError("InputName Empty");
+			Garvevik.Debug.LogError("InputName Empty");
 		}
 	}
 	
@@ -177,7 +177,7 @@ public class InputNameController : MonoBehaviour
 		System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[\\uE000-\\uF8FF]|[\\u007F-\\u00AE]|[\\u2000-\\u2FFF]|[\\u30FB-\\u30FF]|[\\uDE01-\\uDEFF]|[\\uDC40-\\uDC9F]|[\\uDF1F-\\uDFC3]");
 		if (System.Text.RegularExpressions.Regex.IsMatch (inputText, "[\\uE000-\\uF8FF]|[\\u007F-\\u00AE]|[\\u2000-\\u2FFF]|[\\u30FB-\\u30FF]|[\\uDE01-\\uDEFF]|[\\uDC40-\\uDC9F]|[\\uDF1F-\\uDFC3]"))
 		{
-			WITH.Debug.LogError("Finded EMOJI");
+			Garvevik.Debug.LogError("Finded EMOJI");
 		}
     	string dst = reg.Replace(inputText, string.Empty);
      	Debug.Log(dst);
@@ -237,17 +237,17 @@ public class InputNameController : MonoBehaviour
 					}
 					else
 					{
-						WITH.Debug.Log("RenameUser Fail!");
+						Garvevik.Debug.Log("RenameUser Fail!");
 					}
 				}
 				else
 				{
-					WITH.Debug.Log("SendName Fail! : " + SingletonMonoBehaviour<CommonController>.Instance.mydata.Name);
+					Garvevik.Debug.Log("SendName Fail! : " + SingletonMonoBehaviour<CommonController>.Instance.mydata.Name);
 				}
 			}
 			else
 			{
-				WITH.Debug.Log("InitializePlayerPrefs Fail!");
+				Garvevik.Debug.Log("InitializePlayerPrefs Fail!");
 			}
 		}
 		else

@@ -52,7 +52,7 @@ public class MusicController : MonoBehaviour
 		else
 		{
 			musicPause();
-			WITH.Debug.Log("musicPause");
+			Garvevik.Debug.Log("musicPause");
 		}
 	}
 
@@ -93,7 +93,7 @@ public class MusicController : MonoBehaviour
 	{
 		if (musicEnable && !musicAudioSource.isPlaying)
 		{
-			WITH.Debug.Log("musicPlay");
+			Garvevik.Debug.Log("musicPlay");
 			musicAudioSource.Play();
 		}		
 	}
@@ -102,7 +102,7 @@ public class MusicController : MonoBehaviour
 	{
 		if (musicAudioSource.isPlaying)
 		{
-			WITH.Debug.Log("musicPause");
+			Garvevik.Debug.Log("musicPause");
 			musicAudioSource.Pause();
 		}
 	}
@@ -116,7 +116,7 @@ public class MusicController : MonoBehaviour
 	{
 		if (musicEnable && musicAudioSource.isPlaying)
 		{
-			WITH.Debug.Log("duckingStart :" + start);
+			Garvevik.Debug.Log("duckingStart :" + start);
 			int tempINT = -1;
 
 			for (int i = 0, iMax = MusicList.Count; i < iMax; i++)
@@ -153,16 +153,16 @@ public class MusicController : MonoBehaviour
 			}
 			else
 			{
-				WITH.Debug.Log("Music notFound :" + musicAudioSource.clip.name);
+				Garvevik.Debug.Log("Music notFound :" + musicAudioSource.clip.name);
 			}
 		}
 	}
 	
-	public void changeMusic(int musicNumber, float fadeTime)
+	public void changeMusic(int musicNumber, float fadeTime = 0f)
 	{
 		if (MusicList.Count > musicNumber)
 		{
-			WITH.Debug.Log("changeMusic");
+			Garvevik.Debug.Log("changeMusic");
 			if (null != fadeCoroutine)
 			{
 				StopCoroutine(fadeCoroutine);
@@ -245,7 +245,7 @@ public class MusicController : MonoBehaviour
 		}
 		else
 		{
-			WITH.Debug.Log("MusicfadeINCoroutine useing");
+			Garvevik.Debug.Log("MusicfadeINCoroutine useing");
 		}
 	}
 	
@@ -260,7 +260,7 @@ public class MusicController : MonoBehaviour
 
 		fading = true;
 		float targetVolume = 0.4f;
-		WITH.Debug.Log("MusicfadeIN Start");
+		Garvevik.Debug.Log("MusicfadeIN Start");
 		
 		// A positive volume is used as is; zero or less means initVolume times currentVolume.
 		if (0 < volume)
@@ -319,7 +319,7 @@ public class MusicController : MonoBehaviour
 		}
 		else
 		{
-			WITH.Debug.Log("MusicfadeOutCoroutine useing");
+			Garvevik.Debug.Log("MusicfadeOutCoroutine useing");
 		}
 	}
 	
@@ -335,7 +335,7 @@ public class MusicController : MonoBehaviour
 		fading = true;
 
 		
-		WITH.Debug.Log("MusicfadeOut Start");
+		Garvevik.Debug.Log("MusicfadeOut Start");
 				
 		// A zero fadeTime falls back to fadeHISpeed (0.3 s); a negative one skips straight to
 		// silence.
@@ -373,13 +373,13 @@ public class MusicController : MonoBehaviour
 		{
 			fadeCoroutine = null;
 			fading = false;
-			WITH.Debug.Log("Musicfading break");
+			Garvevik.Debug.Log("Musicfading break");
 			yield break;
 		}
 		
 		fading = true;
 		
-		WITH.Debug.Log("MusicfadeIN Start");
+		Garvevik.Debug.Log("MusicfadeIN Start");
 		if (0 == fadeTime)
 		{
 			fadeTime = fadeHISpeed;
@@ -418,13 +418,13 @@ public class MusicController : MonoBehaviour
 		{
 			fadeCoroutine = null;
 			fading = false;
-			WITH.Debug.Log("Musicfading break");
+			Garvevik.Debug.Log("Musicfading break");
 			yield break;
 		}
 		
 		fading = true;
 		
-		WITH.Debug.Log("MusicfadeOut Start volume:" + targetVolume);
+		Garvevik.Debug.Log("MusicfadeOut Start volume:" + targetVolume);
 				
 		if (0 == fadeTime)
 		{

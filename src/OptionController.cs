@@ -103,7 +103,7 @@ public class OptionController : MonoBehaviour
 				if(texture2D != null) {
 					File.WriteAllBytes(filepath, texture2D.EncodeToPNG());
 				} else {
-					WITH.Debug.LogError("ResourcesFileEmpty");
+					Garvevik.Debug.LogError("ResourcesFileEmpty");
 				}
 			}
 
@@ -112,7 +112,7 @@ public class OptionController : MonoBehaviour
 				this.urlCoroutine = TwitterShareImg(SingletonMonoBehaviour<ServerAPI>.Instance.GetShareText(), filepath);
 			}else {
 				this.urlCoroutine = TwitterShareStart(SingletonMonoBehaviour<ServerAPI>.Instance.GetShareText());
-				WITH.Debug.LogError("FileEmpty");
+				Garvevik.Debug.LogError("FileEmpty");
 			}
 			StartCoroutine(urlCoroutine);
 

@@ -315,7 +315,7 @@ public class PlayerController : MonoBehaviour
 		{
 			touchStart = true;
 			startPos = inputController.GetStartScreenPos();
-            WITH.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Touch_Position :" + startPos + "   /  Chara : (" + selectQuestCharaPos.x + " , " + selectQuestCharaPos.y + ")");
+            Garvevik.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Touch_Position :" + startPos + "   /  Chara : (" + selectQuestCharaPos.x + " , " + selectQuestCharaPos.y + ")");
 			if(startPos.x >= selectQuestCharaPos.x - selectQuestCharaArea[0] && startPos.x <= selectQuestCharaPos.x + selectQuestCharaArea[1]
 			&& startPos.y >= selectQuestCharaPos.y - selectQuestCharaArea[2] && startPos.y <= selectQuestCharaPos.y + selectQuestCharaArea[3])
 			{
@@ -599,7 +599,7 @@ public class PlayerController : MonoBehaviour
 			moveVelocity = (toPos - transform.position).normalized;
 			moveVelocity.y = 0;
 			ChangeRotation(moveVelocity);
-            if (status.unitID == 9) { WITH.Debug.Log("******************************************************** Move_Start_distance:" + goalDis); }
+            if (status.unitID == 9) { Garvevik.Debug.Log("******************************************************** Move_Start_distance:" + goalDis); }
             // Moves longer than 50 units cancel the pending attack-wait timer.
             if (goalDis > moveDisThre) { AttackWaitOffCoroutineSelect(false, 0f); }
 			Vector3 moveRot = transform.eulerAngles;
@@ -1100,7 +1100,7 @@ public class PlayerController : MonoBehaviour
 			// farther than the normal 25.
 			if(damageSearch)
 			{
-				WITH.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Damage_Search!!!!!!   /   attackRoot :" + attackRoot);
+				Garvevik.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Damage_Search!!!!!!   /   attackRoot :" + attackRoot);
 				float diffZ = Mathf.Abs(searchPos.z - attackRoot.transform.position.z);
 				if(diffZ > searchRangeOrigin[2])
 				{
@@ -1112,7 +1112,7 @@ public class PlayerController : MonoBehaviour
 			attackTarget = unitController.EnemyExistPositionCheck(searchPos,searchRange);
 			if(status.unitID == 5 && attackTarget!= null)
 			{
-				WITH.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Search_pos :" + searchPos + "   /   Range :" + searchRange[0] + " , " + searchRange[1] + " , " + searchRange[2] + " , " + searchRange[3] + " ,   /  attack_Target :" + attackTarget);
+				Garvevik.Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>> Search_pos :" + searchPos + "   /   Range :" + searchRange[0] + " , " + searchRange[1] + " , " + searchRange[2] + " , " + searchRange[3] + " ,   /  attack_Target :" + attackTarget);
 			}
 		}
 		
@@ -1457,7 +1457,7 @@ public class PlayerController : MonoBehaviour
 				Invoke("InvokeMotionEnd", 0.75f);
 			}
 		}
-		WITH.Debug.Log("<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<< SkillFlag:" + skillFlag);
+		Garvevik.Debug.Log("<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<< SkillFlag:" + skillFlag);
 		return skillFlag;
 	}
 
@@ -1581,7 +1581,7 @@ public class PlayerController : MonoBehaviour
 					status.skillRate = status.skillAbility_2 * 10;
 					break;
 			}
-			WITH.Debug.Log(">>>>>>>>>>>>>> Skill_Ability_1 : " + status.skillAbility_1 + "     /      Skill_Ability_2 : " + status.skillAbility_2);
+			Garvevik.Debug.Log(">>>>>>>>>>>>>> Skill_Ability_1 : " + status.skillAbility_1 + "     /      Skill_Ability_2 : " + status.skillAbility_2);
 
 			if(status.skillKind == 1) //範囲攻撃
 			{

@@ -91,7 +91,7 @@ public class PopUpDamage : PopUpText
 	public override void receiveText(string text, Vector3 position, int colorNo, int moveType, float speed, float fadeSpeed)
 	{
 		//使わない
-		WITH.Debug.Log("never use");
+		Garvevik.Debug.Log("never use");
 	}
 	
 	/// <summary>
@@ -120,7 +120,7 @@ public class PopUpDamage : PopUpText
 	/// </param>
 	protected override IEnumerator MoveText(string text, Vector3 position, int colorNo, int moveType, float speed, float fadeSpeed, float z)
 	{
-		WITH.Debug.Log("never use");
+		Garvevik.Debug.Log("never use");
 		yield break;
 	}
 	

@@ -82,7 +82,7 @@ public class PopUpSplite : PopUpText
 	public override void receiveText(int damage, Vector3 position, int colorNo, int moveType, float speed, float fadeSpeed)
 	{
 		//練習は使わない
-		WITH.Debug.Log("never use");
+		Garvevik.Debug.Log("never use");
 	}
 	
 	/// <summary>

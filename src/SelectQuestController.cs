@@ -692,12 +692,12 @@ public class SelectQuestController : MonoBehaviour
 			return;
 		}
 		if(direction == 1){ //右
-			WITH.Debug.Log("1");
+			Garvevik.Debug.Log("1");
 			SingletonMonoBehaviour<CommonController>.Instance.soundEffectController.CommonSePlay("se_tap5");
 			// Scroll amount per arrow tap: positive moves right and negative moves left.
 			questScrollView.Scroll(0.35f);
 		}else if(direction == 2){ //左
-			WITH.Debug.Log("2");
+			Garvevik.Debug.Log("2");
 			SingletonMonoBehaviour<CommonController>.Instance.soundEffectController.CommonSePlay("se_tap5");
 			questScrollView.Scroll(-0.35f);
 		}
@@ -1510,7 +1510,7 @@ public class SelectQuestController : MonoBehaviour
 						ChangeLevel("Quest");
 					}
 				} else {
-					WITH.Debug.LogError("StageData Empty : ");
+					Garvevik.Debug.LogError("StageData Empty : ");
 				}
 			}
 		}

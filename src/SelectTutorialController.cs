@@ -483,7 +483,7 @@ public class SelectTutorialController : SelectQuestController {
 			talkController.TalkStart(endCount);
 			while (!talkController.finish){ yield return 0; }
 		} else {
-			WITH.Debug.Log("talkController EMPTY");
+			Garvevik.Debug.Log("talkController EMPTY");
 		}
 		
 		// Pointer and button setup runs after the scene finishes and uses tutorialState as it is
@@ -650,7 +650,7 @@ public class SelectTutorialController : SelectQuestController {
 						ChangeLevel("Quest");
 					}
 				} else {
-					WITH.Debug.LogError("StageData Empty : ");
+					Garvevik.Debug.LogError("StageData Empty : ");
 				}
 			}
 		}

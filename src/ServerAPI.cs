@@ -4,9 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using MiniJSON;
-using WITH;
-using CommonConst;
-using Debug = WITH.Debug;
+using Debug = Garvevik.Debug;
 
 /// <summary>
 /// Singleton that builds server requests, runs the transfer exchanges as coroutines and shows their

@@ -158,7 +158,7 @@ public void Awake()
 			SeDictionary[seName].audioSource.volume = SeDictionary[seName].initVolume * currentVolume;
 			SeDictionary[seName].audioSource.Play();
 		}else{
-			WITH.Debug.Log("Se NOTFound :" + seName);
+			Garvevik.Debug.Log("Se NOTFound :" + seName);
 		}
 	}
 	
@@ -180,7 +180,7 @@ public void Awake()
 			StartCoroutine(SeLoopPlayCoroutine);
 
 		}else{
-			WITH.Debug.Log("Se NOTFound :" + seName);
+			Garvevik.Debug.Log("Se NOTFound :" + seName);
 		}
 	}
 	
@@ -223,7 +223,7 @@ public void Awake()
 			SeDictionary[seName].audioSource.volume = SeDictionary[seName].initVolume * currentVolume;
 			SeDictionary[seName].audioSource.Play();
 		}else{
-			WITH.Debug.Log("Se NOTFound :" + seName);
+			Garvevik.Debug.Log("Se NOTFound :" + seName);
 }
 	}
 	

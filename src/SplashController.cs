@@ -18,6 +18,7 @@ public class SplashController : MonoBehaviour {
 	void Start ()	{
 		Resolution currentResolution = Screen.currentResolution;
 		Screen.SetResolution(currentResolution.width, currentResolution.height, false);
+		tweenAlpha.onFinished.Add(new EventDelegate(TweenFinish));
 		StartCoroutine(initializeWindow());
 	}
 	

@@ -331,7 +331,7 @@ public class TalkController : MonoBehaviour {
 	/// that has image data. The initial background and music always come from entry "0". ready is
 	/// set even when the load fails; in that case finish is set too, so callers never wait forever.
 	/// </summary>
-	public IEnumerator movieSet(int Number, int movieKind, bool unLoad){
+	public IEnumerator movieSet(int Number, int movieKind, bool unLoad = false){
 		//事前データのHit率判定
 		switch(movieKind){
 			case 0:	//チュートリアル開始
@@ -505,7 +505,7 @@ public class TalkController : MonoBehaviour {
 		CommonController.Instance.movieReady = false;
 
 		if(movieData == null){
-			WITH.Debug.Log("movieData Empty:" + movieFile);
+			Garvevik.Debug.Log("movieData Empty:" + movieFile);
 			yield break;
 		}
 
@@ -1053,7 +1053,7 @@ public class TalkController : MonoBehaviour {
 			//しばしまって、先に終了していないことの突合
 			yield return new WaitForSeconds(0.2f);
 			while(targetAudio.isPlaying){
-				WITH.Debug.Log("WAIT");
+				Garvevik.Debug.Log("WAIT");
 				yield return new WaitForSeconds(0.5f);
 			}
 			if(WaitSeList[seName] == "Shake"){

@@ -72,7 +72,7 @@ public class TitleController : MonoBehaviour
 
         if (isNewUserData())
         {
-            WITH.Debug.Log("*********NewUser!*********");
+            Garvevik.Debug.Log("*********NewUser!*********");
             newUser = true;
         }
 
@@ -276,7 +276,7 @@ public class TitleController : MonoBehaviour
     private IEnumerator TouchProcess()
     {
 
-        WITH.Debug.Log("TouchProcess Start");
+        Garvevik.Debug.Log("TouchProcess Start");
         if (!ServerAPI.Instance.isConnected)
         {
             //接続できてないならやり直す
@@ -678,7 +678,7 @@ public class TitleController : MonoBehaviour
             }
             else
             {
-                WITH.Debug.Log("NewUnit geted");
+                Garvevik.Debug.Log("NewUnit geted");
             }
             CommonController.Instance.dataManager.DataSave<GameDataList.UnitList>(CommonController.Instance.unitList);
             CommonController.Instance.dataManager.SavePlayerPrefs();

@@ -154,7 +154,7 @@ public class TransferConvert : MonoBehaviour {
 					// A mission is only sent once it is cleared, so its flag value is always "1";
 					// uncleared missions are left out instead of being sent as "0".
 					if(CommonController.Instance.achieveList.AchieveData.ContainsKey(RecieveList[i]) && CommonController.Instance.achieveList.AchieveData[(RecieveList[i])].Get) {
-					WITH.Debug.Log( i + "******geted***************************************");
+					Garvevik.Debug.Log( i + "******geted***************************************");
 						if(CommonController.Instance.achieveList.AchieveData[(RecieveList[i])].Get) {
 							wkClear = "1";
 						}
@@ -359,7 +359,7 @@ public class TransferConvert : MonoBehaviour {
 								// only stops the scan.
 								if(i <= 5) {
 									// チュートリアルでおきえないハズ
-									WITH.Debug.Log("UnitNum Fail!");
+									Garvevik.Debug.Log("UnitNum Fail!");
 									result = true;
 									break;
 								} else {
@@ -367,12 +367,12 @@ public class TransferConvert : MonoBehaviour {
 								}
 							}
 						} else {
-							WITH.Debug.Log("UnitData abnormal!");
+							Garvevik.Debug.Log("UnitData abnormal!");
 							result = true;
 							break;
 						}
 					} else {
-						WITH.Debug.Log("UnitData empty!");
+						Garvevik.Debug.Log("UnitData empty!");
 						result = true;
 						break;
 					}
@@ -434,7 +434,7 @@ public class TransferConvert : MonoBehaviour {
 									recieveAchieveList.AchieveData.Add(RecieveList[i], new GameDataList.AchieveData(){Value = w_value, Get = flg});
 								}
 							} else {
-								WITH.Debug.Log("MissionData abnoraml!:" + RecieveList[i]);
+								Garvevik.Debug.Log("MissionData abnoraml!:" + RecieveList[i]);
 								result = true;
 								break;
 							}
@@ -501,11 +501,11 @@ public class TransferConvert : MonoBehaviour {
 				wkData   = null;
 				wkData1   = null;
 			} else {
-				WITH.Debug.Log("MydataData abnoraml!");
+				Garvevik.Debug.Log("MydataData abnoraml!");
 				result = true;
 			}
 		} else {
-			WITH.Debug.Log("recieveData abnoraml!");
+			Garvevik.Debug.Log("recieveData abnoraml!");
 			result = true;
 		}
 		

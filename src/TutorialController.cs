@@ -219,7 +219,7 @@ public class TutorialController : MonoBehaviour {
 		// totalWaveはstageDataから取得する
     stageData = CommonController.Instance.dataManager.ParamLoadResources<GameDataList.StageData>(new GameDataList.StageData(),"Stage/StageData"+nowStage);
 		if(stageData==null){
-      WITH.Debug.LogError("StageData Empty Tutorial: ");
+      Garvevik.Debug.LogError("StageData Empty Tutorial: ");
 		}
 		// stageData is dereferenced right after the null log, so a missing stage file throws here.
 		totalWave = stageData.wave;
@@ -244,7 +244,7 @@ public class TutorialController : MonoBehaviour {
 		// This check only logs; setup continues even when the player, map, emitter or stage base
 		// data failed.
 		if((resCreatePlayer && reschangeMap) == false || emitter == null || StageBaseData == null){
-			WITH.Debug.Log("CheckData Error!!");
+			Garvevik.Debug.Log("CheckData Error!!");
 		}
 
 		// 敵生成
@@ -434,7 +434,7 @@ public class TutorialController : MonoBehaviour {
         yield return 0;
       }
     } else {
-      WITH.Debug.Log("talkController EMPTY");
+      Garvevik.Debug.Log("talkController EMPTY");
     }
     yield return new WaitForSeconds(1.0f);
 		CommonController.Instance.movieReady = true;
@@ -451,7 +451,7 @@ public class TutorialController : MonoBehaviour {
   private bool CreatePlayer () {
 	  // totalWave must already be loaded from stage data.
 	  if(totalWave == 0){
-	  	WITH.Debug.Log("mapSection Empty");
+	  	Garvevik.Debug.Log("mapSection Empty");
       return false;
     }
 
@@ -538,11 +538,11 @@ public class TutorialController : MonoBehaviour {
 					}	
 					//--------------------------
 				} else {
-			    WITH.Debug.LogError("***************************playerObject Empty!");
+			    Garvevik.Debug.LogError("***************************playerObject Empty!");
 				}
 	    }
 	  } else {
-      WITH.Debug.Log("***************************setUnitList Empty!");
+      Garvevik.Debug.Log("***************************setUnitList Empty!");
 	  }
 
     unitController.PlayerSetPos();
@@ -555,7 +555,7 @@ public class TutorialController : MonoBehaviour {
   private IEnumerator CreateEnemy (int waveNo) {
 	  // Wave numbers start at 1, so a value past totalWave spawns nothing.
 	  if(totalWave < waveNo){
-	  	WITH.Debug.Log("mapSection no:" + waveNo +"Empty");
+	  	Garvevik.Debug.Log("mapSection no:" + waveNo +"Empty");
       yield break;
     }
 		string findObjName = null;
@@ -639,7 +639,7 @@ public class TutorialController : MonoBehaviour {
 		  mapObj = Instantiate(mapPrefab) as GameObject;
 			result = true;
 		} else {
-			WITH.Debug.Log("Map/Prefabs/map"+mapNumber+ "Empty");
+			Garvevik.Debug.Log("Map/Prefabs/map"+mapNumber+ "Empty");
 		}
 		return result;
 	}
@@ -814,7 +814,7 @@ public class TutorialController : MonoBehaviour {
 
     AchieveManager.Instance.CompleteAchievement("TUTORIAL");
     if(!CommonController.Instance.dataManager.DataSave<GameDataList.AchieveList>(CommonController.Instance.achieveList)){
-    	WITH.Debug.Log("achieveList SaveError! ");
+    	Garvevik.Debug.Log("achieveList SaveError! ");
     }
     CommonController.Instance.saveAchieve = false;
 

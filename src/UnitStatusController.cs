@@ -727,7 +727,7 @@ public class UnitStatusController : MonoBehaviour {
 				// Refreshes the labels. The cached status from characterStatus is not reloaded.
 				this.ListSetUP (selectID + 1 , true);
 				} else {
-				WITH.Debug.Log("GiveEXP Fail!" + unitArrNumber);
+				Garvevik.Debug.Log("GiveEXP Fail!" + unitArrNumber);
 				}
 			}
 		}

@@ -263,7 +263,7 @@ public class WindowController : MonoBehaviour
 	/// decideBtn after this finishes to see which button was pressed. An unknown window name exits
 	/// before any state changes.
 	/// </summary>
-	public IEnumerator WindowCont(string window,string text,string title,bool closeAnim,bool SeFlg){
+	public IEnumerator WindowCont(string window,string text,string title,bool closeAnim=false,bool SeFlg=false){
 		GameObject targetWindow=null;
 		UILabel targetText=null;
 		UILabel targetTitle=null;

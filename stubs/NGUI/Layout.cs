@@ -1,0 +1,151 @@
+// Stands in for NGUI's layout and input controls: UIGrid, UIScrollView, UICenterOnChild, UISlider, UIInput, UIPopupList, UIDragDropItem.
+using UnityEngine;
+
+// Lays its children out in rows of maxPerLine (0: one row), in child order, skipping inactive ones when hideInactive.
+public class UIGrid : MonoBehaviour
+{
+	public float cellWidth = 200f;
+	public float cellHeight = 200f;
+	public int maxPerLine = 0;
+	public bool hideInactive = true;
+	public bool animateSmoothly = false;
+
+	public void Reposition()
+	{
+		int x = 0;
+		int y = 0;
+		foreach (Transform child in transform)
+		{
+			if (hideInactive && !child.gameObject.activeSelf) continue;
+			child.localPosition = new Vector3(cellWidth * x, -cellHeight * y, child.localPosition.z);
+			if (maxPerLine > 0 && ++x >= maxPerLine)
+			{
+				x = 0;
+				++y;
+			}
+			else if (maxPerLine <= 0)
+			{
+				++x;
+			}
+		}
+	}
+}
+
+// The view's position is its transform's; there is no drag physics, so no momentum and no spring.
+public class UIScrollView : MonoBehaviour
+{
+	Vector3 mStart;
+
+	public Vector3 currentMomentum {
+		get { return Vector3.zero; }
+	}
+
+	void Awake()
+	{
+		mStart = transform.localPosition;
+	}
+
+	public void ResetPosition()
+	{
+		transform.localPosition = mStart;
+	}
+
+	public void MoveRelative(Vector3 relative)
+	{
+		transform.localPosition = transform.localPosition + relative;
+	}
+
+	// A wheel or arrow scroll only adds momentum, which is not simulated.
+	public void Scroll(float delta)
+	{
+	}
+
+	// Scroll bars follow the view: there are none.
+	public void UpdatePosition()
+	{
+	}
+
+	public void DisableSpring()
+	{
+	}
+}
+
+// Moves the scroll view above it so that the target sits where the view's content starts.
+public class UICenterOnChild : MonoBehaviour
+{
+	public void CenterOn(Transform target)
+	{
+		UIScrollView sv = GetComponentInParent<UIScrollView>();
+		if (target == null || sv == null) return;
+		Vector3 offset = Vector3.zero;
+		for (Transform t = target; t != null && t != sv.transform; t = t.parent) offset = offset + t.localPosition;
+		sv.ResetPosition();
+		sv.MoveRelative(new Vector3(-offset.x, -offset.y, 0f));
+	}
+}
+
+public class UISlider : MonoBehaviour
+{
+	public Transform thumb;
+	float mValue = 0f;
+
+	public float value {
+		get { return mValue; }
+		set { mValue = Mathf.Clamp01(value); }
+	}
+}
+
+public class UIInput : MonoBehaviour
+{
+	string mValue = "";
+
+	public string value {
+		get { return mValue; }
+		set { mValue = (value == null) ? "" : value; }
+	}
+}
+
+public class UIPopupList : MonoBehaviour
+{
+	public string value = "";
+}
+
+// A drag begins with OnDragDropStart, follows OnDrag and ends on OnDragEnd, which releases it over UICamera.hoveredObject.
+public class UIDragDropItem : MonoBehaviour
+{
+	public enum Restriction { None, Horizontal, Vertical, PressAndHold }
+
+	public Restriction restriction = Restriction.None;
+	public bool cloneOnDrag = false;
+	public float pressAndHoldDelay = 1f;
+	protected int mTouchID = int.MinValue;
+	protected float mPressTime = 0f;
+
+	// Nothing to cache: the stand-in has no collider or button to look up.
+	protected virtual void Start()
+	{
+	}
+
+	protected virtual void OnDragDropStart()
+	{
+		mTouchID = 0;
+	}
+
+	void OnDrag(Vector2 delta)
+	{
+		if (mTouchID == int.MinValue) return;
+		transform.localPosition = transform.localPosition + new Vector3(delta.x, delta.y, 0f);
+	}
+
+	void OnDragEnd()
+	{
+		if (mTouchID == int.MinValue) return;
+		OnDragDropRelease(UICamera.hoveredObject);
+	}
+
+	protected virtual void OnDragDropRelease(GameObject surface)
+	{
+		mTouchID = int.MinValue;
+		if (cloneOnDrag) Destroy(gameObject);
+	}
+}
