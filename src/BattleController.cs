@@ -410,6 +410,7 @@ public class BattleController : MonoBehaviour
                         StartCoroutine(counterCoroutine);
                         MainButtonToggle(true);
                     }
+                    emitterList[nowWave - 1].SetActive(true);
                     // waveClear stays true during the half-second transition. This pauses the
                     // timer and blocks skill use until the new wave is shown.
                     waveClear = false;

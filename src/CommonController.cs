@@ -529,7 +529,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 	}
 	//--------------------- Amount ---------------------//
 	public bool changeGem(int GemValue){
-		bool ret = false;
+		bool ret = true;
 		if(GemValue > 0){
 			mydata.Gem += GemValue;
 		}else if(GemValue < 0){
@@ -1064,7 +1064,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 	/// </summary>
 	private IEnumerator ApplicationQuit(){
 		SaveCheck(true);
-		musicController.fadeOut(0.5f, 0.0f);
+		musicController.fadeOut(0.0f, 0.5f);
 		yield return StartCoroutine(windowController.fadeOutProcess(0.5f));
 		yield return new WaitForSeconds(0.5f);
 

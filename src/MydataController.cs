@@ -97,7 +97,7 @@ public class MydataController : MonoBehaviour
                 // A stamina below 1 shows as an empty bar instead of a fraction of max.
                 if (APSliderController.value >= 1)
                 {
-                    APSliderController.OnSliderChange(APSliderController.value / APSliderController.max);
+                    APSliderController.OnSliderChange((float)APSliderController.value / APSliderController.max);
                 }
                 else
                 {

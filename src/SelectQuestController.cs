@@ -793,12 +793,12 @@ public class SelectQuestController : MonoBehaviour
 			
 			SingletonMonoBehaviour<CommonController>.Instance.windowController.SceneWindows[3].SetActive(true);
 			
-			if (mapTitle != null) {
+			if (AreaName != null) {
 				if (QuestTitleList.ContainsKey(questNo)) {
-					mapTitle.text = QuestTitleList[questNo];
+					AreaName.text = QuestTitleList[questNo];
 				} else {
 					// Fallback title for quest numbers missing from QuestTitleList.
-					mapTitle.text = "ホルティス城";
+					AreaName.text = "ホルティス城";
 				}
 			}
 			

@@ -29,7 +29,12 @@ public class UIWidget : MonoBehaviour
 
 public class UILabel : UIWidget
 {
-	public string text = "";
+	string mText = "";
+
+	public string text {
+		get { return mText; }
+		set { mText = value == null ? "" : value; }
+	}
 }
 
 public class UISprite : UIWidget

@@ -23,6 +23,7 @@ public static class Program
 			} catch (Exception e) {
 				Console.WriteLine("[player] " + e.Message);
 			}
+			UICamera.currentTouch = null;
 		}
 		Host.Quit();
 		return 0;
@@ -32,6 +33,8 @@ public static class Program
 	{
 		string[] words = line.Split(new char[] { ' ' }, 2);
 		string rest = words.Length > 1 ? words[1] : "";
+		// A touch that NGUI is dispatching: the events of tap and send read it while they run.
+		UICamera.currentTouch = words[0] == "tap" || words[0] == "send" ? new UICamera.MouseOrTouch() : null;
 		switch (words[0]) {
 		case "wait":
 			Host.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));

@@ -1,14 +1,165 @@
 // Stands in for the game's scene files (not written): the later scenes and the prefab table.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Scenes
 {
+	// WindowController's dialogs: WindowCont sends them WindowAnim and relies on AnimOff to hide them.
+	static readonly string[] dialogs = new string[] { "MiniDecideWindow", "DecideWindow", "MessageWindow", "MiniMessageWindow", "RewardWindow", "ErrorWindow", "CustomWindow", "CustomWindow2" };
+
 	static void Other(string scene)
 	{
+		string[] windows;
+		switch (scene) {
+		case "Title":
+			// OptionController: Credit/Copyright send WindowChange to MainCont, DataMigration reads the migration form (window 3).
+			Common("TitleController", typeof(TitleController), typeof(OptionController));
+			windows = WindowPaths(5);
+			windows[2] = "UIRoot/Windows/InputForm";
+			windows[3] = "UIRoot/Windows/MigrationForm";
+			Windows(windows);
+			Add(windows[1], null, typeof(SettingReceiver));
+			Add(windows[2], null, typeof(InputNameController));
+			break;
+		case "Movie":
+			Common("MovieController", typeof(MovieController));
+			Windows(WindowPaths(1));
+			Talk("MovieController");
+			break;
+		case "SelectTutorial1":
+			Common("SelectTutorialController", typeof(SelectTutorialController), typeof(TalkController));
+			QuestMap("SelectTutorialController", WindowPaths(20));
+			Talk("SelectTutorialController");
+			break;
+		case "Tutorial":
+			Common("TutorialController", typeof(TutorialController), typeof(TalkController));
+			Windows(WindowPaths(14));
+			Talk("TutorialController");
+			Battle(false);
+			Add("UIRoot/MainPanel/Score", null, typeof(UITweenControl));
+			for (int i = 3; i <= 8; i++) Add("UIRoot/Telop/CutIN" + i, null, typeof(CutInEffect));
+			break;
+		case "SelectQuest":
+			// OptionController: SelectQuestController sends twitterShareWithResourceImg and GoReview to its own object.
+			Common("SelectQuestController", typeof(SelectQuestController), typeof(OptionController));
+			windows = WindowPaths(21);
+			windows[7] = "UIRoot/Windows/InputForm";
+			QuestMap("SelectQuestController", windows);
+			Add(windows[1], null, typeof(SettingReceiver));
+			Add(windows[7], null, typeof(InputNameController));
+			Add("InputController", null, typeof(InputController));
+			break;
+		case "Quest":
+			// OptionController: BattleController sends twitterShareWithImageStart to its own object.
+			Common("BattleController", typeof(BattleController), typeof(OptionController));
+			windows = WindowPaths(14);
+			Windows(windows);
+			for (int i = 0; i < 5; i++) Add(windows[7] + "/LVUP" + i, null, typeof(WindowAnimation), typeof(UISprite));
+			Battle(true);
+			Add("UIRoot/Telop/CutIN", null, typeof(CutInEffect));
+			break;
+		case "first_scene":
+			Add("Menu", null, typeof(Menu));
+			break;
+		case "next_scene":
+			Add("Back", null, typeof(Back));
+			break;
+		}
+	}
+
+	// What CommonController finds in every scene after the first: MainCont, WindowCont, EffectController, the UI root, the main panel and the touch effect.
+	// RequireComponent adds the rest: FadeController to WindowController, TalkController to MovieController, MydataController to SelectQuestController.
+	static void Common(string main, params Type[] components)
+	{
+		Add("UIRoot", "UIRoot");
+		Add("UIRoot/MainPanel", "MainPanel");
+		Add("UIRoot/TouchEffect", null, typeof(TapEffect));
+		Add(main, "MainCont", components);
+		Add("WindowCont", "WindowCont", typeof(WindowController));
+		foreach (string dialog in dialogs) Add("WindowCont/" + dialog, null, typeof(WindowAnimation));
+		Add("EffectController", null, typeof(EffectController));
+	}
+
+	static string[] WindowPaths(int count)
+	{
+		string[] paths = new string[count];
+		for (int i = 0; i < count; i++) paths[i] = "UIRoot/Windows/Window" + i;
+		return paths;
+	}
+
+	// WindowController.SceneWindows; every window gets WindowOpening/WindowClosing's WindowAnim.
+	static void Windows(string[] paths)
+	{
+		foreach (string path in paths) Add(path, null, typeof(WindowAnimation));
+		Array("WindowController.SceneWindows", paths);
+	}
+
+	// The talk window's text: TalkController shows its TalkBox to start the typing.
+	static void Talk(string main)
+	{
+		Add(main + "/TalkBox", null, typeof(TextWriterEffect));
+	}
+
+	// SelectQuest and SelectTutorial1: the stage list (3), the party window (4), the unit status (5), the missions (8) and the player's status.
+	static void QuestMap(string main, string[] windows)
+	{
+		windows[3] = "UIRoot/SelectQuest";
+		windows[4] = "UIRoot/UnitWindow";
+		windows[5] = "UIRoot/UnitStatusWindow";
+		windows[8] = "UIRoot/MissionList";
+		Windows(windows);
+		Add(windows[4], null, typeof(UnitSetController));
+		Add(windows[5], null, typeof(UnitStatusController));
+		Add(windows[5] + "/lvUpBtn", null, typeof(ButtonMessenger));
+		Add(main + "/StatusBack", null, typeof(WindowAnimation));
+		// The stage boxes "0" to "9" receive SetValue; their labels and sprites are found among the box's children (not by path).
+		for (int i = 0; i < 10; i++) {
+			string box = main + "/StageBoxListRoot/" + i;
+			Add(box, null, typeof(ButtonMessenger));
+			foreach (string label in new string[] { "QuestNo", "QuestName", "UseAP", "Preferred" }) Add(box + "/" + label, null, typeof(UILabel));
+			foreach (string sprite in new string[] { "NewLabel", "ClearLabel", "Star0", "Star1", "Star2" }) Add(box + "/" + sprite, null, typeof(UISprite));
+		}
+		// The mission box's reward button gets its target and value.
+		Add(main + "/MissionBoxPrefab/RewardBase/Reward", null, typeof(ButtonMessenger));
+		// MydataController finds these among StatusWindow's labels (not by path), and writes APTimeLabel at once.
+		Add("UIRoot/MainPanel/StatusWindow/APLabel", null, typeof(SliderController), typeof(UILabel));
+		Add("UIRoot/MainPanel/StatusWindow/APTimeLabel", null, typeof(UILabel));
+	}
+
+	// Quest and Tutorial: the units, the input, the camera, the damage popups and the battle field's areas.
+	static void Battle(bool quest)
+	{
+		Add("Unit", null, typeof(UnitController));
+		Add("InputController", null, typeof(InputController));
+		Add("Main Camera", "MainCamera", typeof(CameraController));
+		Add("PopUpText/Damage", null, typeof(PopUpDamage));
+		Add("UIRoot/PopUpText/Splite", null, typeof(PopUpSplite));
+		Add("LoseArea", null, typeof(LoseArea));
+		Add("EmergeArea", null, typeof(EmergeArea));
+		// The controllers find these among MainPanel's children (not by path) and use them at once.
+		Add("UIRoot/MainPanel/WaveNum", null);
+		Add("UIRoot/MainPanel/SkillWindow/CharaPanel", null);
+		Add("UIRoot/MainPanel/SkillWindow/SkillName", null);
+		Add("UIRoot/MainPanel/SkillWindow/Btn0", null, typeof(ButtonMessenger));
+		Add("UIRoot/MainPanel/SkillWindow/BtnShadow", null);
+		Add("UIRoot/MainPanel/PlayerSlider", null);
+		Add("UIRoot/MainPanel/EnemySlider", null);
+		Add("UIRoot/MainPanel/PauseBtn", null);
+		Add("UIRoot/MainPanel/FastBtn", null);
+		if (quest) Add("UIRoot/MainPanel/RecordBtn", null);
 	}
 
 	static void Prefabs()
 	{
+		Host.prefabs.Add(new KeyValuePair<string, Type[]>("Player/Prefabs/player*", new Type[] { typeof(PlayerController), typeof(CharacterStatus) }));
+		// Enemy prefabs are named as Stage data's ObjName; Enemy/Prefabs/EnemySlider has no project component.
+		Host.prefabs.Add(new KeyValuePair<string, Type[]>("Enemy/Prefabs/slime*", new Type[] { typeof(EnemyController), typeof(CharacterStatus) }));
+		Host.prefabs.Add(new KeyValuePair<string, Type[]>("Skill/Prefabs/Skill*", new Type[] { typeof(UnitSkillController) }));
+		Host.assets.Add(new KeyValuePair<string, Type>("Texture/*", typeof(Texture2D)));
+		Host.assets.Add(new KeyValuePair<string, Type>("QuestList/*", typeof(TextAsset)));
+		Host.assets.Add(new KeyValuePair<string, Type>("Stage/*", typeof(TextAsset)));
+		Host.assets.Add(new KeyValuePair<string, Type>("Movie/*", typeof(TextAsset)));
+		Host.assets.Add(new KeyValuePair<string, Type>("Skill/Status/*", typeof(TextAsset)));
 	}
 }

@@ -36,7 +36,7 @@ public static partial class Scenes
 		if (go == null) go = new GameObject(parts[0]);
 		for (int i = 1; i < parts.Length; i++) go = go.transform.Find(parts[i]).gameObject;
 		if (tag != null) go.tag = tag;
-		foreach (Type t in components) if (go.GetComponent(t) == null || !Host.IsPlaceholderType(t)) go.AddComponent(t);
+		foreach (Type t in components) if (go.GetComponent(t) == null) go.AddComponent(t);
 		return go;
 	}
 

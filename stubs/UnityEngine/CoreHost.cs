@@ -372,13 +372,23 @@ namespace UnityEngine
 		{
 			if (c.GetType().Assembly == typeof(Host).Assembly) return;
 			foreach (FieldInfo f in Fields(c.GetType())) {
-				if (!Serialized(f) || f.GetValue(c) != null) continue;
+				if (!Serialized(f)) continue;
 				Type t = f.FieldType;
+				Array items = f.GetValue(c) as Array;
+				if (items != null && items.Rank == 1 && IsSerializable(t.GetElementType()))
+					for (int i = 0; i < items.Length; i++)
+						if (items.GetValue(i) == null) items.SetValue(Activator.CreateInstance(t.GetElementType()), i);
+				if (f.GetValue(c) != null) continue;
 				if (t == typeof(string)) f.SetValue(c, "");
 				else if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
 				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(t));
-				else if (!typeof(Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(t));
+				else if (IsSerializable(t)) f.SetValue(c, Activator.CreateInstance(t));
 			}
+		}
+
+		static bool IsSerializable(Type t)
+		{
+			return !typeof(Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t != typeof(string) && t.GetConstructor(Type.EmptyTypes) != null;
 		}
 
 		// Rule 4: a scene's (or prefab's) component gets its null references as the scene would have set them.
@@ -409,9 +419,9 @@ namespace UnityEngine
 
 		static object Reference(Component c, Type t, string name)
 		{
-			if (t == typeof(GameObject)) return Placeholder(c.transform, name);
-			if (t == typeof(Transform)) return Placeholder(c.transform, name).transform;
-			if (IsPlaceholderType(t)) return Placeholder(c.transform, name).AddComponent(t);
+			if (t == typeof(GameObject)) return c.transform.Find(name).gameObject;
+			if (t == typeof(Transform)) return c.transform.Find(name);
+			if (IsPlaceholderType(t)) return c.transform.Find(name).gameObject.GetComponent(t);
 			if (typeof(Component).IsAssignableFrom(t) && !c.gameObject.isPrefab) {
 				Component only = null;
 				int count = 0;
@@ -532,6 +542,7 @@ namespace UnityEngine
 			Array a = value as Array;
 			if (a != null) {
 				Array copy = (Array)a.Clone();
+				if (a.Rank > 1) return copy;
 				for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
 				return copy;
 			}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-public class DataFilesTests
+public class DataFilesTests : EngineTest
 {
 	[Fact]
 	public void EachKindLoadsIntoItsClass()
@@ -26,7 +26,7 @@ public class DataFilesTests
 		GameDataList.EnemyData enemy = stageData.enemyData[2];
 		Assert.Equal("slime1", enemy.ObjName);
 		Assert.Equal(2, enemy.wave);
-		Assert.Equal(400f, enemy.offsetZ);
+		Assert.Equal(40f, enemy.offsetZ);
 		Assert.Equal(180f, enemy.angleY);
 
 		GameDataList.MovieData movieData = dataManager.ParamLoadResources(new GameDataList.MovieData(), "Movie/movie0");

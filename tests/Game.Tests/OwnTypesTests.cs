@@ -28,8 +28,8 @@ public class OwnTypesTests : EngineTest
 		AndroidJavaObject.answers[Bridge + "getSoundMode"] = (int)MuteModeListener.SoundMode.SILENT;
 		AndroidJavaObject.answers[Bridge + "isHeadsetIn"] = true;
 		Host.Run(2f);
-		Assert.Equal(new[] { MuteModeListener.SoundMode.SILENT }, rings);
-		Assert.Equal(new[] { MuteModeListener.HeadsetMode.IN }, heads);
+		Assert.Equal(MuteModeListener.SoundMode.SILENT, Assert.Single(rings));
+		Assert.Equal(MuteModeListener.HeadsetMode.IN, Assert.Single(heads));
 		Assert.Equal(MuteModeListener.SoundMode.SILENT, MuteModeListener.GetSilentModeRealtime());
 	}
 

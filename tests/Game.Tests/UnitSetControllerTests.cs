@@ -2,14 +2,13 @@ using UnityEngine;
 using Xunit;
 
 // The party window's formation rules, driven through DragDropUnit's drop handling as NGUI calls it.
-public class UnitSetControllerTests
+public class UnitSetControllerTests : EngineTest
 {
 	CommonController common;
 	UnitSetController window;
 
 	public UnitSetControllerTests()
 	{
-		Host.Reset();
 		GameObject commonObj = new GameObject("CommonController");
 		common = commonObj.AddComponent<CommonController>();
 		// Its own start-up (data loading) is not under test: the loaded data is given here.
