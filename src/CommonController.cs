@@ -604,7 +604,7 @@ public class CommonController : SingletonMonoBehaviour<CommonController> {
 		float remTime = (float)nowDate.Subtract(mydata.ApUsed).TotalSeconds;
 		
 		if(mydata.Ap < max){
-			work = Mathf.FloorToInt(remTime / APrecoveryTime);
+			work = Mathf.FloorToInt(Mathf.Max(remTime, 0f) / APrecoveryTime);
 							
 			mydata.Ap += work;
 			

@@ -430,10 +430,12 @@ public class SelectTutorialController : SelectQuestController {
 						BattleMoviePlay(5);
 						tutorialState = 5;
 					} else if (tutorialState == 5) {
+						currentTween = 5;
 						tutorialState = 6;
 						BattleMoviePlay(6);
 						Check.SetActive(false);
 					} else if (tutorialState == 6) {
+						currentTween = 5;
 						tutorialState = 7;
 						BattleMoviePlay(7);
 						Check.SetActive(false);

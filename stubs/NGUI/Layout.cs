@@ -99,9 +99,15 @@ public class UIInput : MonoBehaviour
 {
 	string mValue = "";
 
+	// The label that shows what is typed: the one on this object or under it.
 	public string value {
 		get { return mValue; }
-		set { mValue = (value == null) ? "" : value; }
+		set {
+			mValue = (value == null) ? "" : value;
+			UILabel label = GetComponentInChildren<UILabel>();
+			if (label == null) label = GetComponent<UILabel>();
+			label.text = mValue;
+		}
 	}
 }
 

@@ -55,7 +55,8 @@ public static class Program
 		}
 		case "input": {
 			string[] parts = rest.Split(new char[] { ' ' }, 2);
-			Lookup(parts[0]).GetComponent<UIInput>().value = parts.Length > 1 ? parts[1] : "";
+			// The field is in the scene: where the table has no object there, the lookup gives its placeholder.
+			GameObject.Find(parts[0]).GetComponent<UIInput>().value = parts.Length > 1 ? parts[1] : "";
 			break;
 		}
 		case "key":

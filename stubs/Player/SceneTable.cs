@@ -125,6 +125,13 @@ public static partial class Scenes
 		// MydataController finds these among StatusWindow's labels (not by path), and writes APTimeLabel at once.
 		Add("UIRoot/MainPanel/StatusWindow/APLabel", null, typeof(SliderController), typeof(UILabel));
 		Add("UIRoot/MainPanel/StatusWindow/APTimeLabel", null, typeof(UILabel));
+		foreach (string label in new string[] { "NameLabel", "RankLabel", "RPLeftLabel", "GoldLabel", "GemLabel" }) Add("UIRoot/MainPanel/StatusWindow/" + label, null, typeof(UILabel));
+		// The map's quest icons and the labels of the mission box and the unit status, found among their parents' children.
+		for (int i = 1; i <= 11; i++) Add(main + "/QuestList/" + i + "/Icon", null, typeof(ButtonMessenger));
+		foreach (string label in new string[] { "Name", "Request", "ItemNum", "ProgressLabel" }) Add(main + "/MissionBoxPrefab/" + label, null, typeof(UILabel));
+		foreach (string label in new string[] { "UnitName", "LvLabel", "NextExpLabel", "HpLabel", "AtkLabel", "SpdLabel", "SkillLvLabel", "SkillName", "Description1", "Description2", "Description3", "CharaInfoLabel" }) Add(windows[5] + "/" + label, null, typeof(UILabel));
+		// The skill level-up's fireworks, among the UI effects.
+		Array("EffectController.UIEffectList", "EffectController/hanabi2");
 	}
 
 	// Quest and Tutorial: the units, the input, the camera, the damage popups and the battle field's areas.

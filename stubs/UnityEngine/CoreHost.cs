@@ -405,6 +405,12 @@ namespace UnityEngine
 					f.SetValue(c, a);
 					continue;
 				}
+				if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && arrays.TryGetValue(c.GetType().Name + "." + f.Name, out items)) {
+					IList list = (IList)Activator.CreateInstance(t);
+					foreach (string item in items) list.Add(Element(t.GetGenericArguments()[0], item));
+					f.SetValue(c, list);
+					continue;
+				}
 				if (f.GetValue(c) != null && !(f.GetValue(c) is Object && !(Object)f.GetValue(c))) continue;
 				object r = Reference(c, t, f.Name);
 				if (r != null) f.SetValue(c, r);

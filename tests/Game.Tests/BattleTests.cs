@@ -1,94 +1,302 @@
-using System;
+using GameDataList;
+using LitJson;
 using UnityEngine;
 using Xunit;
 
+// The battle (Quest scene) of a stage chosen on the quest map, on a save made by a first start up to the Title screen.
 public class BattleTests : EngineTest
 {
 	CommonController common;
 	BattleController battle;
 	UnitController unit;
+	GameObject emitter;
 
-	void Start(int stage)
+	void Load(int stage, int[] party)
 	{
 		Scenes.Install();
 		Host.LoadScene("Splash2_Black_v");
-		Host.Run(8f);
 		common = SingletonMonoBehaviour<CommonController>.Instance;
+		common.dataManager.clearUserID();
+		Host.Run(8f);
+		common.mydata.newStage = stage;
+		common.unitSet.set0 = party;
 		common.commonTempData.SelectStageNo = stage;
-		foreach (string path in new string[] { "Player/Prefabs/player1", "Player/Prefabs/player2", "Player/Prefabs/player3", "Player/Prefabs/player4", "Player/Prefabs/player5", "Enemy/Prefabs/slime1" })
-		{
-			GameObject prefab = (GameObject)Resources.Load(path);
-			prefab.transform.Find("Repel");
-			PlayerController p = prefab.GetComponent<PlayerController>();
-			if (p != null) { p.attackTarget = null; p.touchTarget = null; }
-			EnemyController e = prefab.GetComponent<EnemyController>();
-			if (e != null) { e.attackTarget = null; }
-		}
-		((GameObject)Resources.Load("Player/Prefabs/UnitSlider")).transform.Find("SkillBar");
+		Prefabs(party);
 		Host.LoadScene("Quest");
-		Camera.main.transform.eulerAngles = new Vector3(30f, 0f, 0f);
-		EffectController effects = GameObject.Find("EffectController").GetComponent<EffectController>();
-		foreach (string name in new string[] { "HitEffect", "HitEffect2", "HitEffect3", "DamageEffect1", "DeadEffect", "Gun1", "Magic1", "Gun2", "Thunder", "Explosion", "Ice", "Arrow1", "AbPoison", "AbBurn", "AbSlow1", "AbSlow2", "AbStun", "Aura1_End", "Shot1" })
-			effects.CommonEffectList.Add(new GameObject(name));
-		foreach (string name in new string[] { "Shadow", "Aura1" })
-			effects.EnvironmentEffectList.Add(new GameObject(name));
-		string[] uis = new string[] { "Window5/stageStar1", "Window5/stageStar2", "Window5/stageStar3", "Window6/GetGold", "Window6/GetRP", "Window6/NextRank", "Window6/NowRank", "Window6/RPSlider", "Window7/GetEXP", "Window12/Rank", "Window12/MaxAP" };
-		foreach (string path in uis) Ui(path);
-		for (int i = 0; i < 5; i++) { Ui("Window7/Chara" + i); Ui("Window7/EXP" + i); Ui("Window7/name" + i); Ui("Window7/lv" + i); }
+		Scene();
 		Host.Run(4f);
+	}
+
+	void Start(int stage, int[] party)
+	{
+		Load(stage, party);
 		battle = GameObject.FindWithTag("MainCont").GetComponent<BattleController>();
 		unit = GameObject.Find("Unit").GetComponent<UnitController>();
-		foreach (Transform w in GameObject.Find("Emitter").transform)
-			foreach (Transform e in w) e.position = new Vector3(e.position.x, e.position.y, 40f);
+		emitter = GameObject.Find("Emitter");
+		// No physics: the enemies stand where their walk-in ends, before the party's lanes.
+		foreach (Transform wave in emitter.transform)
+			foreach (Transform enemy in wave) enemy.position = new Vector3(enemy.position.x, 0f, 40f);
+		Host.Run(0.5f);
 	}
 
-	void Ui(string path)
+	// The prefabs' content the scripts find among children or read as values: the units' repel body, their
+	// targets empty (as saved), the HP bar's SP gauge and the enemies' kind (101, counted under "10").
+	static void Prefabs(int[] party)
 	{
-		GameObject go = GameObject.Find("UIRoot/Windows/" + path);
-		string n = go.name;
-		if (n.StartsWith("stage") || n.StartsWith("Chara")) go.AddComponent<UISprite>();
-		else if (n.EndsWith("Slider") || n.StartsWith("EXP")) go.AddComponent<UISlider>();
-		else go.AddComponent<UILabel>();
+		foreach (int id in party)
+		{
+			if (id == 0) continue;
+			GameObject player = (GameObject)Resources.Load("Player/Prefabs/player" + id);
+			player.transform.Find("Repel");
+			player.GetComponent<PlayerController>().attackTarget = null;
+			player.GetComponent<PlayerController>().touchTarget = null;
+		}
+		GameObject enemy = (GameObject)Resources.Load("Enemy/Prefabs/slime1");
+		enemy.transform.Find("Repel");
+		enemy.GetComponent<EnemyController>().attackTarget = null;
+		enemy.GetComponent<CharacterStatus>().unitID = 101;
+		((GameObject)Resources.Load("Player/Prefabs/UnitSlider")).transform.Find("SkillBar").gameObject.AddComponent<UISprite>();
 	}
 
-	void Dump(string title)
+	// The scene's content: the camera's tilt, the effects, the damage digits and the result windows' parts.
+	static void Scene()
 	{
-		Console.WriteLine("== " + title + " wave " + battle.nowWave + "/" + battle.totalWave + " active " + battle.isActive + " time " + Time.timeScale + " win " + unit.winFlag + " lose " + unit.loseFlag);
-		for (int i = 0; i < unit.unitMaxNum; i++) Console.WriteLine("p" + i + " " + unit.player[i].activeSelf + " " + unit.player[i].transform.position + " target " + unit.playerController[i].attackTarget + " atk " + unit.playerController[i].attackFlag + " anim " + unit.playerController[i].animator.GetInteger("Attack") + " hp " + unit.playerStatus[i].HP + " sp " + unit.playerStatus[i].SP);
-		foreach (Transform w in GameObject.Find("Emitter").transform)
-			foreach (Transform e in w) Console.WriteLine(w.name + " " + e.name + " " + e.position + " line " + e.GetComponent<CharacterStatus>().nowLine + " target " + e.GetComponent<EnemyController>().attackTarget + " hp " + e.GetComponent<CharacterStatus>().HP + " died " + e.GetComponent<CharacterStatus>().died);
+		Camera.main.transform.eulerAngles = new Vector3(30f, 0f, 0f);
+		EffectController effects = GameObject.Find("EffectController").GetComponent<EffectController>();
+		foreach (string name in new string[] { "HitEffect", "DamageEffect1", "DeadEffect" }) effects.CommonEffectList.Add(new GameObject(name));
+		effects.EnvironmentEffectList.Add(new GameObject("Shadow"));
+		GameObject digits = GameObject.Find("PopUpText/Damage/textPrefab");
+		digits.AddComponent<UIWidget>();
+		for (int i = 1; i <= 4; i++) digits.transform.Find(i.ToString()).gameObject.AddComponent<UISprite>();
+		foreach (string path in new string[] { "5/stageStar1", "5/stageStar2", "5/stageStar3", "6/GetGold", "6/GetRP", "6/NextRank", "6/NowRank", "6/RPSlider", "7/GetEXP", "12/Rank", "12/MaxAP" })
+		{
+			GameObject go = GameObject.Find("UIRoot/Windows/Window" + path);
+			if (go.name.StartsWith("stage")) go.AddComponent<UISprite>();
+			else if (go.name == "RPSlider") go.AddComponent<UISlider>();
+			else go.AddComponent<UILabel>();
+		}
+		for (int i = 0; i < 5; i++)
+		{
+			GameObject.Find("UIRoot/Windows/Window7/Chara" + i).AddComponent<UISprite>();
+			GameObject.Find("UIRoot/Windows/Window7/EXP" + i).AddComponent<UISlider>();
+			GameObject.Find("UIRoot/Windows/Window7/name" + i).AddComponent<UILabel>();
+			GameObject.Find("UIRoot/Windows/Window7/lv" + i).AddComponent<UILabel>();
+		}
 	}
 
-	void Swing(int i)
+	Transform Wave(int n)
 	{
-		unit.player[i].SendMessage("AttackMotionStart");
-		unit.player[i].SendMessage("AttackMotionEnd");
+		return emitter.transform.Find("emitterChild" + n);
+	}
+
+	// The animation events of one swing of every unit that has a target.
+	void Swing()
+	{
+		for (int i = 0; i < unit.unitMaxNum; i++)
+		{
+			if (unit.playerController[i].attackTarget == null) continue;
+			unit.player[i].SendMessage("AttackMotionStart");
+			unit.player[i].SendMessage("AttackMotionEnd");
+		}
+		Host.Run(0.5f);
+	}
+
+	// From the wave's start, swings until its enemies are down; their death motions end and they leave the wave.
+	void Defeat(int n)
+	{
+		while (!Wave(n).gameObject.activeSelf) Host.Step();
+		Host.Run(0.2f);
+		for (int i = 0; i < 6; i++) Swing();
+		foreach (Transform enemy in Wave(n))
+		{
+			Assert.True(enemy.GetComponent<CharacterStatus>().died);
+			enemy.SendMessage("DeadMotionEnd");
+		}
+		while (Wave(n).childCount > 0) Host.Step();
+	}
+
+	// A tap once the game waits for one: a dialog or the touch mark of the result screens.
+	void Decide(string button)
+	{
+		WindowController windows = common.windowController;
+		for (int i = 0; i < 300 && !(windows.decideBtn == null && (windows.WaitInput || windows.TouchMark.activeSelf)); i++) Host.Step();
+		windows.inputDecide(button);
+		Host.Run(3f);
+	}
+
+	MyData Saved()
+	{
+		return common.dataManager.DataLoad(new MyData());
 	}
 
 	[Fact]
-	public void Scratch()
+	public void StartBuildsThePartyEveryWaveAndTheMapThenWaveOneRuns()
 	{
-		Start(1);
-		Dump("start");
-		Swing(0); Swing(4); Host.Run(0.5f); Swing(0); Swing(4); Host.Run(0.5f);
-		Dump("hit twice");
-		foreach (Transform e in GameObject.Find("Emitter").transform.GetChild(0)) e.gameObject.SendMessage("DeadMotionEnd");
-		Host.Run(2.5f);
-		Dump("wave 2");
-		Swing(2); Host.Run(0.5f); Swing(2); Host.Run(0.5f);
-		Dump("hit wave2");
-		foreach (Transform e in GameObject.Find("Emitter").transform.GetChild(1)) e.gameObject.SendMessage("DeadMotionEnd");
-		Host.Run(5f);
-		Dump("after");
-		GameObject.FindWithTag("WindowCont").SendMessage("inputDecide", "yes");
-		Host.Run(5f);
-		GameObject.FindWithTag("WindowCont").SendMessage("inputDecide", "yes");
-		Host.Run(5f);
-		GameObject.FindWithTag("WindowCont").SendMessage("inputDecide", "yes");
-		Host.Run(5f);
-		GameObject.FindWithTag("WindowCont").SendMessage("inputDecide", "yes");
-		Host.Run(5f);
-		Console.WriteLine(LitJson.JsonMapper.ToJson(common.questScoreList) + LitJson.JsonMapper.ToJson(common.defeatList) + LitJson.JsonMapper.ToJson(common.unitList));
-		Console.WriteLine(Application.loadedLevelName + " " + LitJson.JsonMapper.ToJson(common.mydata));
+		Start(2, new int[] { 1, 2, 0, 3, 1 });
+		Assert.Equal(3, unit.unitMaxNum);
+		Assert.Equal(new int[] { -1, 0, 1, 2, -1 }, unit.GetPosFlag());
+		Assert.Equal(3, unit.playerStatus[2].skillID);
+		Assert.Equal(2, battle.totalWave);
+		Assert.Equal(2, Wave(1).childCount);
+		Assert.Equal(1, Wave(2).childCount);
+		Assert.NotNull(GameObject.Find("map2(Clone)"));
+		Assert.True(battle.isActive);
+		Assert.Equal(1, battle.nowWave);
+		Assert.Equal("text_WAVE1", battle.waveSplite.spriteName);
+		Assert.True(Wave(1).gameObject.activeSelf);
+		Assert.False(Wave(2).gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void MissingStageFileReturnsToTitle()
+	{
+		Load(6, new int[] { 1, 0, 0, 0, 0 });
+		Assert.Equal("Title", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void UnitsFightTheEnemyInTheirLaneWithDamagePopUps()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		CharacterStatus left = Wave(1).GetChild(0).GetComponent<CharacterStatus>();
+		Assert.Same(left.gameObject, unit.playerController[0].attackTarget);
+		Assert.Null(unit.playerController[2].attackTarget);
+		unit.player[0].SendMessage("AttackMotionStart");
+		Assert.Equal(10, left.HP);
+		Assert.Equal(20, unit.playerStatus[0].SP);
+		Transform popUp = GameObject.Find("PopUpText/Damage").transform.GetChild(1);
+		Assert.Equal("numbers_B_1", popUp.Find("2").GetComponent<UISprite>().spriteName);
+		Assert.Equal("numbers_B_0", popUp.Find("1").GetComponent<UISprite>().spriteName);
+		// The enemy strikes back at the unit that holds it.
+		Assert.Same(unit.player[0], left.GetComponent<EnemyController>().attackTarget);
+		left.SendMessage("AttackMotionStart");
+		Assert.Equal(10, unit.playerStatus[0].HP);
+	}
+
+	[Fact]
+	public void EmptiedWaveSwitchesToTheNextWhoseEnemiesRun()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		Defeat(1);
+		Assert.Equal(2, battle.nowWave);
+		Assert.False(Wave(1).gameObject.activeSelf);
+		Assert.True(Wave(2).gameObject.activeSelf);
+		Assert.Equal("text_WAVE2", battle.waveSplite.spriteName);
+		Assert.Same(Wave(2).GetChild(0).gameObject, unit.playerController[2].attackTarget);
+	}
+
+	[Fact]
+	public void SkillWaitsForFullSPThenCutInFreezesTheOthersAndHitsAllEnemies()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		unit.playerStatus[0].skillKind = 40;
+		battle.useSkill(0);
+		Assert.False(unit.skillStart);
+		unit.playerStatus[0].SP = 80;
+		unit.player[0].SendMessage("AttackMotionStart");
+		unit.player[0].SendMessage("AttackMotionEnd");
+		battle.useSkill(0);
+		Host.Run(0.5f);
+		Assert.True(unit.skillStart);
+		Assert.False(unit.playerController[1].actionOK);
+		Assert.Equal(0f, Time.timeScale);
+		// The cut-in's tweens: the skill name shrinks to its size, then the picture fades out.
+		GameObject.Find("UIRoot/Telop/CutIN/cutInTextObj").transform.localScale = Vector3.one;
+		Host.Run(1.5f);
+		GameObject.Find("UIRoot/Telop/CutIN/imagePanel").GetComponent<UIPanel>().alpha = 0f;
+		Host.Run(0.5f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(unit.playerController[1].actionOK);
+		Assert.Equal(0, unit.playerStatus[0].SP);
+		unit.player[0].SendMessage("SkillMotionStart");
+		Assert.True(Wave(1).GetChild(0).GetComponent<CharacterStatus>().died);
+		Assert.True(Wave(1).GetChild(1).GetComponent<CharacterStatus>().HP < 20);
+		unit.player[0].SendMessage("SkillMotionEnd");
+		Assert.False(unit.playerController[0].skillFlag);
+	}
+
+	[Fact]
+	public void PauseSpeedAndRecordingToggle()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		battle.WindowChange(0);
+		Assert.Equal(0, common.windowController.ActiveWindowNumber);
+		Assert.Equal(0f, Time.timeScale);
+		battle.WindowChange(0);
+		Assert.Equal(99, common.windowController.ActiveWindowNumber);
+		Assert.Equal(1f, Time.timeScale);
+		battle.changeTimeScale();
+		Assert.Equal(2f, Time.timeScale);
+		battle.changeTimeScale();
+		Assert.Equal(1f, Time.timeScale);
+		battle.SendMessage("ToggleRecording");
+		Assert.True(Kamcord.IsRecording());
+		battle.SendMessage("ToggleRecording");
+		Assert.False(Kamcord.IsRecording());
+		// Stopping a recording opens the pause window.
+		Assert.Equal(0, common.windowController.ActiveWindowNumber);
+	}
+
+	[Fact]
+	public void RetireConfirmedChargesHalfTheAPAndReturnsToTheQuestMap()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		battle.WindowChange(0);
+		battle.SendMessage("QuestRetire");
+		Host.Run(0.5f);
+		Decide("no");
+		Assert.Equal(0, common.windowController.ActiveWindowNumber);
+		battle.SendMessage("QuestRetire");
+		Host.Run(0.5f);
+		Decide("yes");
+		Assert.Equal("SelectQuest", Application.loadedLevelName);
+		Assert.Equal(9, Saved().Ap);
+	}
+
+	[Fact]
+	public void LastUnitDownLosesWithHalfTheAPCharged()
+	{
+		Start(2, new int[] { 0, 0, 1, 0, 0 });
+		Transform enemy = Wave(1).GetChild(0);
+		enemy.position = new Vector3(0f, 0f, 40f);
+		Host.Run(0.5f);
+		for (int i = 0; i < 2; i++)
+		{
+			enemy.SendMessage("AttackMotionStart");
+			enemy.SendMessage("AttackMotionEnd");
+		}
+		Host.Run(2f);
+		Assert.True(unit.loseFlag);
+		Assert.True(common.windowController.SceneWindows[3].activeSelf);
+		Assert.Equal(9, Saved().Ap);
+		Decide("ok");
+		Assert.Equal("SelectQuest", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void LastWaveClearedGivesStarsRewardsRankAndLevelUpsAndOpensTheNextStage()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		common.mydata.Rp = 380;
+		Defeat(1);
+		Defeat(2);
+		Host.Run(8f);
+		Assert.True(unit.winFlag);
+		// The RP count, the rank-up, the EXP count and the first-clear gems each wait for a tap.
+		for (int i = 0; i < 4; i++) Decide("ok");
+		Assert.Equal("SelectQuest", Application.loadedLevelName);
+		MyData saved = Saved();
+		Assert.Equal(3, saved.newStage);
+		Assert.Equal(2, saved.Rank);
+		Assert.Equal(440, saved.Rp);
+		Assert.Equal(11, saved.Ap);
+		Assert.Equal(600, saved.Gold);
+		Assert.Equal(6, saved.Gem);
+		UnitList units = common.dataManager.DataLoad(new UnitList());
+		Assert.Equal(2, units.unitData[0].Lv);
+		Assert.Equal(40, units.unitData[0].Exp);
+		recordData record = common.dataManager.DataLoad(new HIScoreList()).HIScore["2"];
+		Assert.True(record.inTime && record.alive && record.safety);
+		Assert.Equal(3, common.dataManager.DataLoad(new DefeatList()).defeatCount["10"]);
 	}
 }

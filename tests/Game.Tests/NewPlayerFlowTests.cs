@@ -129,4 +129,116 @@ public class NewPlayerFlowTests : EngineTest
 		Host.Run(3f);
 		Assert.Equal("Tutorial", Application.loadedLevelName);
 	}
+
+	// The battle's animation events are given by hand; the content the scripts find among the prefabs' children, the effect lists and the cut-in's tweens is given here as BattleTests gives it.
+	[Fact]
+	public void TutorialBattleMakesPartyAndWavesUsesASkillAndSavesTheClear()
+	{
+		StartToTitle();
+		for (int id = 1; id <= 5; id++) ((GameObject)Resources.Load("Player/Prefabs/player" + id)).transform.Find("Repel");
+		((GameObject)Resources.Load("Enemy/Prefabs/slime1")).transform.Find("Repel");
+		((GameObject)Resources.Load("Player/Prefabs/UnitSlider")).transform.Find("SkillBar").gameObject.AddComponent<UISprite>();
+		Host.LoadScene("Tutorial");
+		EffectController effects = GameObject.Find("EffectController").GetComponent<EffectController>();
+		foreach (string name in new string[] { "HitEffect", "DeadEffect" }) effects.CommonEffectList.Add(new GameObject(name));
+		effects.EnvironmentEffectList.Add(new GameObject("Shadow"));
+		Host.Run(4f);
+		TutorialController tutorial = GameObject.FindWithTag("MainCont").GetComponent<TutorialController>();
+		UnitController unit = GameObject.Find("Unit").GetComponent<UnitController>();
+		Transform emitter = GameObject.Find("Emitter").transform;
+		Assert.Equal(5, unit.unitMaxNum);
+		Assert.Equal(2, emitter.Find("emitterChild1").childCount);
+		Assert.False(emitter.Find("emitterChild2").gameObject.activeSelf);
+
+		foreach (Transform enemy in emitter.Find("emitterChild1")) enemy.SendMessage("DeadMotionEnd");
+		Host.Run(2f);
+		Assert.Equal(2, tutorial.nowWave);
+		Assert.True(emitter.Find("emitterChild2").gameObject.activeSelf);
+
+		unit.playerStatus[0].SP = unit.playerStatus[0].MaxSP;
+		tutorial.useSkill(0);
+		Host.Run(0.5f);
+		Assert.Equal(0f, Time.timeScale);
+		GameObject.Find("UIRoot/Telop/CutIN3/cutInTextObj").transform.localScale = Vector3.one;
+		Host.Run(1.5f);
+		GameObject.Find("UIRoot/Telop/CutIN3/imagePanel").GetComponent<UIPanel>().alpha = 0f;
+		Host.Run(0.5f);
+		Assert.True(unit.playerController[0].skillCutInEnd);
+		Assert.Equal(1f, Time.timeScale);
+
+		foreach (Transform enemy in emitter.Find("emitterChild2")) enemy.SendMessage("DeadMotionEnd");
+		Host.Run(5f);
+		Assert.True(unit.winFlag);
+		Assert.Equal(2, Common.dataManager.DataLoad(new GameDataList.MyData()).newStage);
+		Assert.True(Common.dataManager.DataLoad(new GameDataList.HIScoreList()).HIScore.ContainsKey("1"));
+		Assert.True(Common.dataManager.DataLoad(new GameDataList.AchieveList()).AchieveData.ContainsKey("TUTORIAL"));
+		Touch();
+		Host.Run(3f);
+		Assert.Equal("SelectTutorial1", Application.loadedLevelName);
+	}
+
+	// The growth talk after the tutorial battle: each step waits for its window and plays the next lines of tutorial2; the steps on the status window (5) are played one at a time.
+	[Fact]
+	public void GrowthTalkPlaysItsStepsOnePerWindowAndEndsAtSelectQuest()
+	{
+		StartToTitle();
+		Common.mydata.newStage = 2;
+		Host.LoadScene("SelectTutorial1");
+		Host.Run(4f);
+		GameObject main = GameObject.FindWithTag("MainCont");
+		TalkController talk = main.GetComponent<TalkController>();
+		System.Reflection.FieldInfo state = typeof(SelectTutorialController).GetField("tutorialState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		GameObject unit = GameObject.Find("UIRoot/UnitWindow/MainGrid/Unit1");
+		main.SendMessage("WindowChange", "4");
+		NextLine();
+		Send("UIRoot/UnitWindow", "StatusToggle", null);
+		unit.SendMessage("OnPress", true);
+		unit.SendMessage("OnPress", false);
+		Host.Run(1f);
+		main.SendMessage("WindowReturn", 4);
+		NextLine();
+		unit.SendMessage("OnPress", true);
+		unit.SendMessage("OnPress", false);
+		NextLine();
+		NextLine();
+		Host.Run(2f);
+		Assert.Equal(6, state.GetValue(main.GetComponent<SelectTutorialController>()));
+		Assert.EndsWith("スキルが強くなると、戦いが楽になります。", talk.textWriterEffect.mLabel.text);
+		NextLine();
+		Host.Run(2f);
+		Assert.Equal(7, state.GetValue(main.GetComponent<SelectTutorialController>()));
+		Assert.EndsWith("それでは、クエストに出発しましょう！", talk.textWriterEffect.mLabel.text);
+		NextLine();
+		Host.Run(3f);
+		Assert.Equal("SelectQuest", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void ReturningPlayerIsAskedToQuitOnBackAndGoesToSelectQuestOnTouch()
+	{
+		StartToTitle();
+		Host.Quit();
+		Host.Reset();
+		Host.LoadScene("Splash2_Black_v");
+		Host.Run(8f);
+		Assert.Equal("Title", Application.loadedLevelName);
+		Host.PressKey(KeyCode.Escape);
+		Host.Step();
+		Host.Run(0.5f);
+		Assert.Equal("ゲームを終了します。\nよろしいですか？", Common.windowController.MiniDecideText.text);
+		Send("#WindowCont", "inputDecide", "no");
+		Host.Run(1f);
+		Assert.False(Common.windowController.windowActive);
+		Assert.Equal("Title", Application.loadedLevelName);
+		Send("#MainCont", "TouchStart", null);
+		Host.Run(3f);
+		Assert.Equal("SelectQuest", Application.loadedLevelName);
+	}
+
+	// Lets the line finish typing, then taps on to the next.
+	void NextLine()
+	{
+		Host.Run(2f);
+		Touch();
+	}
 }

@@ -25,38 +25,22 @@ public class QuestMapTests : EngineTest
 		return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
 	}
 
-	static void Need<T>(GameObject go) where T : Component
-	{
-		if (go.GetComponent<T>() == null) go.AddComponent<T>();
-	}
-
 	static string Text(GameObject parent, string path)
 	{
 		return parent.transform.Find(path).GetComponent<UILabel>().text;
 	}
 
-	// Loads SelectQuest and gives it the layout that its scripts find by name among children (the scene's content), before they start.
+	// Loads SelectQuest and gives it the layout that its scripts find by name among children and the scene table lacks, before they start.
 	void Load()
 	{
 		Host.LoadScene("SelectQuest");
 		quest = GameObject.FindWithTag("MainCont").GetComponent<SelectQuestController>();
-		GameObject boxes = (GameObject)Field(quest, "StageBoxListRoot");
-		for (int i = 0; i < 10; i++) {
-			if (quest.stageBoxData[i] == null) quest.stageBoxData[i] = new SelectQuestController.StageBoxData();
-			Need<ButtonMessenger>(boxes.transform.Find(i.ToString()).gameObject);
-			foreach (string n in new string[] { "QuestNo", "QuestName", "UseAP", "Preferred" }) boxes.transform.Find(i + "/" + n).GetComponent<UILabel>();
-			foreach (string n in new string[] { "NewLabel", "ClearLabel", "Star0", "Star1", "Star2" }) boxes.transform.Find(i + "/" + n).GetComponent<UISprite>();
-		}
 		GameObject missionBox = (GameObject)Field(quest, "MissionBoxPrefab");
-		Need<ButtonMessenger>(missionBox.transform.Find("RewardBase/Reward").gameObject);
 		foreach (string n in new string[] { "Name", "Request", "ItemNum", "ProgressLabel" }) missionBox.transform.Find(n).GetComponent<UILabel>();
 		foreach (string n in new string[] { "NameLabel", "RankLabel", "RPLeftLabel", "GoldLabel", "GemLabel" }) GameObject.Find("UIRoot/MainPanel/StatusWindow/" + n).GetComponent<UILabel>();
 		statusWindow = GameObject.Find("UIRoot/UnitStatusWindow");
-		UnitStatusController status = statusWindow.GetComponent<UnitStatusController>();
 		foreach (string n in new string[] { "HpLabel", "SkillLvLabel" }) statusWindow.transform.Find(n).GetComponent<UILabel>();
-		Need<ButtonMessenger>((GameObject)Field(status, "lvUpBtn"));
-		// The unit's model is already on the stage, and the level-up fireworks are among the UI effects.
-		((GameObject)Field(status, "UnitStage")).transform.Find("player2");
+		// The level-up fireworks are among the UI effects.
 		GameObject.Find("EffectController").GetComponent<EffectController>().UIEffectList.Add(new GameObject("hanabi2"));
 	}
 
@@ -86,9 +70,12 @@ public class QuestMapTests : EngineTest
 		common.clearQuest = true;
 		Load();
 		GameObject quests = (GameObject)Field(quest, "QuestList");
+		// The map's quest icons with their path dots, 200 apart.
 		for (int i = 1; i <= 3; i++) {
-			quests.transform.Find(i + "/Line/0").parent.parent.localPosition = new Vector3(200f * i, 0f, 0f);
-			quests.transform.Find(i + "/Icon");
+			Transform questIcon = quests.transform.Find(i.ToString());
+			questIcon.localPosition = new Vector3(200f * i, 0f, 0f);
+			questIcon.Find("Icon");
+			questIcon.Find("Line/0");
 		}
 		Host.Run(4f);
 		Assert.True(common.mainReady);
@@ -165,9 +152,8 @@ public class QuestMapTests : EngineTest
 		quest.SelectQuest(5);
 		Host.Run(1f);
 		Assert.Equal("ツイート確認", common.windowController.DecideTitle.text);
-		System.Console.WriteLine("DBG before yes Ap=" + common.mydata.Ap + " used=" + common.mydata.ApUsed + " now=" + common.nowDate + " ts=" + Time.timeScale);
 		common.windowController.inputDecide("yes");
-		for (int k = 0; k < 6; k++) { Host.Run(0.5f); System.Console.WriteLine("DBG Ap=" + common.mydata.Ap + " used=" + common.mydata.ApUsed + " now=" + common.nowDate + " ts=" + Time.timeScale + " wait=" + common.windowController.WaitInput); }
+		Host.Run(2f);
 		Assert.Equal(10, common.mydata.Ap);
 		Assert.Equal(common.nowDate.Date, common.dataManager.DataLoad(new MyData()).ChargeTime.Date);
 		common.windowController.inputDecide("ok");
