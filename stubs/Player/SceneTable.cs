@@ -20,7 +20,8 @@ public static partial class Scenes
 			windows[3] = "UIRoot/Windows/MigrationForm";
 			Windows(windows);
 			Add(windows[1], null, typeof(SettingReceiver));
-			Add(windows[2], null, typeof(InputNameController));
+			// InputNameController closes the name form, so it sits beside the form, not on it.
+			Add("UIRoot/Windows/InputName", null, typeof(InputNameController));
 			break;
 		case "Movie":
 			Common("MovieController", typeof(MovieController));
@@ -31,6 +32,8 @@ public static partial class Scenes
 			Common("SelectTutorialController", typeof(SelectTutorialController), typeof(TalkController));
 			QuestMap("SelectTutorialController", WindowPaths(20));
 			Talk("SelectTutorialController");
+			// The guide pointer's tweens are keyed by their group; the growth talk moves the one of group 99.
+			Add("SelectTutorialController/Pointer", null, typeof(TweenPosition)).GetComponent<TweenPosition>().tweenGroup = 99;
 			break;
 		case "Tutorial":
 			Common("TutorialController", typeof(TutorialController), typeof(TalkController));
@@ -47,7 +50,7 @@ public static partial class Scenes
 			windows[7] = "UIRoot/Windows/InputForm";
 			QuestMap("SelectQuestController", windows);
 			Add(windows[1], null, typeof(SettingReceiver));
-			Add(windows[7], null, typeof(InputNameController));
+			Add("UIRoot/Windows/InputName", null, typeof(InputNameController));
 			Add("InputController", null, typeof(InputController));
 			break;
 		case "Quest":
@@ -137,6 +140,9 @@ public static partial class Scenes
 	// Quest and Tutorial: the units, the input, the camera, the damage popups and the battle field's areas.
 	static void Battle(bool quest)
 	{
+		// The effects the units play by name.
+		Array("EffectController.CommonEffectList", "EffectController/HitEffect", "EffectController/DamageEffect1", "EffectController/DeadEffect");
+		Array("EffectController.EnvironmentEffectList", "EffectController/Shadow");
 		Add("Unit", null, typeof(UnitController));
 		Add("InputController", null, typeof(InputController));
 		Add("Main Camera", "MainCamera", typeof(CameraController));
@@ -163,6 +169,9 @@ public static partial class Scenes
 		// Enemy prefabs are named as Stage data's ObjName; Enemy/Prefabs/EnemySlider has no project component.
 		Host.prefabs.Add(new KeyValuePair<string, Type[]>("Enemy/Prefabs/slime*", new Type[] { typeof(EnemyController), typeof(CharacterStatus) }));
 		Host.prefabs.Add(new KeyValuePair<string, Type[]>("Skill/Prefabs/Skill*", new Type[] { typeof(UnitSkillController) }));
+		// The units find their repel body among their children.
+		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Player/Prefabs/player*", new string[] { "Repel" }));
+		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Enemy/Prefabs/slime*", new string[] { "Repel" }));
 		Host.assets.Add(new KeyValuePair<string, Type>("Texture/*", typeof(Texture2D)));
 		Host.assets.Add(new KeyValuePair<string, Type>("QuestList/*", typeof(TextAsset)));
 		Host.assets.Add(new KeyValuePair<string, Type>("Stage/*", typeof(TextAsset)));

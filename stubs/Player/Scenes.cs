@@ -11,6 +11,7 @@ public static partial class Scenes
 		Host.sceneBuilder = Build;
 		Host.prefabs.Clear();
 		Host.assets.Clear();
+		Host.prefabChildren.Clear();
 		Prefabs();
 	}
 

@@ -16,6 +16,7 @@ namespace UnityEngine
 		public static List<string> sceneNames = new List<string>();
 		public static List<KeyValuePair<string, Type[]>> prefabs = new List<KeyValuePair<string, Type[]>>();
 		public static List<KeyValuePair<string, Type>> assets = new List<KeyValuePair<string, Type>>();
+		public static List<KeyValuePair<string, string[]>> prefabChildren = new List<KeyValuePair<string, string[]>>();
 		// An array the code indexes: its elements by path in the scene ("" gives a blank child).
 		public static Dictionary<string, string[]> arrays = new Dictionary<string, string[]>();
 
@@ -205,6 +206,8 @@ namespace UnityEngine
 				if (type == typeof(float)) return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 				if (type == typeof(bool)) return s == "true" || s == "1";
 				if (type.IsEnum) return Enum.Parse(type, s);
+				// A trigger's other collider is given by its object's path.
+				if (typeof(Component).IsAssignableFrom(type)) return GameObject.Find(s).GetComponent(type);
 			}
 			return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
 		}
@@ -468,6 +471,8 @@ namespace UnityEngine
 			GameObject prefab = new GameObject(Path.GetFileName(path), true);
 			foreach (KeyValuePair<string, Type[]> p in prefabs)
 				if (Matches(p.Key, path)) foreach (Type t in p.Value) prefab.AddComponent(t);
+			foreach (KeyValuePair<string, string[]> p in prefabChildren)
+				if (Matches(p.Key, path)) foreach (string child in p.Value) prefab.transform.Find(child);
 			foreach (Component c in prefab.components.ToArray()) FillReferences(c);
 			loaded[path] = prefab;
 			return prefab;

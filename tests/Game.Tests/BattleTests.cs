@@ -1,5 +1,4 @@
 using GameDataList;
-using LitJson;
 using UnityEngine;
 using Xunit;
 
@@ -178,6 +177,7 @@ public class BattleTests : EngineTest
 	{
 		Start(2, new int[] { 1, 2, 3, 4, 5 });
 		Defeat(1);
+		Host.Run(2f);
 		Assert.Equal(2, battle.nowWave);
 		Assert.False(Wave(1).gameObject.activeSelf);
 		Assert.True(Wave(2).gameObject.activeSelf);
@@ -253,10 +253,11 @@ public class BattleTests : EngineTest
 		Assert.Equal(9, Saved().Ap);
 	}
 
-	[Fact]
-	public void LastUnitDownLosesWithHalfTheAPCharged()
+	// A party of one (standing in the middle lane) is struck down by an enemy that came into that lane.
+	void Lose(bool useContinue)
 	{
 		Start(2, new int[] { 0, 0, 1, 0, 0 });
+		battle.useContinue = useContinue;
 		Transform enemy = Wave(1).GetChild(0);
 		enemy.position = new Vector3(0f, 0f, 40f);
 		Host.Run(0.5f);
@@ -266,11 +267,27 @@ public class BattleTests : EngineTest
 			enemy.SendMessage("AttackMotionEnd");
 		}
 		Host.Run(2f);
+	}
+
+	[Fact]
+	public void LastUnitDownLosesWithHalfTheAPCharged()
+	{
+		Lose(false);
 		Assert.True(unit.loseFlag);
 		Assert.True(common.windowController.SceneWindows[3].activeSelf);
 		Assert.Equal(9, Saved().Ap);
 		Decide("ok");
 		Assert.Equal("SelectQuest", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void ContinueAfterTheLossPaysAGemAndSavesIt()
+	{
+		Lose(true);
+		Decide("yes");
+		Decide("yes");
+		Assert.Equal(4, Saved().Gem);
+		Assert.True(common.mainReady);
 	}
 
 	[Fact]

@@ -137,7 +137,6 @@ public class NewPlayerFlowTests : EngineTest
 		StartToTitle();
 		for (int id = 1; id <= 5; id++) ((GameObject)Resources.Load("Player/Prefabs/player" + id)).transform.Find("Repel");
 		((GameObject)Resources.Load("Enemy/Prefabs/slime1")).transform.Find("Repel");
-		((GameObject)Resources.Load("Player/Prefabs/UnitSlider")).transform.Find("SkillBar").gameObject.AddComponent<UISprite>();
 		Host.LoadScene("Tutorial");
 		EffectController effects = GameObject.Find("EffectController").GetComponent<EffectController>();
 		foreach (string name in new string[] { "HitEffect", "DeadEffect" }) effects.CommonEffectList.Add(new GameObject(name));
@@ -163,7 +162,7 @@ public class NewPlayerFlowTests : EngineTest
 		Host.Run(1.5f);
 		GameObject.Find("UIRoot/Telop/CutIN3/imagePanel").GetComponent<UIPanel>().alpha = 0f;
 		Host.Run(0.5f);
-		Assert.True(unit.playerController[0].skillCutInEnd);
+		Assert.True(unit.playerController[0].skillStart);
 		Assert.Equal(1f, Time.timeScale);
 
 		foreach (Transform enemy in emitter.Find("emitterChild2")) enemy.SendMessage("DeadMotionEnd");
