@@ -169,8 +169,8 @@ public static partial class Scenes
 		// Enemy prefabs are named as Stage data's ObjName; Enemy/Prefabs/EnemySlider has no project component.
 		Host.prefabs.Add(new KeyValuePair<string, Type[]>("Enemy/Prefabs/slime*", new Type[] { typeof(EnemyController), typeof(CharacterStatus) }));
 		Host.prefabs.Add(new KeyValuePair<string, Type[]>("Skill/Prefabs/Skill*", new Type[] { typeof(UnitSkillController) }));
-		// The units find their repel body among their children.
-		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Player/Prefabs/player*", new string[] { "Repel" }));
+		// The units find their repel body among their children, and a player its outline material on the second.
+		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Player/Prefabs/player*", new string[] { "Repel", "Model" }));
 		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Enemy/Prefabs/slime*", new string[] { "Repel" }));
 		Host.assets.Add(new KeyValuePair<string, Type>("Texture/*", typeof(Texture2D)));
 		Host.assets.Add(new KeyValuePair<string, Type>("QuestList/*", typeof(TextAsset)));

@@ -428,6 +428,12 @@ namespace UnityEngine
 
 		static object Reference(Component c, Type t, string name)
 		{
+			// A prefab's component only gets the children that the prefab table names; its other references stay empty.
+			if (c.gameObject.isPrefab) {
+				Transform child = null;
+				foreach (Transform ch in c.transform.children) if (ch.gameObject.name == name) child = ch;
+				if (child == null || !(t == typeof(GameObject) || t == typeof(Transform) || IsPlaceholderType(t))) return null;
+			}
 			if (t == typeof(GameObject)) return c.transform.Find(name).gameObject;
 			if (t == typeof(Transform)) return c.transform.Find(name);
 			if (IsPlaceholderType(t)) return c.transform.Find(name).gameObject.GetComponent(t);

@@ -38,32 +38,27 @@ public class BattleTests : EngineTest
 		Host.Run(0.5f);
 	}
 
-	// The prefabs' content the scripts find among children or read as values: the units' repel body, their
-	// targets empty (as saved), the HP bar's SP gauge and the enemies' kind (101, counted under "10").
+	// The prefabs' content the scripts find among children or read as values: the units' targets empty (as
+	// saved), the HP bar's SP gauge and the enemies' kind (101, counted under "10").
 	static void Prefabs(int[] party)
 	{
 		foreach (int id in party)
 		{
 			if (id == 0) continue;
 			GameObject player = (GameObject)Resources.Load("Player/Prefabs/player" + id);
-			player.transform.Find("Repel");
 			player.GetComponent<PlayerController>().attackTarget = null;
 			player.GetComponent<PlayerController>().touchTarget = null;
 		}
 		GameObject enemy = (GameObject)Resources.Load("Enemy/Prefabs/slime1");
-		enemy.transform.Find("Repel");
 		enemy.GetComponent<EnemyController>().attackTarget = null;
 		enemy.GetComponent<CharacterStatus>().unitID = 101;
 		((GameObject)Resources.Load("Player/Prefabs/UnitSlider")).transform.Find("SkillBar").gameObject.AddComponent<UISprite>();
 	}
 
-	// The scene's content: the camera's tilt, the effects, the damage digits and the result windows' parts.
+	// The scene's content: the camera's tilt, the damage digits and the result windows' parts.
 	static void Scene()
 	{
 		Camera.main.transform.eulerAngles = new Vector3(30f, 0f, 0f);
-		EffectController effects = GameObject.Find("EffectController").GetComponent<EffectController>();
-		foreach (string name in new string[] { "HitEffect", "DamageEffect1", "DeadEffect" }) effects.CommonEffectList.Add(new GameObject(name));
-		effects.EnvironmentEffectList.Add(new GameObject("Shadow"));
 		GameObject digits = GameObject.Find("PopUpText/Damage/textPrefab");
 		digits.AddComponent<UIWidget>();
 		for (int i = 1; i <= 4; i++) digits.transform.Find(i.ToString()).gameObject.AddComponent<UISprite>();
@@ -103,7 +98,7 @@ public class BattleTests : EngineTest
 	// From the wave's start, swings until its enemies are down; their death motions end and they leave the wave.
 	void Defeat(int n)
 	{
-		while (!Wave(n).gameObject.activeSelf) Host.Step();
+		for (int i = 0; i < 300 && !Wave(n).gameObject.activeSelf; i++) Host.Step();
 		Host.Run(0.2f);
 		for (int i = 0; i < 6; i++) Swing();
 		foreach (Transform enemy in Wave(n))
@@ -111,7 +106,7 @@ public class BattleTests : EngineTest
 			Assert.True(enemy.GetComponent<CharacterStatus>().died);
 			enemy.SendMessage("DeadMotionEnd");
 		}
-		while (Wave(n).childCount > 0) Host.Step();
+		for (int i = 0; i < 300 && Wave(n).childCount > 0; i++) Host.Step();
 	}
 
 	// A tap once the game waits for one: a dialog or the touch mark of the result screens.
