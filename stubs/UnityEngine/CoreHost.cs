@@ -677,28 +677,15 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string name;
 			public float at;
-			public float repeat;
 		}
 
-		internal static void AddInvoke(MonoBehaviour owner, string name, float time, float repeat)
+		internal static void AddInvoke(MonoBehaviour owner, string name, float time)
 		{
 			Invocation i = new Invocation();
 			i.owner = owner;
 			i.name = name;
 			i.at = Time.time + time;
-			i.repeat = repeat;
 			invokes.Add(i);
-		}
-
-		internal static void CancelInvokes(MonoBehaviour owner, string name)
-		{
-			invokes.RemoveAll(delegate(Invocation i) { return i.owner == owner && (name == null || i.name == name); });
-		}
-
-		internal static bool HasInvoke(MonoBehaviour owner, string name)
-		{
-			foreach (Invocation i in invokes) if (i.owner == owner && i.name == name) return true;
-			return false;
 		}
 
 		static void RunInvokes()
@@ -706,7 +693,7 @@ namespace UnityEngine
 			foreach (Invocation i in invokes.ToArray()) {
 				if (i.at > Time.time || !invokes.Contains(i)) continue;
 				if (i.owner.destroyed) { invokes.Remove(i); continue; }
-				if (i.repeat >= 0f) i.at += Math.Max(i.repeat, FrameTime); else invokes.Remove(i);
+				invokes.Remove(i);
 				if (i.owner.isEnabled && i.owner.gameObject.activeInHierarchy) Call(i.owner, i.name, null);
 			}
 		}

@@ -18,10 +18,6 @@ namespace UnityEngine
 			set { objectName = value; }
 		}
 
-		public HideFlags hideFlags;
-
-		public int GetInstanceID() { return id; }
-
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -79,16 +75,7 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			List<Object> found = new List<Object>();
-			foreach (Component c in Host.LiveComponents())
-				if (type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy) found.Add(c);
-			return found.ToArray();
-		}
 	}
-
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 
 	public class GameObject : Object
 	{
@@ -131,8 +118,6 @@ namespace UnityEngine
 
 		public bool activeSelf { get { return selfActive; } }
 
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
 		public bool activeInHierarchy {
 			get {
 				if (destroyed || !selfActive) return false;
@@ -148,8 +133,6 @@ namespace UnityEngine
 			selfActive = value;
 			Host.ActivityChanged(this, before);
 		}
-
-		public bool CompareTag(string t) { return tag == t; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -167,8 +150,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		public Component AddComponent(string className) { return AddComponent(Host.FindType(className)); }
-
 		internal Component Find(Type type)
 		{
 			foreach (Component c in components)
@@ -183,12 +164,6 @@ namespace UnityEngine
 			Component c = Find(type);
 			if (c == null && !destroyed && Host.IsPlaceholderType(type)) c = AddComponent(type);
 			return c;
-		}
-
-		public Component GetComponent(string type)
-		{
-			Type t = Host.FindType(type);
-			return t == null ? null : GetComponent(t);
 		}
 
 		public T[] GetComponents<T>() where T : Component
@@ -241,11 +216,6 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			foreach (Transform t in GetComponentsInChildren<Transform>()) t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
-
 		public static GameObject Find(string name)
 		{
 			if (name.StartsWith("/")) name = name.Substring(1);
@@ -279,15 +249,6 @@ namespace UnityEngine
 			return go;
 		}
 
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (Transform t in Host.AllTransforms())
-				if (t.gameObject.tag == tag && t.gameObject.activeInHierarchy) list.Add(t.gameObject);
-			return list.ToArray();
-		}
 	}
 
 
@@ -312,7 +273,6 @@ namespace UnityEngine
 			set { owner.tag = value; }
 		}
 
-		public bool CompareTag(string t) { return owner.tag == t; }
 
 		public Renderer renderer { get { return owner.GetComponent<Renderer>(); } }
 
@@ -325,8 +285,6 @@ namespace UnityEngine
 		public T GetComponent<T>() where T : Component { return owner.GetComponent<T>(); }
 
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
-
-		public Component GetComponent(string type) { return owner.GetComponent(type); }
 
 		public T[] GetComponents<T>() where T : Component { return owner.GetComponents<T>(); }
 
@@ -344,7 +302,6 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
 
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { owner.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -360,7 +317,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled { get { return isEnabled && owner.activeInHierarchy; } }
 	}
 
 	public class Coroutine : YieldInstruction
@@ -376,14 +332,8 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public class WaitForEndOfFrame : YieldInstruction { }
-
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout = true;
-
-		public static void print(object message) { Debug.Log(message); }
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartRoutine(this, routine, null); }
 
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -403,15 +353,8 @@ namespace UnityEngine
 
 		public void StopAllCoroutines() { Host.StopRoutines(this, null, null); }
 
-		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time, -1f); }
+		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time); }
 
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Host.AddInvoke(this, methodName, time, repeatRate); }
-
-		public void CancelInvoke() { Host.CancelInvokes(this, null); }
-
-		public void CancelInvoke(string methodName) { Host.CancelInvokes(this, methodName); }
-
-		public bool IsInvoking(string methodName) { return Host.HasInvoke(this, methodName); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -458,20 +401,6 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
-		public void DetachChildren()
-		{
-			foreach (Transform c in children.ToArray()) c.SetParent(null, true);
-		}
-
-		public int GetSiblingIndex() { return parentTransform == null ? Host.roots.IndexOf(this) : parentTransform.children.IndexOf(this); }
-
-		public void SetAsLastSibling()
-		{
-			if (parentTransform == null) return;
-			parentTransform.children.Remove(this);
-			parentTransform.children.Add(this);
-		}
-
 		// A path that finds nothing gives a new, empty object at that place (the scene's layout as a placeholder).
 		public Transform Find(string path)
 		{
@@ -487,7 +416,7 @@ namespace UnityEngine
 
 		public Transform FindChild(string path) { return Find(path); }
 
-		public Vector3 lossyScale {
+		internal Vector3 lossyScale {
 			get {
 				if (parentTransform == null) return localScale;
 				Vector3 p = parentTransform.lossyScale;

@@ -62,8 +62,6 @@ namespace UnityEngine
 
 		public static void LoadLevel(string name) { Host.LoadLevel(name); }
 
-		public static void LoadLevel(int index) { Host.LoadLevel(Host.sceneNames[index]); }
-
 		public static void OpenURL(string url) { Console.WriteLine("[device] OpenURL " + url); }
 
 		public static void Quit() { Console.WriteLine("[device] Quit"); }
