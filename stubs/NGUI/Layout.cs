@@ -1,32 +1,19 @@
 // Stands in for NGUI's layout and input controls: UIGrid, UIScrollView, UICenterOnChild, UISlider, UIInput, UIPopupList, UIDragDropItem.
 using UnityEngine;
 
-// Lays its children out in rows of maxPerLine (0: one row), in child order, skipping inactive ones when hideInactive.
+// Lays its active children out in one row of 200-unit cells, in child order.
 public class UIGrid : MonoBehaviour
 {
-	public float cellWidth = 200f;
-	public float cellHeight = 200f;
-	public int maxPerLine = 0;
-	public bool hideInactive = true;
 	public bool animateSmoothly = false;
 
 	public void Reposition()
 	{
 		int x = 0;
-		int y = 0;
 		foreach (Transform child in transform)
 		{
-			if (hideInactive && !child.gameObject.activeSelf) continue;
-			child.localPosition = new Vector3(cellWidth * x, -cellHeight * y, child.localPosition.z);
-			if (maxPerLine > 0 && ++x >= maxPerLine)
-			{
-				x = 0;
-				++y;
-			}
-			else if (maxPerLine <= 0)
-			{
-				++x;
-			}
+			if (!child.gameObject.activeSelf) continue;
+			child.localPosition = new Vector3(200f * x, 0f, child.localPosition.z);
+			++x;
 		}
 	}
 }
@@ -116,7 +103,7 @@ public class UIPopupList : MonoBehaviour
 	public string value = "";
 }
 
-// A drag begins with OnDragDropStart, follows OnDrag and ends on OnDragEnd, which releases it over UICamera.hoveredObject.
+// A drag begins with OnDragDropStart, follows OnDrag and ends on OnDragEnd, which releases it over nothing (no pointer hovers here).
 public class UIDragDropItem : MonoBehaviour
 {
 	public enum Restriction { None, Horizontal, Vertical, PressAndHold }
@@ -146,7 +133,7 @@ public class UIDragDropItem : MonoBehaviour
 	void OnDragEnd()
 	{
 		if (mTouchID == int.MinValue) return;
-		OnDragDropRelease(UICamera.hoveredObject);
+		OnDragDropRelease(null);
 	}
 
 	protected virtual void OnDragDropRelease(GameObject surface)

@@ -4,59 +4,30 @@ using System.Collections.Generic;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
+	public enum Style { Once, Loop }
 
 	public Style style = Style.Once;
-	public float delay = 0f;
 	public float duration = 1f;
-	public bool ignoreTimeScale = true;
 	public int tweenGroup = 0;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	float mFactor = 0f;
 	float mDirection = 1f;
-	bool mStarted = false;
-	float mStartTime = 0f;
 
-	// Moves the factor from 0 to 1 (or back) over duration, after delay; Once stops at the end and runs onFinished.
+	// Moves the factor from 0 to 1 (or back) over duration in unscaled time; Once stops at the end and runs onFinished.
 	void Update()
 	{
-		float delta = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
-		float time = ignoreTimeScale ? RealTime.time : Time.time;
-
-		if (!mStarted)
-		{
-			mStarted = true;
-			mStartTime = time + delay;
-		}
-		if (time < mStartTime) return;
-
-		mFactor += (duration > 0f ? 1f / duration : 1000f) * mDirection * delta;
+		mFactor += (duration > 0f ? 1f / duration : 1000f) * mDirection * RealTime.deltaTime;
 
 		if (style == Style.Loop)
 		{
 			if (mFactor > 1f) mFactor -= Mathf.Floor(mFactor);
-		}
-		else if (style == Style.PingPong)
-		{
-			if (mFactor > 1f)
-			{
-				mFactor = 1f - (mFactor - Mathf.Floor(mFactor));
-				mDirection = -mDirection;
-			}
-			else if (mFactor < 0f)
-			{
-				mFactor = -mFactor;
-				mFactor -= Mathf.Floor(mFactor);
-				mDirection = -mDirection;
-			}
 		}
 
 		if (style == Style.Once && (duration == 0f || mFactor > 1f || mFactor < 0f))
 		{
 			mFactor = Mathf.Clamp01(mFactor);
 			Sample(mFactor, true);
-			mStarted = false;
 			enabled = false;
 			EventDelegate.Execute(onFinished);
 		}
@@ -66,7 +37,7 @@ public abstract class UITweener : MonoBehaviour
 		}
 	}
 
-	public void Sample(float factor, bool isFinished)
+	void Sample(float factor, bool isFinished)
 	{
 		OnUpdate(Mathf.Clamp01(factor), isFinished);
 	}
@@ -138,34 +109,19 @@ public class TweenAlpha : UITweener
 	}
 }
 
-// Plays the tweens of its target (its own object when none is set) whose group matches; runs onFinished when all have stopped.
+// Plays the tweens of its target (its own object when none is set) whose group matches.
 public class UIPlayTween : MonoBehaviour
 {
 	public GameObject tweenTarget;
 	public int tweenGroup = 0;
-	public List<EventDelegate> onFinished = new List<EventDelegate>();
-	List<UITweener> mPlaying;
 
 	public void Play(bool forward)
 	{
 		GameObject go = (tweenTarget == null) ? gameObject : tweenTarget;
-		mPlaying = new List<UITweener>();
 		foreach (UITweener tw in go.GetComponents<UITweener>())
 		{
 			if (tw.tweenGroup != tweenGroup) continue;
 			tw.Play(forward);
-			mPlaying.Add(tw);
 		}
-	}
-
-	void Update()
-	{
-		if (mPlaying == null) return;
-		foreach (UITweener tw in mPlaying)
-		{
-			if (tw != null && tw.enabled) return;
-		}
-		mPlaying = null;
-		EventDelegate.Execute(onFinished);
 	}
 }

@@ -14,7 +14,6 @@ public class UICamera : MonoBehaviour
 
 	public static MouseOrTouch currentTouch;
 	public static GameObject fallThrough;
-	public static GameObject hoveredObject;
 }
 
 public class EventDelegate
@@ -28,7 +27,7 @@ public class EventDelegate
 		mCallback = call;
 	}
 
-	public void Execute()
+	void Execute()
 	{
 		if (mCallback != null) mCallback();
 	}

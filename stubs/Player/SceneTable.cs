@@ -61,6 +61,31 @@ public static partial class Scenes
 			for (int i = 0; i < 5; i++) Add(windows[7] + "/LVUP" + i, null, typeof(WindowAnimation), typeof(UISprite));
 			Battle(true);
 			Add("UIRoot/Telop/CutIN", null, typeof(CutInEffect));
+			// The cut-in's tweens (scene values): its text play tween shrinks the skill name 3 to 1, its clip play tween (second group) fades the picture out.
+			TweenScale nameScale = Add("UIRoot/Telop/CutIN/cutInTextObj", null, typeof(TweenScale)).GetComponent<TweenScale>();
+			nameScale.from = new Vector3(3f, 3f, 3f);
+			nameScale.duration = 0.3f;
+			nameScale.enabled = false;
+			Add("UIRoot/Telop/CutIN/textPanelTween", null, typeof(UIPlayTween)).GetComponent<UIPlayTween>().tweenTarget = nameScale.gameObject;
+			TweenAlpha fade = Add("UIRoot/Telop/CutIN/imagePanel", null, typeof(UIPanel), typeof(TweenAlpha)).GetComponent<TweenAlpha>();
+			fade.to = 0f;
+			fade.duration = 0.3f;
+			fade.tweenGroup = 1;
+			fade.enabled = false;
+			Add("UIRoot/Telop/CutIN/clipTween", null, typeof(UIPlayTween)).GetComponent<UIPlayTween>().tweenTarget = fade.gameObject;
+			// The result windows' parts, found among their children: the stars (5), gold, RP and rank (6), EXP per unit (7), the rank-up (12).
+			foreach (string star in new string[] { "stageStar1", "stageStar2", "stageStar3" }) Add(windows[5] + "/" + star, null, typeof(UISprite));
+			foreach (string label in new string[] { "GetGold", "GetRP", "NextRank", "NowRank" }) Add(windows[6] + "/" + label, null, typeof(UILabel));
+			Add(windows[6] + "/RPSlider", null, typeof(UISlider));
+			Add(windows[7] + "/GetEXP", null, typeof(UILabel));
+			for (int i = 0; i < 5; i++) {
+				Add(windows[7] + "/Chara" + i, null, typeof(UISprite));
+				Add(windows[7] + "/EXP" + i, null, typeof(UISlider));
+				Add(windows[7] + "/name" + i, null, typeof(UILabel));
+				Add(windows[7] + "/lv" + i, null, typeof(UILabel));
+			}
+			Add(windows[12] + "/Rank", null, typeof(UILabel));
+			Add(windows[12] + "/MaxAP", null, typeof(UILabel));
 			break;
 		case "first_scene":
 			Add("Menu", null, typeof(Menu));
@@ -145,8 +170,12 @@ public static partial class Scenes
 		Array("EffectController.EnvironmentEffectList", "EffectController/Shadow");
 		Add("Unit", null, typeof(UnitController));
 		Add("InputController", null, typeof(InputController));
-		Add("Main Camera", "MainCamera", typeof(CameraController));
+		// The camera's tilt (a scene value): the party's search points are found through it.
+		Add("Main Camera", "MainCamera", typeof(CameraController)).transform.eulerAngles = new Vector3(30f, 0f, 0f);
 		Add("PopUpText/Damage", null, typeof(PopUpDamage));
+		// The damage pop-up's textPrefab: a widget with the four digit sprites.
+		Add("PopUpText/Damage/textPrefab", null, typeof(UIWidget));
+		for (int i = 1; i <= 4; i++) Add("PopUpText/Damage/textPrefab/" + i, null, typeof(UISprite));
 		Add("UIRoot/PopUpText/Splite", null, typeof(PopUpSplite));
 		Add("LoseArea", null, typeof(LoseArea));
 		Add("EmergeArea", null, typeof(EmergeArea));
@@ -172,10 +201,21 @@ public static partial class Scenes
 		// The units find their repel body among their children, and a player its outline material on the second.
 		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Player/Prefabs/player*", new string[] { "Repel", "Model" }));
 		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Enemy/Prefabs/slime*", new string[] { "Repel" }));
+		// The HP bar's SP gauge.
+		Host.prefabChildren.Add(new KeyValuePair<string, string[]>("Player/Prefabs/UnitSlider", new string[] { "SkillBar" }));
 		Host.assets.Add(new KeyValuePair<string, Type>("Texture/*", typeof(Texture2D)));
 		Host.assets.Add(new KeyValuePair<string, Type>("QuestList/*", typeof(TextAsset)));
 		Host.assets.Add(new KeyValuePair<string, Type>("Stage/*", typeof(TextAsset)));
 		Host.assets.Add(new KeyValuePair<string, Type>("Movie/*", typeof(TextAsset)));
 		Host.assets.Add(new KeyValuePair<string, Type>("Skill/Status/*", typeof(TextAsset)));
+		// The project's layers (its settings); the hit triggers tell the sides apart by them.
+		LayerMask.layerNames[8] = "Player";
+		LayerMask.layerNames[9] = "Enemy";
+		LayerMask.layerNames[10] = "InactiveArea";
+		// The prefabs' values: the units' and the enemies' layers, the slime's kind (101, counted under "10" in DefeatList).
+		for (int i = 1; i <= 10; i++) ((GameObject)Resources.Load("Player/Prefabs/player" + i)).layer = 8;
+		GameObject slime = (GameObject)Resources.Load("Enemy/Prefabs/slime1");
+		slime.layer = 9;
+		slime.GetComponent<CharacterStatus>().unitID = 101;
 	}
 }

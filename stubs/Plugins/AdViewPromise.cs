@@ -8,7 +8,7 @@ public class AdViewPromise
 	int adId;
 	bool shown = true;
 
-	public AdViewPromise(string type, string position, int adId)
+	internal AdViewPromise(string type, string position, int adId)
 	{
 		this.type = type;
 		this.position = position;

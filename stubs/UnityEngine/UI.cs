@@ -45,7 +45,7 @@ namespace UnityEngine.Events
 			listeners.Add(call);
 		}
 
-		public void Invoke()
+		internal void Invoke()
 		{
 			List<UnityAction> calls = new List<UnityAction>(listeners);
 			for (int i = 0; i < calls.Count; i++) {

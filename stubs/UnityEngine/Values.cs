@@ -29,17 +29,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-		public static bool operator ==(Vector2 a, Vector2 b) { Vector2 d = a - b; return d.x * d.x + d.y * d.y < 9.99999944E-11f; }
-		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
 
-		public override bool Equals(object other) { return other is Vector2 && this == (Vector2)other; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
 		public override string ToString() { return "(" + x.ToString("F1", CultureInfo.InvariantCulture) + ", " + y.ToString("F1", CultureInfo.InvariantCulture) + ")"; }
 	}
 
@@ -81,9 +74,7 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 		public static bool operator ==(Vector3 a, Vector3 b) { Vector3 d = a - b; return d.x * d.x + d.y * d.y + d.z * d.z < 9.99999944E-11f; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -111,17 +102,15 @@ namespace UnityEngine
 		public float z;
 		public float w;
 
-		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+		internal Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
-		public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
-
-		public static Quaternion Euler(float x, float y, float z)
+		public static Quaternion Euler(Vector3 euler)
 		{
-			Quaternion qx = Axis(1f, 0f, 0f, x);
-			Quaternion qy = Axis(0f, 1f, 0f, y);
-			Quaternion qz = Axis(0f, 0f, 1f, z);
+			Quaternion qx = Axis(1f, 0f, 0f, euler.x);
+			Quaternion qy = Axis(0f, 1f, 0f, euler.y);
+			Quaternion qz = Axis(0f, 0f, 1f, euler.z);
 			return Multiply(Multiply(qy, qx), qz);
 		}
 
@@ -154,7 +143,7 @@ namespace UnityEngine
 			Vector3 f = forward.normalized;
 			float yaw = (float)(Math.Atan2(f.x, f.z) * 180.0 / Math.PI);
 			float pitch = (float)(-Math.Asin(Math.Max(-1.0, Math.Min(1.0, f.y))) * 180.0 / Math.PI);
-			return Euler(pitch, yaw, 0f);
+			return Euler(new Vector3(pitch, yaw, 0f));
 		}
 
 		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
@@ -251,7 +240,6 @@ namespace UnityEngine
 	[Flags]
 	public enum RigidbodyConstraints
 	{
-		None = 0,
 		FreezePositionX = 2,
 		FreezePositionY = 4,
 		FreezePositionZ = 8,
@@ -269,8 +257,6 @@ namespace UnityEngine
 		public const float Deg2Rad = PI / 180f;
 
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int value) { return Math.Abs(value); }
-		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
@@ -287,7 +273,7 @@ namespace UnityEngine
 		public static float Round(float f) { return (float)Math.Round(f); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
-		public static float Clamp01(float value)
+		internal static float Clamp01(float value)
 		{
 			if (value < 0f) return 0f;
 			if (value > 1f) return 1f;
@@ -307,13 +293,6 @@ namespace UnityEngine
 		{
 			if (max <= min) return min;
 			return generator.Next(min, max);
-		}
-
-		// max is inclusive.
-		public static float Range(float min, float max)
-		{
-			double t = generator.Next(0, int.MaxValue) / (double)(int.MaxValue - 1);
-			return min + (float)(t * (max - min));
 		}
 	}
 

@@ -20,9 +20,7 @@ public class BattleTests : EngineTest
 		common.mydata.newStage = stage;
 		common.unitSet.set0 = party;
 		common.commonTempData.SelectStageNo = stage;
-		Prefabs(party);
 		Host.LoadScene("Quest");
-		Scene();
 		Host.Run(4f);
 	}
 
@@ -32,50 +30,7 @@ public class BattleTests : EngineTest
 		battle = GameObject.FindWithTag("MainCont").GetComponent<BattleController>();
 		unit = GameObject.Find("Unit").GetComponent<UnitController>();
 		emitter = GameObject.Find("Emitter");
-		// No physics: the enemies stand where their walk-in ends, before the party's lanes.
-		foreach (Transform wave in emitter.transform)
-			foreach (Transform enemy in wave) enemy.position = new Vector3(enemy.position.x, 0f, 40f);
 		Host.Run(0.5f);
-	}
-
-	// The prefabs' content the scripts find among children or read as values: the units' targets empty (as
-	// saved), the HP bar's SP gauge and the enemies' kind (101, counted under "10").
-	static void Prefabs(int[] party)
-	{
-		foreach (int id in party)
-		{
-			if (id == 0) continue;
-			GameObject player = (GameObject)Resources.Load("Player/Prefabs/player" + id);
-			player.GetComponent<PlayerController>().attackTarget = null;
-			player.GetComponent<PlayerController>().touchTarget = null;
-		}
-		GameObject enemy = (GameObject)Resources.Load("Enemy/Prefabs/slime1");
-		enemy.GetComponent<EnemyController>().attackTarget = null;
-		enemy.GetComponent<CharacterStatus>().unitID = 101;
-		((GameObject)Resources.Load("Player/Prefabs/UnitSlider")).transform.Find("SkillBar").gameObject.AddComponent<UISprite>();
-	}
-
-	// The scene's content: the camera's tilt, the damage digits and the result windows' parts.
-	static void Scene()
-	{
-		Camera.main.transform.eulerAngles = new Vector3(30f, 0f, 0f);
-		GameObject digits = GameObject.Find("PopUpText/Damage/textPrefab");
-		digits.AddComponent<UIWidget>();
-		for (int i = 1; i <= 4; i++) digits.transform.Find(i.ToString()).gameObject.AddComponent<UISprite>();
-		foreach (string path in new string[] { "5/stageStar1", "5/stageStar2", "5/stageStar3", "6/GetGold", "6/GetRP", "6/NextRank", "6/NowRank", "6/RPSlider", "7/GetEXP", "12/Rank", "12/MaxAP" })
-		{
-			GameObject go = GameObject.Find("UIRoot/Windows/Window" + path);
-			if (go.name.StartsWith("stage")) go.AddComponent<UISprite>();
-			else if (go.name == "RPSlider") go.AddComponent<UISlider>();
-			else go.AddComponent<UILabel>();
-		}
-		for (int i = 0; i < 5; i++)
-		{
-			GameObject.Find("UIRoot/Windows/Window7/Chara" + i).AddComponent<UISprite>();
-			GameObject.Find("UIRoot/Windows/Window7/EXP" + i).AddComponent<UISlider>();
-			GameObject.Find("UIRoot/Windows/Window7/name" + i).AddComponent<UILabel>();
-			GameObject.Find("UIRoot/Windows/Window7/lv" + i).AddComponent<UILabel>();
-		}
 	}
 
 	Transform Wave(int n)
@@ -195,11 +150,7 @@ public class BattleTests : EngineTest
 		Assert.True(unit.skillStart);
 		Assert.False(unit.playerController[1].actionOK);
 		Assert.Equal(0f, Time.timeScale);
-		// The cut-in's tweens: the skill name shrinks to its size, then the picture fades out.
-		GameObject.Find("UIRoot/Telop/CutIN/cutInTextObj").transform.localScale = Vector3.one;
-		Host.Run(1.5f);
-		GameObject.Find("UIRoot/Telop/CutIN/imagePanel").GetComponent<UIPanel>().alpha = 0f;
-		Host.Run(0.5f);
+		Host.Run(2f);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(unit.playerController[1].actionOK);
 		Assert.Equal(0, unit.playerStatus[0].SP);
