@@ -206,7 +206,8 @@ namespace UnityEngine
 				if (type == typeof(float)) return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 				if (type == typeof(bool)) return s == "true" || s == "1";
 				if (type.IsEnum) return Enum.Parse(type, s);
-				// A trigger's other collider is given by its object's path.
+				// An object or a trigger's other collider is given by its object's path.
+				if (type == typeof(GameObject)) return GameObject.Find(s);
 				if (typeof(Component).IsAssignableFrom(type)) return GameObject.Find(s).GetComponent(type);
 			}
 			return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
