@@ -392,6 +392,10 @@ public class BattleController : MonoBehaviour
                         SingletonMonoBehaviour<CommonController>.Instance.effectController.DisableEffect(0);
                         emitterList[nowWave - 2].SetActive(false);
                         NGUITools.SetActiveChildren(EnemySliderRoot, false);
+                        foreach (Transform child in emitterList[nowWave - 1].transform)
+                        {
+                            child.GetComponent<CharacterStatus>().activeNguiOBJ();
+                        }
                         if (showWaveNumber)
                         {
                             waveNumLabel.text = "WAVE " + nowWave.ToString() + "/" + totalWave.ToString();

@@ -337,6 +337,9 @@ public class TutorialController : MonoBehaviour {
 
 						// 敵スライダーを消す
 						NGUITools.SetActiveChildren(EnemySliderRoot,false);
+						foreach(Transform child in emitterList[nowWave - 1].transform){
+							child.GetComponent<CharacterStatus>().activeNguiOBJ();
+						}
 
             if (showWaveNumber) {
               // WAVE数表示

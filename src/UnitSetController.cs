@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Party window ("UIRoot/UnitWindow", window 4). The pool under MainGrid holds an icon per owned unit,
 /// named "Unit" + Id; the slots are "SetArea/Base0" to "Base4", each holding its icon "SetUnit" + slot.
-/// Every change is written to unitSet.set0 and flagged with saveUnitSet.
+/// Every change is written to unitSet.set0 and saved at once.
 /// </summary>
 public class UnitSetController : MonoBehaviour {
 
@@ -210,6 +210,7 @@ public class UnitSetController : MonoBehaviour {
 	private void SetChanged()
 	{
 		SingletonMonoBehaviour<CommonController>.Instance.saveUnitSet = true;
+		SingletonMonoBehaviour<CommonController>.Instance.SaveCheck(true);
 		RefreshIcons();
 		SingletonMonoBehaviour<CommonController>.Instance.soundEffectController.CommonSePlay("se_char_set1");
 	}

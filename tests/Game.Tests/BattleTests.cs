@@ -133,6 +133,12 @@ public class BattleTests : EngineTest
 		Assert.True(Wave(2).gameObject.activeSelf);
 		Assert.Equal("text_WAVE2", battle.waveSplite.spriteName);
 		Assert.Same(Wave(2).GetChild(0).gameObject, unit.playerController[2].attackTarget);
+		// The new wave's enemy shows its HP bar; the cleared wave's stay hidden.
+		UISlider bar = Wave(2).GetChild(0).GetComponent<CharacterStatus>().HPSlider;
+		Assert.True(bar.gameObject.activeSelf);
+		int shown = 0;
+		foreach (Transform other in bar.transform.parent) if (other.gameObject.activeSelf) shown++;
+		Assert.Equal(1, shown);
 	}
 
 	[Fact]

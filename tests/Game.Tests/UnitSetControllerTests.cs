@@ -14,6 +14,7 @@ public class UnitSetControllerTests : EngineTest
 		// Its own start-up (data loading) is not under test: the loaded data is given here.
 		common.enabled = false;
 		common.soundEffectController = commonObj.AddComponent<SoundEffectController>();
+		common.dataManager = commonObj.GetComponent<DataManager>();
 		common.unitList = new GameDataList.UnitList();
 		for (int id = 6; id <= 7; id++) common.unitList.unitData.Add(new GameDataList.UnitData() { Id = id });
 		common.unitSet = new GameDataList.UnitSet();
@@ -65,7 +66,8 @@ public class UnitSetControllerTests : EngineTest
 		Drop(Pool(6), "Base4");
 
 		Assert.Equal(new int[] { 1, 2, 3, 0, 6 }, common.unitSet.set0);
-		Assert.True(common.saveUnitSet);
+		// Saved at once, as the other windows save theirs: the stored slot holds the change.
+		Assert.Equal(new int[] { 1, 2, 3, 0, 6 }, common.dataManager.DataLoad(new GameDataList.UnitSet()).set0);
 		Assert.True(Slot(4).gameObject.activeSelf);
 		Assert.Equal(6, Slot(4).IdNo);
 		Assert.False(Pool(6).isActive);
