@@ -71,14 +71,22 @@ public class UICenterOnChild : MonoBehaviour
 	}
 }
 
+// A change of value is sent to the scene's receiver (functionName with the new value).
 public class UISlider : MonoBehaviour
 {
 	public Transform thumb;
+	[HideInInspector] public GameObject eventReceiver;
+	public string functionName = "OnSliderChange";
 	float mValue = 0f;
 
 	public float value {
 		get { return mValue; }
-		set { mValue = Mathf.Clamp01(value); }
+		set {
+			float v = Mathf.Clamp01(value);
+			if (v == mValue) return;
+			mValue = v;
+			if (eventReceiver != null) eventReceiver.SendMessage(functionName, mValue, SendMessageOptions.DontRequireReceiver);
+		}
 	}
 }
 

@@ -109,15 +109,17 @@ public class TweenAlpha : UITweener
 	}
 }
 
-// Plays the tweens of its target (its own object when none is set) whose group matches.
+// Plays the tweens of its target (its own object when none is set) whose group matches; a disabled target is switched on first when the scene says so.
 public class UIPlayTween : MonoBehaviour
 {
 	public GameObject tweenTarget;
 	public int tweenGroup = 0;
+	public bool enableDisabledTarget;
 
 	public void Play(bool forward)
 	{
 		GameObject go = (tweenTarget == null) ? gameObject : tweenTarget;
+		if (enableDisabledTarget && !go.activeSelf) NGUITools.SetActive(go, true);
 		foreach (UITweener tw in go.GetComponents<UITweener>())
 		{
 			if (tw.tweenGroup != tweenGroup) continue;

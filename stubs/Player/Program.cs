@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -37,7 +38,7 @@ public static class Program
 		UICamera.currentTouch = words[0] == "tap" || words[0] == "send" ? new UICamera.MouseOrTouch() : null;
 		switch (words[0]) {
 		case "wait":
-			Host.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+			Host.Run(Number(rest));
 			break;
 		case "tap": {
 			GameObject go = Lookup(rest);
@@ -49,6 +50,7 @@ public static class Program
 		case "send": {
 			string[] parts = rest.Split(new char[] { ' ' }, 3);
 			GameObject go = Lookup(parts[0]);
+			if (parts.Length > 2 && parts[2].Contains(" ") && CallWith(go, parts[1], parts[2].Split(' '))) break;
 			if (parts.Length > 2) go.SendMessage(parts[1], parts[2]);
 			else go.SendMessage(parts[1]);
 			break;
@@ -63,9 +65,20 @@ public static class Program
 			Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest));
 			Host.Step();
 			break;
-		case "touch":
-			Host.Touch();
+		case "touch": {
+			string[] xy = rest.Split(' ');
+			if (rest.Length == 0) Host.Touch();
+			else Host.Touch(new Vector2(Number(xy[0]), Number(xy[1])));
 			Host.Step();
+			break;
+		}
+		case "drag": {
+			string[] v = rest.Split(' ');
+			Host.Drag(new Vector2(Number(v[0]), Number(v[1])), new Vector2(Number(v[2]), Number(v[3])), v.Length > 4 ? Number(v[4]) : 0.2f);
+			break;
+		}
+		case "device":
+			Device(rest.Split(' '));
 			break;
 		case "click":
 			GUI.Arm(rest);
@@ -84,6 +97,55 @@ public static class Program
 			break;
 		default:
 			Console.WriteLine("[player] unknown command " + words[0]);
+			break;
+		}
+	}
+
+	static float Number(string text)
+	{
+		return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	// An NGUI event delegate with parameters: the scripts' method of that name with as many parameters as values.
+	static bool CallWith(GameObject go, string name, string[] values)
+	{
+		bool any = false;
+		foreach (Component c in go.components.ToArray()) {
+			if (!(c is MonoBehaviour) || c.destroyed) continue;
+			foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+				ParameterInfo[] ps = m.GetParameters();
+				if (m.Name != name || ps.Length != values.Length) continue;
+				object[] args = new object[ps.Length];
+				for (int i = 0; i < ps.Length; i++) args[i] = Host.Convert(values[i], ps[i].ParameterType);
+				try {
+					m.Invoke(c, args);
+				} catch (TargetInvocationException e) {
+					Debug.LogException(e.InnerException);
+				}
+				any = true;
+				break;
+			}
+		}
+		return any;
+	}
+
+	// The device's state as the Android bridge and the sign-in service answer it.
+	static void Device(string[] words)
+	{
+		const string bridge = "jp.co.dortedor.chogeplugin.Bridge.";
+		switch (words[0]) {
+		case "sound":
+			// NORMAL or SILENT, as the silent switch stands.
+			AndroidJavaObject.answers[bridge + "getSoundMode"] = (int)Enum.Parse(typeof(Garvevik.MuteModeListener.SoundMode), words[1]);
+			break;
+		case "headset":
+			AndroidJavaObject.answers[bridge + "isHeadsetIn"] = words[1] == "in";
+			break;
+		case "signin":
+			Social.signInAnswer = words[1] == "yes";
+			break;
+		default:
+			Console.WriteLine("[player] unknown device state " + words[0]);
 			break;
 		}
 	}
@@ -123,6 +185,7 @@ public static class Program
 			else if (c is UITexture && ((UITexture)c).mainTexture != null) sb.Append("  texture " + ((UITexture)c).mainTexture.name);
 			else if (c is UISlider) sb.Append("  slider " + ((UISlider)c).value);
 			else if (c is UIInput) sb.Append("  input \"" + ((UIInput)c).value + "\"");
+			else if (c is Animator) sb.Append("  facing " + (go.transform.eulerAngles.y % 360f + 360f) % 360f);
 		}
 		Console.WriteLine(sb.ToString());
 		foreach (Transform child in t.children.ToArray()) Show(child, depth + 1);

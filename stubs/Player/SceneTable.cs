@@ -33,7 +33,12 @@ public static partial class Scenes
 			QuestMap("SelectTutorialController", WindowPaths(20));
 			Talk("SelectTutorialController");
 			// The guide pointer's tweens are keyed by their group; the growth talk moves the one of group 99.
-			Add("SelectTutorialController/Pointer", null, typeof(TweenPosition)).GetComponent<TweenPosition>().tweenGroup = 99;
+			GameObject pointer = Add("SelectTutorialController/Pointer", null, typeof(TweenPosition));
+			pointer.GetComponent<TweenPosition>().tweenGroup = 99;
+			// Its play-tween targets it and switches it on to play.
+			UIPlayTween pointerTween = Add("SelectTutorialController/PointerTween", null, typeof(UIPlayTween)).GetComponent<UIPlayTween>();
+			pointerTween.tweenTarget = pointer;
+			pointerTween.enableDisabledTarget = true;
 			break;
 		case "Tutorial":
 			Common("TutorialController", typeof(TutorialController), typeof(TalkController));
@@ -52,6 +57,8 @@ public static partial class Scenes
 			Add(windows[1], null, typeof(SettingReceiver));
 			Add("UIRoot/Windows/InputName", null, typeof(InputNameController));
 			Add("InputController", null, typeof(InputController));
+			// The status character finds the screen mask among the telop's children; it is hidden until a window masks the screen.
+			Add("UIRoot/Telop/ScreenMask", null).SetActive(false);
 			break;
 		case "Quest":
 			// OptionController: BattleController sends twitterShareWithImageStart to its own object.
@@ -151,7 +158,9 @@ public static partial class Scenes
 		// The mission box's reward button gets its target and value.
 		Add(main + "/MissionBoxPrefab/RewardBase/Reward", null, typeof(ButtonMessenger));
 		// MydataController finds these among StatusWindow's labels (not by path), and writes APTimeLabel at once.
-		Add("UIRoot/MainPanel/StatusWindow/APLabel", null, typeof(SliderController), typeof(UILabel));
+		GameObject apLabel = Add("UIRoot/MainPanel/StatusWindow/APLabel", null, typeof(SliderController), typeof(UILabel));
+		// The AP slider notifies the AP label of each change.
+		Add("UIRoot/MainPanel/StatusWindow/APSlider", null, typeof(UISlider)).GetComponent<UISlider>().eventReceiver = apLabel;
 		Add("UIRoot/MainPanel/StatusWindow/APTimeLabel", null, typeof(UILabel));
 		foreach (string label in new string[] { "NameLabel", "RankLabel", "RPLeftLabel", "GoldLabel", "GemLabel" }) Add("UIRoot/MainPanel/StatusWindow/" + label, null, typeof(UILabel));
 		// The map's quest icons and the labels of the mission box and the unit status, found among their parents' children.
@@ -170,8 +179,12 @@ public static partial class Scenes
 		Array("EffectController.EnvironmentEffectList", "EffectController/Shadow");
 		Add("Unit", null, typeof(UnitController));
 		Add("InputController", null, typeof(InputController));
-		// The camera's tilt (a scene value): the party's search points are found through it.
-		Add("Main Camera", "MainCamera", typeof(CameraController)).transform.eulerAngles = new Vector3(30f, 0f, 0f);
+		// The camera's tilt, place and size (scene values): the party's search points are found through the tilt; the field
+		// (lanes x -50 to 50, the party at z 0) is on the screen, so a touch finds the units and the enemies.
+		GameObject camera = Add("Main Camera", "MainCamera", typeof(CameraController));
+		camera.transform.eulerAngles = new Vector3(30f, 0f, 0f);
+		camera.transform.position = new Vector3(0f, 100f, -100f);
+		camera.GetComponent<Camera>().orthographicSize = 100f;
 		Add("PopUpText/Damage", null, typeof(PopUpDamage));
 		// The damage pop-up's textPrefab: a widget with the four digit sprites.
 		Add("PopUpText/Damage/textPrefab", null, typeof(UIWidget));
@@ -179,6 +192,8 @@ public static partial class Scenes
 		Add("UIRoot/PopUpText/Splite", null, typeof(PopUpSplite));
 		Add("LoseArea", null, typeof(LoseArea));
 		Add("EmergeArea", null, typeof(EmergeArea));
+		// Its five lane marks, one a lane, in lane order.
+		for (int i = 0; i < 5; i++) Add("EmergeArea/Mark" + i, null);
 		// The controllers find these among MainPanel's children (not by path) and use them at once.
 		Add("UIRoot/MainPanel/WaveNum", null);
 		Add("UIRoot/MainPanel/SkillWindow/CharaPanel", null);

@@ -59,6 +59,7 @@ public static partial class Scenes
 		Add("UIRoot/TouchEffect", null, typeof(TapEffect));
 		Add("SplashController", "MainCont", typeof(SplashController));
 		Add("WindowCont", "WindowCont", typeof(WindowController), typeof(FadeController));
+		foreach (string dialog in dialogs) Add("WindowCont/" + dialog, null, typeof(WindowAnimation));
 		Add("EffectController", null, typeof(EffectController));
 	}
 }

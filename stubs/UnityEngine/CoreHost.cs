@@ -41,6 +41,9 @@ namespace UnityEngine
 		internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
 		internal static int touches;
+		internal static TouchPhase touchPhase;
+		// Where the screen was last touched (pixels); the centre until the first touch.
+		internal static Vector2 pointer = new Vector2(Screen.width / 2f, Screen.height / 2f);
 
 		public static string Setting(string name, string fallback)
 		{
@@ -109,8 +112,31 @@ namespace UnityEngine
 
 		public static void Touch()
 		{
+			Touch(new Vector2(Screen.width / 2f, Screen.height / 2f));
+		}
+
+		public static void Touch(Vector2 position)
+		{
+			pointer = position;
 			touches = 1;
+			touchPhase = TouchPhase.Began;
 			PressKey(KeyCode.Mouse0);
+		}
+
+		// A touch that begins at one point and is held while it moves to the other over the seconds given, then lifted.
+		public static void Drag(Vector2 from, Vector2 to, float seconds)
+		{
+			int frames = Math.Max(1, (int)Math.Round(seconds / FrameTime));
+			Touch(from);
+			Step();
+			for (int i = 1; i <= frames; i++) {
+				pointer = new Vector2(from.x + (to.x - from.x) * i / frames, from.y + (to.y - from.y) * i / frames);
+				keys.Add(KeyCode.Mouse0);
+				keysUp.Remove(KeyCode.Mouse0);
+				touches = 1;
+				touchPhase = TouchPhase.Moved;
+				Step();
+			}
 		}
 
 		// The device's messages (pause, focus, quit) go to every object.

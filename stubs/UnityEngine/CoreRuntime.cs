@@ -36,13 +36,13 @@ namespace UnityEngine
 
 		public static int touchCount { get { return Host.touches; } }
 
-		public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2f, Screen.height / 2f, 0f); } }
+		public static Vector3 mousePosition { get { return new Vector3(Host.pointer.x, Host.pointer.y, 0f); } }
 
 		public static Touch GetTouch(int index)
 		{
 			Touch t = new Touch();
-			t.phase = TouchPhase.Began;
-			t.position = new Vector2(Screen.width / 2f, Screen.height / 2f);
+			t.phase = Host.touchPhase;
+			t.position = Host.pointer;
 			return t;
 		}
 	}
