@@ -153,6 +153,7 @@ public class NewPlayerFlowTests : EngineTest
 		Host.Run(2f);
 		Assert.Equal(2, tutorial.nowWave);
 		Assert.True(emitter.Find("emitterChild2").gameObject.activeSelf);
+		Assert.True(emitter.Find("emitterChild2").GetChild(0).GetComponent<CharacterStatus>().HPSlider.gameObject.activeSelf);
 
 		unit.playerStatus[0].SP = unit.playerStatus[0].MaxSP;
 		tutorial.useSkill(0);
