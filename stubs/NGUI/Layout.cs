@@ -71,12 +71,11 @@ public class UICenterOnChild : MonoBehaviour
 	}
 }
 
-// A change of value is sent to the scene's receiver (functionName with the new value).
+// A change of value is sent to the scene's receiver as OnSliderChange with the new value.
 public class UISlider : MonoBehaviour
 {
 	public Transform thumb;
 	[HideInInspector] public GameObject eventReceiver;
-	public string functionName = "OnSliderChange";
 	float mValue = 0f;
 
 	public float value {
@@ -85,7 +84,7 @@ public class UISlider : MonoBehaviour
 			float v = Mathf.Clamp01(value);
 			if (v == mValue) return;
 			mValue = v;
-			if (eventReceiver != null) eventReceiver.SendMessage(functionName, mValue, SendMessageOptions.DontRequireReceiver);
+			if (eventReceiver != null) eventReceiver.SendMessage("OnSliderChange", mValue, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 }
