@@ -10,11 +10,6 @@ using System.Collections.Generic;
 public class AchieveManager : SingletonMonoBehaviour<AchieveManager> {
 
 	/// <summary>
-	/// Keys completed in this run; CheckALLAchievement sends those the service has not taken yet.
-	/// </summary>
-	private List<string> completedKeys = new List<string>();
-
-	/// <summary>
 	/// Social has no sign-out, so SignOut is kept here until the next successful sign-in.
 	/// </summary>
 	private bool signedOut;
@@ -50,9 +45,6 @@ public class AchieveManager : SingletonMonoBehaviour<AchieveManager> {
 			data = new GameDataList.AchieveData();
 			SingletonMonoBehaviour<CommonController>.Instance.achieveList.AchieveData.Add(key, data);
 		}
-		if(!completedKeys.Contains(key)){
-			completedKeys.Add(key);
-		}
 		SingletonMonoBehaviour<CommonController>.Instance.saveAchieve = true;
 
 		if(isSignIn()){
@@ -61,15 +53,16 @@ public class AchieveManager : SingletonMonoBehaviour<AchieveManager> {
 	}
 
 	/// <summary>
-	/// After a sign-in: sends again every achievement known to be complete (completed in this run,
-	/// or a mission whose reward was claimed) that the service has not taken yet.
+	/// After a sign-in: sends every achievement the save records as complete that the service has
+	/// not taken yet. Only CompleteAchievement adds a key outside SelectQuestController's mission
+	/// table, so such an entry means complete; a mission entry counts once its reward is claimed.
 	/// </summary>
 	public void CheckALLAchievement(){
 		if(!isSignIn()){
 			return;
 		}
 		foreach(KeyValuePair<string, GameDataList.AchieveData> pair in SingletonMonoBehaviour<CommonController>.Instance.achieveList.AchieveData){
-			if(!pair.Value.Sended && (pair.Value.Get || completedKeys.Contains(pair.Key))){
+			if(!pair.Value.Sended && (pair.Value.Get || !SelectQuestController.MissionList.ContainsKey(pair.Key))){
 				Report(pair.Key, pair.Value);
 			}
 		}

@@ -52,7 +52,7 @@ public class SelectQuestController : MonoBehaviour
 	/// string, e.g. "10". Within a kind, the no values must run consecutively for MissionBoxUpdate
 	/// to chain them.
 	/// </summary>
-	static protected readonly Dictionary<string, MissionData> MissionList = new Dictionary<string, MissionData>()
+	static public readonly Dictionary<string, MissionData> MissionList = new Dictionary<string, MissionData>()
 	{
 		{"STORY_1", new MissionData(){no = 1, kind = 1, name = "はじめての出会い", request = "「追跡者！？」をクリア", needNum = 6, gem = 1}},
 		{"STORY_5", new MissionData(){no = 2, kind = 1, name = "様々な出会い", request = "「宝物庫で待つ者」をクリア", needNum = 26, gem = 1}},

@@ -71,6 +71,7 @@ public class OwnTypesTests : EngineTest
 		CommonController common = Common();
 		common.achieveList.AchieveData.Add("STAR_10", new AchieveData() { Value = 100, Get = true });
 		common.achieveList.AchieveData.Add("STAR_30", new AchieveData() { Value = 100 });
+		common.achieveList.AchieveData.Add("TUTORIAL", new AchieveData());
 		AchieveManager manager = new GameObject("AchieveManager").AddComponent<AchieveManager>();
 		manager.CompleteAchievement("TWITTER");
 		Social.signInAnswer = true;
@@ -78,6 +79,7 @@ public class OwnTypesTests : EngineTest
 		manager.CheckALLAchievement();
 		Assert.True(common.achieveList.AchieveData["TWITTER"].Sended);
 		Assert.True(common.achieveList.AchieveData["STAR_10"].Sended);
+		Assert.True(common.achieveList.AchieveData["TUTORIAL"].Sended);
 		Assert.False(common.achieveList.AchieveData["STAR_30"].Sended);
 		manager.SignOut();
 		Assert.False(manager.isSignIn());
