@@ -59,8 +59,8 @@ public class ScreenCapture : MonoBehaviour {
 		}
 
 		// 指定ファイル名がすでに存在するか
-		if (File.Exists (fileFullPath + fileName)) {
-			Debug.Log ("既に同名ファイルがあります : " + (fileFullPath + fileName));
+		if (File.Exists (fileFullPath + fileName + "0000.png")) {
+			Debug.Log ("既に同名ファイルがあります : " + (fileFullPath + fileName + "0000.png"));
 			return;
 		}
 
@@ -72,8 +72,8 @@ public class ScreenCapture : MonoBehaviour {
 		// Fixing captureFramerate makes game time advance one frame step per rendered frame, so
 		// the saved sequence plays back at this rate regardless of capture speed.
 		Time.captureFramerate = framerate;
-		// Starting at -1 means the first Update only moves the counter to 0; with the "> 0" test
-		// below, the first file written is numbered 0001.
+		// Starting at -1 means the first Update only moves the counter to 0; with the ">= 0" test
+		// below, the first file written is numbered 0000.
 		frameCount = -1; // 0から連番を作りたいので
 		recording = true;
 	}
@@ -86,11 +86,12 @@ public class ScreenCapture : MonoBehaviour {
 				// Escape stops capture and disables the component, so Update and OnGUI no longer
 				// run and the start button is not shown again.
 				recording = false;
+				Time.captureFramerate = 0;
 				this.enabled = false;
 				return;
 			}
 
-			if(frameCount > 0)
+			if(frameCount >= 0)
 			{
 				// 撮影（正確にはファイルに書き込むタイミングを指示）
 				string data = fileFullPath + frameCount.ToString("0000") + ".png";
@@ -99,9 +100,9 @@ public class ScreenCapture : MonoBehaviour {
 			// カウンタ更新
 			frameCount++;
 			// 何秒間撮影したかを表示
-			if(frameCount > 0 && frameCount % 60 == 0)
+			if(framerate > 0 && frameCount > 0 && frameCount % framerate == 0)
 			{
-				Debug.Log((frameCount / 60).ToString() + " seconds elapsed.") ;
+				Debug.Log((frameCount / framerate).ToString() + " seconds elapsed.") ;
 			}
 		}
 	}

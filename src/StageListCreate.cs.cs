@@ -154,7 +154,11 @@ public class StageListCreate : MonoBehaviour
 		string fullContext = splitPath [0].Replace (fileDirectory, string.Empty);
 
 		// ロードするファイルのクエスト番号、ステージ番号
-		int stageNo = Convert.ToInt32 (fullContext.Replace ("Stage/StageData", string.Empty));
+		int stageNo;
+		if (!int.TryParse (fullContext.Replace ("Stage/StageData", string.Empty), out stageNo)) {
+			Debug.Log ("ファイルが正しくありません。" + filePath);
+			return;
+		}
 
 		Debug.Log (fullContext + " : " + stageNo);
 

@@ -147,12 +147,21 @@ public class UnusedPartsTests : EngineTest
 			Host.Step();
 			Host.Run(0.1f);
 			Assert.Equal(30, Time.captureFramerate);
+			Assert.True(File.Exists(Path.Combine(dataFolder, "Movie10000.png")));
 			Assert.True(File.Exists(Path.Combine(dataFolder, "Movie10001.png")));
-			Assert.False(File.Exists(Path.Combine(dataFolder, "Movie10000.png")));
 
 			Host.PressKey(KeyCode.Escape);
 			Host.Step();
 			Assert.False(capture.enabled);
+
+			// A second recording under the same name leaves the first one's images alone.
+			capture.enabled = true;
+			string printed = Printed(delegate {
+				GUI.Arm("Start Recording");
+				Host.Step();
+				Host.Run(0.1f);
+			});
+			Assert.DoesNotContain("CaptureScreenshot", printed);
 		} finally {
 			Time.captureFramerate = 0;
 		}
