@@ -787,9 +787,12 @@ public class BattleController : MonoBehaviour
     }
     IEnumerator skillCutInStart(int number)
     {
-        //this function is not called if texture is empty
+        //without a texture the cut-in is skipped and the skill goes on at once
         if (charaTexture.Length <= number || charaTexture[number] == null)
         {
+            unitController.playerController[number].skillCutInEnd = true;
+            skillNameShadow.SetActive(false);
+            cutInCoroutine = null;
             yield break;
         }
 
@@ -1546,6 +1549,7 @@ public class BattleController : MonoBehaviour
         {
             if (!SingletonMonoBehaviour<CommonController>.Instance.dataManager.DataSave<GameDataList.HIScoreList>(SingletonMonoBehaviour<CommonController>.Instance.questScoreList))
             {
+                Garvevik.Debug.Log("HIScoreList SaveError! ");
             }
         }
 

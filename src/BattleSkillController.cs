@@ -44,13 +44,13 @@ public class BattleSkillController : MonoBehaviour {
 		{
 			for(int i=0;i<4;i++)
 			{
-				// Only skillBtn and NumLabel are looked up here; SkillSprite must already be
-				// assigned in the inspector or it stays null.
+				// The button, its sprite and its count label are looked up when any is missing.
 				if(skillArr[i].skillBtn == null ||
 					skillArr[i].SkillSprite == null ||
 						skillArr[i].NumLabel == null)
 				{
 					skillArr[i].skillBtn = SkillButtonRoot.transform.FindChild("Skill" + i).gameObject;
+					skillArr[i].SkillSprite = skillArr[i].skillBtn.GetComponent<UISprite>();
 					skillArr[i].NumLabel = skillArr[i].skillBtn.transform.FindChild("Num").GetComponent<UILabel>();
 					
 				}
@@ -101,8 +101,9 @@ public class BattleSkillController : MonoBehaviour {
 					}
 					else
 					{
-						// A zero or negative count leaves isSet false, so enable and disable skip
+						// A zero or negative count clears isSet, so enable and disable skip
 						// this slot and its collider stays off.
+						skillArr[number].isSet = false;
 						skillArr[number].skillBtn.collider.enabled = false;
 					}
 				}

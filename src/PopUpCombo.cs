@@ -75,6 +75,10 @@ public class PopUpCombo : MonoBehaviour
 		{
 			comboLabel.gameObject.SetActive(false);
 		}
+		else
+		{
+			completeCheck = true;
+		}
 		
 		if (null == ComboObj)
 		{
@@ -174,7 +178,10 @@ public class PopUpCombo : MonoBehaviour
 	IEnumerator StartAnimation()
 	{
 		float fadeStartDelay = fadeDelay;
-		ComboPanel.alpha = 1.0f;
+		if (null != ComboPanel)
+		{
+			ComboPanel.alpha = 1.0f;
+		}
 		
 		//スケール収縮
 		ComboObj.transform.localScale = new Vector3(scale, scale, 1.0f);

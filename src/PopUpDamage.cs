@@ -204,7 +204,7 @@ public class PopUpDamage : PopUpText
 	IEnumerator MoveText(int damage, Vector3 position, int colorNo, int moveType, float speed, float fadeSpeed, float z)
 	{
 		// Picks the next pooled clone in round-robin order, growing the pool up to maxCreateChild
-		// while the first clone is still on screen.
+		// while it is empty or the first clone is still on screen.
 		int arrCount = cloneArr.Count;
 		CloneData currentData = null;
 
@@ -212,7 +212,7 @@ public class PopUpDamage : PopUpText
 		if (currentChildNo >= arrCount)
 		{
 			if (arrCount < maxCreateChild
-			    && cloneArr[0].cloneObj.activeSelf)
+			    && (0 == arrCount || cloneArr[0].cloneObj.activeSelf))
 			{
 				//add new clone
 				GameObject clone = NGUITools.AddChild(this.gameObject, textPrefab);

@@ -124,11 +124,11 @@ public class PopUpSplite : PopUpText
 		int arrCount = cloneArr.Count;
 		CloneData currentData = null;
 		// Same round-robin pool rule as the label version: grow up to maxCreateChild only while
-		// the first clone is still active, otherwise wrap to zero.
+		// the pool is empty or the first clone is still active, otherwise wrap to zero.
 		if (currentChildNo >= arrCount)
 		{
 			if (arrCount < maxCreateChild
-			    && cloneArr[0].cloneObj.activeSelf)
+			    && (0 == arrCount || cloneArr[0].cloneObj.activeSelf))
 			{
 				clone = NGUITools.AddChild(gameObject, textPrefab);
 				cloneSprite = clone.GetComponent<UISprite>();

@@ -152,6 +152,10 @@ public class PopUpText : MonoBehaviour
 	/// <param name="damage"></param>
 	public virtual void receiveText(string text, Vector3 position, int colorNo, int moveType, float speed, float fadeSpeed)
 	{
+		if (!ready)
+		{
+			return;
+		}
 
 		//move setting
 		if (useSetting)
@@ -207,7 +211,7 @@ public class PopUpText : MonoBehaviour
 		if (currentChildNo >= arrCount)
 		{
 			if (arrCount < maxCreateChild
-			    && cloneArr[0].activeSelf)
+			    && (0 == arrCount || cloneArr[0].activeSelf))
 			{
 				clone = NGUITools.AddChild(gameObject, textPrefab);
 				cloneArr.Add(clone);

@@ -274,11 +274,9 @@ public class TutorialController : MonoBehaviour {
 
     CommonController.Instance.inputEnable = true;		//全ボタン有効
 
-		// The back key, pause and fast buttons are enabled only for players who have already
-		// progressed past the first clear.
-		if(CommonController.Instance.mydata.Lap > 0 || CommonController.Instance.mydata.newStage > 1){
-		  StartCoroutine(BackKeyWatch());
-		}
+		// The clear time counts for everyone; the back key works only for players who have
+		// already progressed past the first clear.
+		StartCoroutine(BackKeyWatch(CommonController.Instance.mydata.Lap > 0 || CommonController.Instance.mydata.newStage > 1));
 	}
 
 	//	ウィンドウ切り替え
@@ -371,7 +369,7 @@ public class TutorialController : MonoBehaviour {
 
 	//---------------------------
 	//　バックボタン検索
-	IEnumerator BackKeyWatch () {
+	IEnumerator BackKeyWatch (bool backKey) {
 		while (true) {
 			// nowTime only counts playing time, so waits, menus and wave transitions are not part
 			// of the clear time.
@@ -380,7 +378,7 @@ public class TutorialController : MonoBehaviour {
 			}
 			nowTime += Time.deltaTime;
 
-			if (Input.GetKey(KeyCode.Escape)){
+			if (backKey && Input.GetKey(KeyCode.Escape)){
 				if (CommonController.Instance.windowController.windowActive == false) {
 					WindowChange(0);
 				}
@@ -649,8 +647,7 @@ public class TutorialController : MonoBehaviour {
 
 	//スキルボタン
 	public void useSkill(int number){
-		// Only one cut-in runs at a time. cutInCoroutine is cleared only at the end of
-		// skillCutInStart, so an early yield break there would block all later skills.
+		// Only one cut-in runs at a time. skillCutInStart clears cutInCoroutine when it ends.
 		if(cutInCoroutine == null && !waveClear){
 		  if(unitController.playerStatus[number].skillID > 0 &&
 		     unitController.playerStatus[number].SkillAble() &&
@@ -670,9 +667,11 @@ public class TutorialController : MonoBehaviour {
 	//スキルカットインまとめ
 	IEnumerator skillCutInStart(int number){
 
-		// This early exit leaves cutInCoroutine set, the skill button disabled and the name shadow
-		// shown.
+		// Without a portrait the cut-in is skipped and the skill goes on at once.
 		if(charaTexture.Length <= number || charaTexture[number] == null){
+			unitController.playerController[number].skillCutInEnd = true;
+			skillNameShadow.SetActive(false);
+			cutInCoroutine = null;
 			yield break;
 		}
 		int seikeiChara = unitController.playerStatus[number].skillID;
@@ -843,6 +842,7 @@ public class TutorialController : MonoBehaviour {
                );
       }
       if(!CommonController.Instance.dataManager.DataSave<GameDataList.HIScoreList>(CommonController.Instance.questScoreList)){
+        Garvevik.Debug.Log("HIScoreList SaveError! ");
       }
 
       // PlayerPrefs are flushed only when MyData has saved successfully.

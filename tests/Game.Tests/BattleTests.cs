@@ -168,6 +168,47 @@ public class BattleTests : EngineTest
 	}
 
 	[Fact]
+	public void SkillOfAUnitWhosePortraitDidNotLoadGoesOnWithoutTheCutIn()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		battle.charaTexture[0] = null;
+		unit.playerStatus[0].SP = unit.playerStatus[0].MaxSP;
+		battle.useSkill(0);
+		Host.Run(0.5f);
+		Assert.True(unit.playerController[0].skillStart);
+		unit.player[0].SendMessage("SkillMotionStart");
+		unit.player[0].SendMessage("SkillMotionEnd");
+		// The next skill gets its cut-in.
+		unit.playerStatus[1].SP = unit.playerStatus[1].MaxSP;
+		battle.useSkill(1);
+		Host.Run(0.5f);
+		Assert.Equal(0f, Time.timeScale);
+	}
+
+	// Pop-ups set up with no clones at the start make their first one at the first request.
+	[Fact]
+	public void PopUpsWithNoStartClonesShowTheFirstRequest()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		PopUpDamage damage = new GameObject("Damage0").AddComponent<PopUpDamage>();
+		damage.textPrefab = GameObject.Find("PopUpText/Damage/textPrefab");
+		PopUpText text = new GameObject("Text0").AddComponent<PopUpText>();
+		text.textPrefab = new GameObject("Label");
+		PopUpSplite sprite = new GameObject("Splite0").AddComponent<PopUpSplite>();
+		sprite.textPrefab = new GameObject("Sprite");
+		damage.startCreateChild = text.startCreateChild = sprite.startCreateChild = 0;
+		Host.Step();
+		Vector3 at = Wave(1).GetChild(0).position;
+		damage.receiveText(12, at, 0, 0, 50f, 0f);
+		text.receiveText(12, at, 0, 0, 50f, 0f);
+		sprite.receiveText("textStun", at, 0, 2, 10f, 20f);
+		Host.Step();
+		Assert.Equal("numbers_B_1", damage.transform.GetChild(0).Find("2").GetComponent<UISprite>().spriteName);
+		Assert.Equal("12", text.transform.GetChild(0).GetComponent<UILabel>().text);
+		Assert.Equal("textStun", sprite.transform.GetChild(0).GetComponent<UISprite>().spriteName);
+	}
+
+	[Fact]
 	public void PauseSpeedAndRecordingToggle()
 	{
 		Start(2, new int[] { 1, 2, 3, 4, 5 });

@@ -170,7 +170,7 @@ public class NewPlayerFlowTests : EngineTest
 		Host.Run(5f);
 		Assert.True(unit.winFlag);
 		Assert.Equal(2, Common.dataManager.DataLoad(new GameDataList.MyData()).newStage);
-		Assert.True(Common.dataManager.DataLoad(new GameDataList.HIScoreList()).HIScore.ContainsKey("1"));
+		Assert.True(Common.dataManager.DataLoad(new GameDataList.HIScoreList()).HIScore["1"].ClearTime > 0f);
 		Assert.True(Common.dataManager.DataLoad(new GameDataList.AchieveList()).AchieveData.ContainsKey("TUTORIAL"));
 		Touch();
 		Host.Run(3f);

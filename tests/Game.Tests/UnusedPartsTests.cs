@@ -434,12 +434,15 @@ public class UnusedPartsTests : EngineTest
 
 			BattleSkillController skills = new GameObject("SkillButton").AddComponent<BattleSkillController>();
 			skills.SkillButtonRoot = skills.gameObject;
+			// The last slot's sprite is left for Start to find on its button.
 			for (int i = 0; i < 4; i++) {
 				skills.skillArr[i] = new BattleSkillController.SkillBtn();
-				skills.skillArr[i].SkillSprite = new GameObject("Icon" + i).AddComponent<UISprite>();
+				if (i < 3) skills.skillArr[i].SkillSprite = new GameObject("Icon" + i).AddComponent<UISprite>();
 				skills.skillArr[i].SpriteMask = new GameObject("Mask" + i).AddComponent<UISprite>();
 			}
 			Host.Step();
+			Assert.False(skills.skillArr[3].SkillSprite.enabled);
+			Assert.False(skills.skillArr[3].skillBtn.activeSelf);
 			BattleSkillController.SkillBtn button = skills.skillArr[0];
 			skills.setSkillButton(0, 1f, 2);
 			skills.enableSkillButton(true);
