@@ -26,15 +26,15 @@ public class OptionController : MonoBehaviour
 	private string GARVEVIK_URL = "http://www.fansite.example/";
 
 	//リンク先URL
-	private string REVIEW_URL = "https://play.google.com/store/apps/details?id=com.example.senhime&amp;hl=ja";
+	private string REVIEW_URL = "https://play.google.com/store/apps/details?id=com.example.senhime&hl=ja";
 
     private IEnumerator urlCoroutine;
 
 	void Start () {
 		if (Debug.isDebugBuild) {
-			REVIEW_URL = "https://play.google.com/store/apps/details?id=com.example.senhime&amp;hl=ja";
+			REVIEW_URL = "https://play.google.com/store/apps/details?id=com.example.senhime&hl=ja";
 		} else {
-			REVIEW_URL = "https://play.google.com/store/apps/details?id=com.example.senhime&amp;hl=ja";
+			REVIEW_URL = "https://play.google.com/store/apps/details?id=com.example.senhime&hl=ja";
 		}
 
 		// The transfer-code button stays greyed out and unclickable until CodeEnableCheck sees
@@ -171,7 +171,10 @@ public class OptionController : MonoBehaviour
 		Application.CaptureScreenshot( filename );
 		string filepath = Application.persistentDataPath + "/" + filename;
 
-		SingletonMonoBehaviour<CommonController>.Instance.snshare.FacebookShareWithImage ("http://www.facebook.com/", "linkName", "linkCaption", "linkDesc", filepath);
+		// CaptureScreenshot writes the file asynchronously, so the share waits until it exists.
+		StartCoroutine(ExecuteImageShare(() => {
+			SingletonMonoBehaviour<CommonController>.Instance.snshare.FacebookShareWithImage ("http://www.facebook.com/", "linkName", "linkCaption", "linkDesc", filepath);
+		}, filepath));
 	}//func end
 
 	/// <summary>
@@ -197,11 +200,9 @@ public class OptionController : MonoBehaviour
 		
 		yield return new WaitForSeconds(0.4f);
 
-		StartCoroutine(ExecuteImageShare(() => {
+		yield return StartCoroutine(ExecuteImageShare(() => {
 			SingletonMonoBehaviour<CommonController>.Instance.snshare.TwitterShareWithImage(shareText, SingletonMonoBehaviour<ServerAPI>.Instance.GetShareURL(), SingletonMonoBehaviour<ServerAPI>.Instance.GetShareTag(), filename);
 		}, filename));
-		// The field is cleared as soon as the wait is started, not when the file is ready, so
-		// another share can begin while this one is still pending.
 		this.urlCoroutine = null;
 	}//func end
 

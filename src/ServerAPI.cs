@@ -126,19 +126,18 @@ public class ServerAPI : SingletonMonoBehaviour<ServerAPI> {
 		form.AddField("UUID", uuid);
 		form.AddField("version", CurrentBundleVersion.version);
 		
-		// Values are URL-escaped before AddField, which encodes them again, so the server receives
-		// them escaped twice unless it decodes twice.
+		// AddField encodes the values itself, so they are added unescaped.
 		foreach (KeyValuePair<string, string> p in sendMydata) {
-			form.AddField(p.Key, WWW.EscapeURL(p.Value));
+			form.AddField(p.Key, p.Value);
 		}
 		foreach (KeyValuePair<string, string> p in sendUnit) {
-			form.AddField(p.Key, WWW.EscapeURL(p.Value));
+			form.AddField(p.Key, p.Value);
 		}
 		foreach (KeyValuePair<string, string> p in sendMission) {
-			form.AddField(p.Key, WWW.EscapeURL(p.Value));
+			form.AddField(p.Key, p.Value);
 		}
 		foreach (KeyValuePair<string, string> p in sendScore) {
-			form.AddField(p.Key, WWW.EscapeURL(p.Value));
+			form.AddField(p.Key, p.Value);
 		}
 		
 		return form;
@@ -525,9 +524,7 @@ public class ServerAPI : SingletonMonoBehaviour<ServerAPI> {
 			if (parseResult ["message"] != null) {
 				error = (string)parseResult["message"];
 			} else if (parseResult ["result_code"] != null) {
-				// A non-string result_code, such as a bare JSON number, throws
-				// InvalidCastException here.
-				string resultCode = (string) parseResult ["result_code"];
+				string resultCode = parseResult ["result_code"].ToString();
                 
                 switch (resultCode)
                 {

@@ -265,6 +265,11 @@ public void Awake()
 			if(JingleDictionary[seName].audioSource.isPlaying){
 				if(JinglePlayCoroutine != null && JinglePlayName == seName){
 					StopCoroutine(JinglePlayCoroutine);
+					JinglePlayCoroutine = null;
+					// The stopped coroutine never reaches its end, so the ducking is released here.
+					if(SingletonMonoBehaviour<CommonController>.Instance.musicController != null){
+						SingletonMonoBehaviour<CommonController>.Instance.musicController.duckingStart(false,fadeTime,0f,0f);
+					}
 				}
 				
 				if(JingleStopCoroutine != null){

@@ -348,10 +348,7 @@ public class TransferConvert : MonoBehaviour {
 									recieveUnitList.unitData[i-1].Exp = w_exp;
 									recieveUnitList.unitData[i-1].SkillLV = w_skilllv;
 								} else {
-									// Exp and SkillLV are parsed again here from the raw strings,
-									// so this path stores the values before the lower bound of 1
-									// is applied; only Lv uses the clamped value.
-									recieveUnitList.unitData.Add(new GameDataList.UnitData(){Id = i, Lv = w_lv, Exp = System.Convert.ToInt32((string)wkData1["exp"]), SkillLV = System.Convert.ToInt32((string)wkData1["skill_level"])});
+									recieveUnitList.unitData.Add(new GameDataList.UnitData(){Id = i, Lv = w_lv, Exp = w_exp, SkillLV = w_skilllv});
 								}
 							} else {
 								// Ids 1 to 5 are always expected to be owned, so an unowned one

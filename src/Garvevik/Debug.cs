@@ -88,7 +88,7 @@ namespace Garvevik{
         {
             // Drops one oldest entry per call, so after the capacity is lowered the queue shrinks
             // by only one per new log. A capacity of 0 still keeps one entry.
-            if (logQueue.Count >= logCapacity)
+            if (logQueue.Count >= logCapacity && logQueue.Count > 0)
             {
                 logQueue.Dequeue();
             }

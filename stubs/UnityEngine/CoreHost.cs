@@ -37,6 +37,8 @@ namespace UnityEngine
 		static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 		static string pendingScene;
+		// Screenshots asked for this frame: written when the frame ends, as Unity writes them.
+		internal static List<string> captures = new List<string>();
 		internal static HashSet<KeyCode> keys = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
@@ -92,6 +94,11 @@ namespace UnityEngine
 			foreach (KeyCode k in keys) keysUp.Add(k);
 			keys.Clear();
 			touches = 0;
+			foreach (string path in captures) {
+				File.WriteAllBytes(path, new byte[0]);
+				Console.WriteLine("[device] CaptureScreenshot " + path);
+			}
+			captures.Clear();
 			foreach (KeyValuePair<Object, float> d in destroyQueue.ToArray()) {
 				if (d.Value > Time.time) continue;
 				destroyQueue.Remove(d);
@@ -738,6 +745,7 @@ namespace UnityEngine
 			routines.Clear();
 			invokes.Clear();
 			destroyQueue.Clear();
+			captures.Clear();
 			loaded.Clear();
 			pendingScene = null;
 			Time.timeScale = 1f;

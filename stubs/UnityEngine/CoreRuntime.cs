@@ -70,9 +70,7 @@ namespace UnityEngine
 
 		public static void CaptureScreenshot(string filename, int superSize)
 		{
-			string path = Path.IsPathRooted(filename) ? filename : Path.Combine(persistentDataPath, filename);
-			File.WriteAllBytes(path, new byte[0]);
-			Console.WriteLine("[device] CaptureScreenshot " + path);
+			Host.captures.Add(Path.IsPathRooted(filename) ? filename : Path.Combine(persistentDataPath, filename));
 		}
 	}
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -85,6 +88,27 @@ public class SettingsAndTransferTests : EngineTest, IDisposable
 	}
 
 	[Fact]
+	public void StoppingAJingleGivesTheMusicItsVolumeBack()
+	{
+		AudioClip bgm = new AudioClip();
+		bgm.name = "bgm";
+		common.musicController.MusicList.Add(new MusicController.audioData() { audioSource = bgm });
+		common.musicController.musicAudioSource.clip = bgm;
+		common.musicController.musicAudioSource.volume = 0.4f;
+		common.musicController.musicAudioSource.Play();
+		AudioSource jingle = new GameObject("ss_lose").AddComponent<AudioSource>();
+		jingle.clip = bgm;
+		common.soundEffectController.JingleDictionary["ss_lose"] = new SoundEffectController.audioData() { audioSource = jingle };
+
+		common.soundEffectController.JinglePlay("ss_lose", 0f, 0.1f, 0.1f, 0.25f, 0f);
+		Host.Run(1);
+		Assert.Equal(0.1f, common.musicController.musicAudioSource.volume, 3);
+		common.soundEffectController.JingleStop("ss_lose", 0.5f);
+		Host.Run(1);
+		Assert.Equal(0.4f, common.musicController.musicAudioSource.volume, 3);
+	}
+
+	[Fact]
 	public void OptionMenuSharesWithImageAndContactSendsTheDevice()
 	{
 		// The player's asset table makes the share banner a texture.
@@ -93,6 +117,12 @@ public class SettingsAndTransferTests : EngineTest, IDisposable
 		Host.Run(1);
 		Assert.True(File.Exists(Path.Combine(dataFolder, "bnr_share1.png")));
 		Assert.Contains("OpenURL https://twitter.com/intent/tweet?text=", output.ToString());
+
+		// The screenshot is written when the frame ends; the Facebook share waits for it.
+		menu.SendMessage("facebookShareWithImageStart");
+		Assert.DoesNotContain("facebook.com/sharer", output.ToString());
+		Host.Run(0.1f);
+		Assert.Contains("OpenURL https://www.facebook.com/sharer/sharer.php?u=", output.ToString());
 
 		menu.SendMessage("Contact");
 		Host.Step();
@@ -155,6 +185,39 @@ public class SettingsAndTransferTests : EngineTest, IDisposable
 		Assert.True(common.achieveList.AchieveData["STORY_1"].Get);
 		Assert.Equal(12, common.defeatList.defeatCount["10"]);
 		Assert.True(common.questScoreList.HIScore["3"].safety);
+
+		// A unit within the minimum that the record lacks comes as skill level "0" and is stored at 1.
+		chara["8"] = Row("exp", "0", "skill_level", "0");
+		Assert.True(convert.RecieveConvert(answer));
+		Assert.Equal(1, common.unitList.unitData[7].SkillLV);
+	}
+
+	[Fact]
+	public void TransferFailureWithANumericResultCodeEndsTheRequest()
+	{
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		string server = "http://" + IPAddress.Loopback + ":" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+		free.Stop();
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add(server);
+		listener.Start();
+		listener.BeginGetContext(delegate(IAsyncResult r) {
+			HttpListenerContext context = listener.EndGetContext(r);
+			byte[] body = Encoding.UTF8.GetBytes("{\"result_code\":201}");
+			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
+		}, null);
+		Environment.SetEnvironmentVariable("GAME_SERVER", server);
+		try {
+			ServerAPI.Instance.StartCoroutine(ServerAPI.Instance.DataMigrationRecieve("ABCD1234", "123456"));
+			Host.Run(1);
+			Assert.False(ServerAPI.Instance.isAccess);
+			Assert.Equal("この引継ぎコードと\nパスワードは使用済みです。", common.windowController.MiniMessageText.text);
+		} finally {
+			Environment.SetEnvironmentVariable("GAME_SERVER", null);
+			listener.Close();
+		}
 	}
 
 	static Dictionary<string, object> Row(string key1, string value1, string key2, string value2)

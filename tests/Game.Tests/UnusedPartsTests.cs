@@ -126,6 +126,10 @@ public class UnusedPartsTests : EngineTest
 			string printed = Printed(delegate {
 				Garvevik.Debug.LogWarning("low battery");
 				Garvevik.Debug.LogError("no network");
+				// With no capacity the on-screen log still keeps the newest entry.
+				Garvevik.Debug.SetLogOnScreenMaxCapacity(0);
+				Garvevik.Debug.SetLogOnScreenClear();
+				Garvevik.Debug.Log("first after clear");
 				Host.Run(1f);
 			});
 			Assert.Contains("[warning] [T] low battery", printed);
@@ -134,6 +138,7 @@ public class UnusedPartsTests : EngineTest
 		} finally {
 			Garvevik.Debug.SetTag(string.Empty);
 			Garvevik.Debug.SetDebugLogOnScreen(false);
+			Garvevik.Debug.SetLogOnScreenMaxCapacity(20);
 			Garvevik.Debug.SetLogOnScreenClear();
 		}
 	}
