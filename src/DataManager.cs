@@ -907,6 +907,7 @@ public class DataManager : MonoBehaviour
 
 		clearUserID ();
 		clearUUID ();
+		_relation_code = string.Empty;
 	}
 	#endregion
 }

@@ -72,6 +72,11 @@ public class OmotenashiController : MonoBehaviour {
 			AdViewIcon.Remove ();
 			AdViewIcon = null;
 		}
+		// A banner still waiting in ShowAdProcess would appear after this hide.
+		if(ShowAdCoroutine != null) {
+			StopCoroutine(ShowAdCoroutine);
+			ShowAdCoroutine = null;
+		}
 		ready = false;
 	}
 
@@ -110,9 +115,9 @@ public class OmotenashiController : MonoBehaviour {
 	public void ShowAdPopup() {
 		if (ready) {
 			if (AdViewPopUp != null) {
-				// HidePromise removes every ad and clears ready, so the second ready check below
-				// fails and no popup is shown on this call.
-				HidePromise();
+				// Only the shown popup is removed, so the check below shows it again.
+				AdViewPopUp.Remove ();
+				AdViewPopUp = null;
 			}
 		} else {
 			initializeWindow();

@@ -73,9 +73,7 @@ namespace Garvevik{
 			{
 				GO_Button1.GetComponent<Button>().onClick.AddListener(() => 
 				{
-					// Reads callbackTargetGameObject.name before the null check below. A target
-					// destroyed while the dialog is open makes this line throw.
-					Debug.Log("onClick " + callbackTargetGameObject.name + " " + callbackMethod);
+					Debug.Log("onClick " + (callbackTargetGameObject != null ? callbackTargetGameObject.name : "null") + " " + callbackMethod);
 					// Destroy is deferred to the end of the frame, so the callback below still
 					// runs on this dialog.
 					Destroy(gameObject);
