@@ -127,8 +127,8 @@ public class ButtonMessenger : MonoBehaviour
 		}
 		else if (valueType == ValueType.Float)
 		{
-			// Parsed with the current culture's number format.
-			float num = System.Convert.ToSingle(sendValue);
+			// Parsed with the invariant number format, as the value is authored with a dot.
+			float num = System.Convert.ToSingle(sendValue, System.Globalization.CultureInfo.InvariantCulture);
 			
 			if ( includeChildren )
 			{

@@ -19,11 +19,11 @@ public class MovieController : MonoBehaviour
 	
 	void Start()
 	{
-		StartCoroutine ( initializeWindow() );
-		
 		if ( talkController == null ){
 			talkController = this.gameObject.GetComponent < TalkController > ();
 		}
+		
+		StartCoroutine ( initializeWindow() );
 	}
 	
 	IEnumerator initializeWindow()

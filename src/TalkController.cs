@@ -492,7 +492,7 @@ public class TalkController : MonoBehaviour {
 	public IEnumerator TalkActive(int endCount){
 
 		//不定なキー変数群
-		string currentOffsetText = "0";
+		string currentOffsetText = currentOffset.ToString();
 		bool effectON = false;
 		bool finishForce = false;
 		int talkKind = 0;
@@ -506,6 +506,7 @@ public class TalkController : MonoBehaviour {
 
 		if(movieData == null){
 			Garvevik.Debug.Log("movieData Empty:" + movieFile);
+			finish = true;
 			yield break;
 		}
 
@@ -1251,7 +1252,7 @@ public class TalkController : MonoBehaviour {
 				
 				if(fadeOut){
 					//音楽の方で特殊な停止方法を希望される可能性が市内
-					if(musicNo >= 0){
+					if(musicNo > 0){
 						CommonController.Instance.musicController.fadeOut(0, fadeTime);
 					}
 					//時間を0にする前にまずマスクは透過にしておくこと！　最初にマスクを表示した場合この処理は必要ない
@@ -1285,7 +1286,7 @@ public class TalkController : MonoBehaviour {
 				WorldSprite.gameObject.SetActive (true);
 				
 				//再生
-				if(musicNo >= 0){
+				if(musicNo > 0){
 					CommonController.Instance.musicController.changeMusic(musicNo, fadeTime);
 				}
 				
@@ -1301,7 +1302,7 @@ public class TalkController : MonoBehaviour {
 				MovieMask.gameObject.SetActive(false);
 			}else{
 				//音がなるように～
-				if(musicNo >= 0){
+				if(musicNo > 0){
 					CommonController.Instance.musicController.changeMusic(musicNo, 0.1f);
 				}
 				//非表示になってたら戻す

@@ -174,11 +174,9 @@ public class TextWriterEffect : MonoBehaviour
 								{
 									if(mFullText[offsetPrev + 2] == '！' || mFullText[offsetPrev + 2] == '？'){
 										delay += 0.1f;
-										offsetPrev += 2;
 										mCurrentOffset += 2;
 									} else {
 										delay += 0.1f;
-										offsetPrev++;
 										mCurrentOffset++;
 									}
 								}
@@ -279,10 +277,10 @@ public class TextWriterEffect : MonoBehaviour
 		}	// 文章を流し終わった時の処理
 		else if (mCurrentOffset == mFullText.Length){
 			current = this;
-			current = null;
 			mActive = false;
 			mFinish = true;
 			EventDelegate.Execute(this.onFinished);
+			current = null;
 		}
 	}
 }

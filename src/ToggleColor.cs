@@ -20,7 +20,7 @@ public class ToggleColor : MonoBehaviour {
 	public bool useMessenger = true;
 
 	// Use this for initialization
-	private void Start () {
+	private void Awake () {
 		ready = false;
 		if(uiSprite == null){
 			uiSprite = gameObject.GetComponent<UISprite>();

@@ -270,8 +270,8 @@ public class UnitStatusController : MonoBehaviour {
 					}
 				}
 			}
-			// The status is cached on first view at the level current then. A later Lv change does
-			// not refresh it, because the entry is no longer null.
+			// The status is cached on first view at the level current then; giveUnitExp clears it
+			// when it changes the level.
 			if(this.characterStatus[selectID-1] == null) {
 				characterStatus[selectID-1] = CommonController.Instance.dataCalculation.GetPlayerStatus(selectID, unitData.Lv);
 			}
@@ -572,22 +572,22 @@ public class UnitStatusController : MonoBehaviour {
 				if(chiled.name=="Description1")
 				{
 					//	スキル説明1
-					chiled.text = CommonController.Instance.dataCalculation.GetSkillDescription(ArrNumber+1, 1, CommonController.Instance.unitList.unitData[ArrNumber].SkillLV);
+					chiled.text = CommonController.Instance.dataCalculation.GetSkillDescription(CommonController.Instance.unitList.unitData[ArrNumber].Id, 1, CommonController.Instance.unitList.unitData[ArrNumber].SkillLV);
 				}
 				else if(chiled.name=="Description2")
 				{
 					//	スキル説明2
-					chiled.text = CommonController.Instance.dataCalculation.GetSkillDescription(ArrNumber+1, 2, CommonController.Instance.unitList.unitData[ArrNumber].SkillLV);
+					chiled.text = CommonController.Instance.dataCalculation.GetSkillDescription(CommonController.Instance.unitList.unitData[ArrNumber].Id, 2, CommonController.Instance.unitList.unitData[ArrNumber].SkillLV);
 				}
 				else if(chiled.name=="Description3")
 				{
 					//	スキル説明3
-					chiled.text = CommonController.Instance.dataCalculation.GetSkillDescription(ArrNumber+1, 3, CommonController.Instance.unitList.unitData[ArrNumber].SkillLV);
+					chiled.text = CommonController.Instance.dataCalculation.GetSkillDescription(CommonController.Instance.unitList.unitData[ArrNumber].Id, 3, CommonController.Instance.unitList.unitData[ArrNumber].SkillLV);
 				}
 				else if(chiled.name=="CharaInfoLabel")
 				{
 					//	キャラのプロフィール
-					chiled.text = ProfileList[ArrNumber+1];
+					chiled.text = ProfileList[CommonController.Instance.unitList.unitData[ArrNumber].Id];
 				}
 			}
 
@@ -724,7 +724,8 @@ public class UnitStatusController : MonoBehaviour {
 					CommonController.Instance.unitList.unitData[unitArrNumber].Lv = lvTmp;
 				}
 				CommonController.Instance.saveUnitData=true;
-				// Refreshes the labels. The cached status from characterStatus is not reloaded.
+				// Refreshes the labels, with the cached status reloaded at the new level.
+				this.characterStatus[selectID] = null;
 				this.ListSetUP (selectID + 1 , true);
 				} else {
 				Garvevik.Debug.Log("GiveEXP Fail!" + unitArrNumber);

@@ -276,7 +276,7 @@ public class WindowController : MonoBehaviour
 			
 			// Text starting with this colour tag is drawn on a white base colour; other text gets
 			// the default brown.
-			if(text.StartsWith("[675442]")){
+			if(text!=null&&text.StartsWith("[675442]")){
 				targetText.color=new Color(1,1,1,1);
 			}else{
 				targetText.color=new Color(0.404f,0.329f,0.259f,1);
@@ -291,7 +291,7 @@ public class WindowController : MonoBehaviour
 			targetText=DecideText;
 			targetTitle=DecideTitle;
 			
-			if(text.StartsWith("[675442]")){
+			if(text!=null&&text.StartsWith("[675442]")){
 				targetText.color=new Color(1,1,1,1);
 			}else{
 				targetText.color=new Color(0.404f,0.329f,0.259f,1);
@@ -308,7 +308,7 @@ public class WindowController : MonoBehaviour
 			targetWindow=MiniMessageWindow;
 			targetText=MiniMessageText;
 			targetTitle=MiniMessageTitle;
-			if(text.StartsWith("[675442]")){
+			if(text!=null&&text.StartsWith("[675442]")){
 				targetText.color=new Color(1,1,1,1);
 			}else{
 				targetText.color=new Color(0.404f,0.329f,0.259f,1);

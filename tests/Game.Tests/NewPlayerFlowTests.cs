@@ -111,6 +111,34 @@ public class NewPlayerFlowTests : EngineTest
 		Assert.Equal("SelectTutorial1", Application.loadedLevelName);
 	}
 
+	// A talk resumed at a later line (as the growth talk does) shows that line's speaker, not the first line's.
+	[Fact]
+	public void StoryResumedAtALineShowsItsOwnSpeaker()
+	{
+		StartToTitle();
+		Common.mydata.Name = "ユウ";
+		Common.commonTempData.MovieKind = 0;
+		Host.LoadScene("Movie");
+		Host.Run(3f);
+		TalkController talk = GameObject.FindWithTag("MainCont").GetComponent<TalkController>();
+		talk.SetcurrentOffset(2);
+		talk.TalkStart(3);
+		Host.Run(1f);
+		UILabel name = (UILabel)typeof(TalkController).GetField("CharaNameLabel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(talk);
+		Assert.Equal("ユウ", name.text);
+	}
+
+	[Fact]
+	public void StoryWithoutItsScriptGoesOnToTheQuestMap()
+	{
+		StartToTitle();
+		Common.commonTempData.MovieKind = 2;
+		Common.commonTempData.SelectStageNo = 2;
+		Host.LoadScene("Movie");
+		Host.Run(5f);
+		Assert.Equal("SelectQuest", Application.loadedLevelName);
+	}
+
 	[Fact]
 	public void SelectionTutorialLeadsToStageOneThroughItsStoryToTheTutorial()
 	{
@@ -229,6 +257,13 @@ public class NewPlayerFlowTests : EngineTest
 		Send("#WindowCont", "inputDecide", "no");
 		Host.Run(1f);
 		Assert.False(Common.windowController.windowActive);
+		// A dialog opened with no text keeps its label's text.
+		Common.StartCoroutine(Common.windowController.WindowCont("MiniDecide", null, "確認"));
+		Host.Run(0.5f);
+		Assert.True(Common.windowController.MiniDecideWindow.activeSelf);
+		Assert.Equal("ゲームを終了します。\nよろしいですか？", Common.windowController.MiniDecideText.text);
+		Send("#WindowCont", "inputDecide", "no");
+		Host.Run(1f);
 		Assert.Equal("Title", Application.loadedLevelName);
 		Send("#MainCont", "TouchStart", null);
 		Host.Run(3f);

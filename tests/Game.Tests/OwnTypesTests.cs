@@ -85,6 +85,36 @@ public class OwnTypesTests : EngineTest
 		Assert.False(manager.isSignIn());
 	}
 
+	[Fact]
+	public void ToggleOnAwakeTurnsOnWhenFirstShown()
+	{
+		CommonController common = Common();
+		GameObject button = new GameObject("Toggle");
+		button.SetActive(false);
+		ButtonMessenger messenger = button.AddComponent<ButtonMessenger>();
+		messenger.sendValue = "true";
+		ToggleColor toggle = button.AddComponent<ToggleColor>();
+		toggle.trigger = ToggleColor.Trigger.OnAwake;
+		button.SetActive(true);
+		Assert.True(toggle.value);
+		Assert.Equal("", messenger.sendValue);
+		Assert.Equal(common.activeColor, button.GetComponent<UISprite>().color);
+	}
+
+	[Fact]
+	public void TypingFinishedHandlersSeeTheWriter()
+	{
+		TextWriterEffect writer = new GameObject("Text").AddComponent<TextWriterEffect>();
+		TextWriterEffect seen = null;
+		Host.Step();
+		writer.onFinished.Add(new EventDelegate(delegate { seen = TextWriterEffect.current; }));
+		writer.mFullText = "ab";
+		writer.ResetToBeginning();
+		Host.Run(1f);
+		Assert.Equal("ab", writer.mLabel.text);
+		Assert.Same(writer, seen);
+	}
+
 	GameObject Window()
 	{
 		GameObject window = new GameObject("Window");

@@ -39,7 +39,7 @@ public class QuestMapTests : EngineTest
 		foreach (string n in new string[] { "Name", "Request", "ItemNum", "ProgressLabel" }) missionBox.transform.Find(n).GetComponent<UILabel>();
 		foreach (string n in new string[] { "NameLabel", "RankLabel", "RPLeftLabel", "GoldLabel", "GemLabel" }) GameObject.Find("UIRoot/MainPanel/StatusWindow/" + n).GetComponent<UILabel>();
 		statusWindow = GameObject.Find("UIRoot/UnitStatusWindow");
-		foreach (string n in new string[] { "HpLabel", "SkillLvLabel" }) statusWindow.transform.Find(n).GetComponent<UILabel>();
+		foreach (string n in new string[] { "HpLabel", "SkillLvLabel", "Description1" }) statusWindow.transform.Find(n).GetComponent<UILabel>();
 		// The level-up fireworks are among the UI effects.
 		GameObject.Find("EffectController").GetComponent<EffectController>().UIEffectList.Add(new GameObject("hanabi2"));
 	}
@@ -206,30 +206,33 @@ public class QuestMapTests : EngineTest
 	[Fact]
 	public void UnitStatusShowsTheStatsAndSkillLevelUpPaysSavesAndRefusesWhenShort()
 	{
+		// The starters and stage 15's unit: the list index is not the Id less one.
+		common.unitList.unitData.Add(new UnitData() { Id = 7, Lv = 5, Exp = 512 });
 		Open();
 		quest.holdButtom(1);
 		UnitSetController party = GameObject.Find("UIRoot/UnitWindow").GetComponent<UnitSetController>();
 		party.StatusToggle();
-		GameObject icon = party.MainGrid.transform.Find("Unit2").gameObject;
+		GameObject icon = party.MainGrid.transform.Find("Unit7").gameObject;
 		icon.SendMessage("OnPress", true);
 		icon.SendMessage("OnPress", false);
 		Host.Run(1f);
 		Assert.Equal(5, Active);
-		Assert.Equal(common.dataCalculation.GetPlayerStatus(2, 1).MaxHP.ToString(), Text(statusWindow, "HpLabel"));
-		statusWindow.SendMessage("SkillLvUP", 2);
+		Assert.Equal(common.dataCalculation.GetPlayerStatus(7, 5).MaxHP.ToString(), Text(statusWindow, "HpLabel"));
+		statusWindow.SendMessage("SkillLvUP", 7);
 		Host.Run(1f);
 		common.windowController.inputDecide("yes");
 		Host.Run(2f);
 		Assert.Equal(400, common.mydata.Gold);
 		Assert.Equal(4, common.mydata.Gem);
-		Assert.Equal(2, common.dataManager.DataLoad(new UnitList()).unitData[1].SkillLV);
+		Assert.Equal(2, common.dataManager.DataLoad(new UnitList()).unitData[5].SkillLV);
+		Assert.Equal(common.dataCalculation.GetSkillDescription(7, 1, 2), Text(statusWindow, "Description1"));
 		Host.Touch();
 		Host.Run(1f);
 		common.mydata.Gold = 0;
-		statusWindow.SendMessage("SkillLvUP", 2);
+		statusWindow.SendMessage("SkillLvUP", 7);
 		Host.Run(1f);
 		Assert.False(common.windowController.WaitInput);
-		Assert.Equal(2, common.unitList.unitData[1].SkillLV);
+		Assert.Equal(2, common.unitList.unitData[5].SkillLV);
 	}
 
 	[Fact]

@@ -58,7 +58,19 @@ public class SettingsAndTransferTests : EngineTest, IDisposable
 	{
 		SettingReceiver settings = menu.GetComponent<SettingReceiver>();
 		Assert.True(settings.Ready);
-		settings.setBGM(0.34f);
+		// The volume slider's messenger sends its value, authored with a dot, on a device whose locale writes a comma.
+		ButtonMessenger slider = Add("BGMSlider", null, typeof(ButtonMessenger)).GetComponent<ButtonMessenger>();
+		slider.target = menu;
+		slider.functionName = "setBGM";
+		slider.valueType = ButtonMessenger.ValueType.Float;
+		slider.sendValue = "0.34";
+		System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+		System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			slider.Send();
+		} finally {
+			System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+		}
 		settings.setSE(0f);
 		Assert.Equal(0.3f, common.settingData.musicVolume);
 		Assert.Equal(0.34f, common.musicController.currentVolume);
