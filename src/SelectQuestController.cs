@@ -1366,10 +1366,9 @@ public class SelectQuestController : MonoBehaviour
 					image.color = SingletonMonoBehaviour<CommonController>.Instance.GrayColor;
 				}
 			}
-			// Once gems plus the next reward reach 999, every reward button in the list is greyed
-			// out. This uses >= while the enable checks use <=, so exactly 999 both enables this
-			// box and then disables it.
-			if (SingletonMonoBehaviour<CommonController>.Instance.mydata.Gem + MissionList[nextKey].gem >= 999) {
+			// Once gems plus the next reward pass 999, every reward button in the list is greyed
+			// out.
+			if (SingletonMonoBehaviour<CommonController>.Instance.mydata.Gem + MissionList[nextKey].gem > 999) {
 				MissionAllOff();
 			}
 			active = true;
@@ -1509,6 +1508,7 @@ public class SelectQuestController : MonoBehaviour
 					}else{
 						ChangeLevel("Quest");
 					}
+					yield break;
 				} else {
 					Garvevik.Debug.LogError("StageData Empty : ");
 				}
@@ -1751,23 +1751,23 @@ public class SelectQuestController : MonoBehaviour
 			// The selected label picks the defeat kind key and the box name prefix used below.
 			case "スライム":
 				kind = "10";
-				key = "ENEMY1";
+				key = "ENEMY_1_";
 				break;
 			case "ローパー":
 				kind = "20";
-				key = "ENEMY2";
+				key = "ENEMY_2_";
 				break;
 			case "オーク":
 				kind = "30";
-				key = "ENEMY3";
+				key = "ENEMY_3_";
 				break;
 			case "ゴースト":
 				kind = "40";
-				key = "ENEMY4";
+				key = "ENEMY_4_";
 				break;
 			case "ボス":
 				kind = "100";
-				key = "ENEMY5";
+				key = "ENEMY_5_";
 				break;
 			}
 			

@@ -651,6 +651,7 @@ public class SelectTutorialController : SelectQuestController {
 						// 前ストーリーなし
 						ChangeLevel("Quest");
 					}
+					yield break;
 				} else {
 					Garvevik.Debug.LogError("StageData Empty : ");
 				}

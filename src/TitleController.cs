@@ -671,7 +671,7 @@ public class TitleController : MonoBehaviour
             CommonController.Instance.dataManager.DataSave<GameDataList.MyData>(CommonController.Instance.mydata);
 
             int unitNo = CommonController.Instance.unitList.unitData.FindIndex(x => x.Id == 10);
-            if (unitNo > 0)
+            if (unitNo >= 0)
             {
                 //ユーザーデータからはここで削除
                 CommonController.Instance.unitList.unitData.RemoveAt(unitNo);
