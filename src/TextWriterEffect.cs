@@ -174,9 +174,11 @@ public class TextWriterEffect : MonoBehaviour
 								{
 									if(mFullText[offsetPrev + 2] == '！' || mFullText[offsetPrev + 2] == '？'){
 										delay += 0.1f;
+										offsetPrev += 2;
 										mCurrentOffset += 2;
 									} else {
 										delay += 0.1f;
+										offsetPrev++;
 										mCurrentOffset++;
 									}
 								}
