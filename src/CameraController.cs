@@ -11,7 +11,7 @@ public class CameraController : MonoBehaviour {
 	[System.NonSerialized]
 	public Vector3 iniPos = new Vector3(0,129,-208);		//初期位置
 	private float speed = 3;	//速度
-	private float goalDis;
+	private float goalDis = float.MaxValue;
 	[System.NonSerialized]
 	public float iniSize = 115;
 
@@ -61,6 +61,7 @@ public class CameraController : MonoBehaviour {
 		if(nowCheck){
 			IniPosition();
 			moveFlag = false;
+			goalDis = float.MaxValue;
 		}
 	}
 	

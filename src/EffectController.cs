@@ -352,8 +352,7 @@ public class EffectController : MonoBehaviour
 
     #region private メソッド
     /// <summary>
-    /// The per-step move uses the last frame's deltaTime but runs only every 0.2 s, so the effect
-    /// advances about one frame's worth of velocity per step, not velocity per second.
+    /// The move runs every 0.2 s and advances the effect by 0.2 s of velocity each step.
     /// </summary>
     IEnumerator EffectStart(GameObject effectObj, Vector3 position, Vector3 direction, Vector3 velocity, bool move)
     {
@@ -368,7 +367,7 @@ public class EffectController : MonoBehaviour
             if (move)
             {
                 //速度移動
-                targetTrans.position += (velocity * Time.deltaTime);
+                targetTrans.position += (velocity * 0.2f);
             }
             yield return new WaitForSeconds(0.2f);
         }
@@ -387,9 +386,8 @@ public class EffectController : MonoBehaviour
         float nowTime = 0.0f;
         while (true)
         {
-            // nowTime grows by one frame's deltaTime per 0.2 s step, so breakeTime and time are
-            // counted in those steps rather than in seconds of real time.
-            nowTime += Time.deltaTime;
+            // Each step is 0.2 s apart, so nowTime and the move grow by 0.2 s a step.
+            nowTime += 0.2f;
 
             if (target != null)
             {
@@ -404,16 +402,14 @@ public class EffectController : MonoBehaviour
             if (speed > 0)
             {
                 effectObj.transform.rotation = Quaternion.Slerp(effectObj.transform.rotation, Quaternion.LookRotation(toPosition - effectObj.transform.position), 0.1f);
-                effectObj.transform.position += effectObj.transform.forward * speed * Time.deltaTime;
+                effectObj.transform.position += effectObj.transform.forward * speed * 0.2f;
             }
 
             if (mode == 0)
             {
                 if (Mathf.Abs(effectObj.transform.position.x - toPosition.x) < effectEndMargin)
                 {
-                    // Only the x distance is taken as an absolute value here; the y test is
-                    // signed.
-                    if((effectObj.transform.position.y - toPosition.y) < effectEndMargin)
+                    if(Mathf.Abs(effectObj.transform.position.y - toPosition.y) < effectEndMargin)
                     {
                         break;
                     }
@@ -510,7 +506,7 @@ public class EffectController : MonoBehaviour
         float nowTime = 0.0f;
         while (true)
         {
-            nowTime += Time.deltaTime;
+            nowTime += 0.2f;
 
             if (target != null)
             {
@@ -529,7 +525,7 @@ public class EffectController : MonoBehaviour
                 effectObj.transform.rotation = Quaternion.Slerp(effectObj.transform.rotation, Quaternion.LookRotation(toPosition - effectObj.transform.localPosition), 0.1f);
                 // The forward vector is in world space but is added to localPosition, so the step
                 // size depends on the root's scale.
-                effectObj.transform.localPosition += effectObj.transform.forward * speed * Time.deltaTime;
+                effectObj.transform.localPosition += effectObj.transform.forward * speed * 0.2f;
             }
 
             if (mode == 0)
@@ -597,21 +593,19 @@ public class EffectController : MonoBehaviour
         int direction = -1;
         Vector3 startPosition = targetTransform.localPosition;
         float nowTime = 0.0f;
-        // move starts at 0, not at the start x, so the swing is around local x = 0.
-        float move = 0.0f;
+        // The swing is around the start x.
+        float move = startPosition.x;
 
         while (breakTime > nowTime)
         {
             if (direction > 0)
             {
                 direction = -1;
-                while (targetTransform.localPosition.x > (direction * distance))
+                while (targetTransform.localPosition.x > (startPosition.x + direction * distance))
                 {
                     // RealTime.deltaTime keeps the shake running when Time.timeScale is 0.
                     move -= speed * RealTime.deltaTime;
-                    // Local y and z are taken from this controller's own transform, not from the
-                    // target.
-                    targetTransform.localPosition = new Vector3(move, transform.localPosition.y, transform.localPosition.z);
+                    targetTransform.localPosition = new Vector3(move, startPosition.y, startPosition.z);
                     nowTime += RealTime.deltaTime;
                     yield return 0;
                 }
@@ -619,10 +613,10 @@ public class EffectController : MonoBehaviour
             else
             {
                 direction = 1;
-                while (targetTransform.localPosition.x < (direction * distance))
+                while (targetTransform.localPosition.x < (startPosition.x + direction * distance))
                 {
                     move += speed * RealTime.deltaTime;
-                    targetTransform.localPosition = new Vector3(move, transform.localPosition.y, transform.localPosition.z);
+                    targetTransform.localPosition = new Vector3(move, startPosition.y, startPosition.z);
                     nowTime += RealTime.deltaTime;
                     yield return 0;
                 }

@@ -206,6 +206,8 @@ public class EnemyController : MonoBehaviour {
 			status.MaxHP		= 10;
 			status.HP			= 10;
 			status.Power		= 5;
+			originPower			= status.Power;
+			originSpeed			= status.Speed;
 		}
 
 
@@ -817,10 +819,10 @@ public class EnemyController : MonoBehaviour {
 	public void AttackOff() {
 		attackWait				= false;
 
-		searchRange[0]			= searchRangeOrigin[0];
-		searchRange[1]			= searchRangeOrigin[1];
-		searchRange[2]			= searchRangeOrigin[2];
-		searchRange[3]			= searchRangeOrigin[3];
+		searchRange[0]			= searchRangeOrigin[0] + status.size[0];
+		searchRange[1]			= searchRangeOrigin[1] + status.size[1];
+		searchRange[2]			= searchRangeOrigin[2] + status.size[2];
+		searchRange[3]			= searchRangeOrigin[3] + status.size[3];
 
 		AttackWaitOffCoroutineSelect(false, 0f);
 	}
@@ -1972,8 +1974,7 @@ public class EnemyController : MonoBehaviour {
 				status.abnormalTotalTime[ab_empty]	= 10f;				//状態異常が続く時間
 				status.abnormalDelay[ab_empty]		= 10f;
 				// The resistance form multiplies Power by 1.5 and Speed by 2. Expiry in
-				// AbnormalEffect restores only Speed; Power returns to its base only through
-				// ClearAbnormal.
+				// AbnormalEffect and ClearAbnormal restore both.
 				status.Power						= (int)((float)status.Power * 1.5f);
 				status.Speed						= status.Speed * 2f;
 
@@ -2218,8 +2219,9 @@ public class EnemyController : MonoBehaviour {
 				status.abnormalPassTime[ab]			= 0f;
 				status.abnormalTotalTime[ab]		= 0f;
 				status.abnormalDelay[ab]			= 0f;
-				// Speed is reset to originSpeed whenever any ailment expires, even poison or burn,
-				// which drops any slow or resistance bonus still active.
+				// Power and Speed are reset to their origins whenever any ailment expires, even
+				// poison or burn, which drops any slow or resistance bonus still active.
+				status.Power						= originPower;
 				status.Speed						= originSpeed;
 
 

@@ -11,7 +11,7 @@ public class InputController : MonoBehaviour
 	private string sceneName;
 	private bool iniFlag = true;
 	
-	private float moveThreDis;
+	private float moveThreDis = 10f;
 	private float flickThreDis = 20f;
 	private float flickThreTime = 0.15f;
 	private float screenHeight;
@@ -93,6 +93,7 @@ public class InputController : MonoBehaviour
 		Vector3 cameraPos = Camera.main.transform.position;
 		cameraPos.y += yOfst;
 		cameraPos.z += zOfst;
+		Camera.main.transform.position = cameraPos;
 	}
 	
 	private void InputSelect()
@@ -106,6 +107,9 @@ public class InputController : MonoBehaviour
 			startScreenPosition = GetNowScreenPos();
 			TouchEnd = false;
 			TouchStart = true;
+			TouchFlick = true;
+			StartCoroutine("FlickOff");
+			StartCoroutine("LongOn");
 		}
 		
 		if (Input.GetKey(KeyCode.Mouse0))
@@ -116,8 +120,8 @@ public class InputController : MonoBehaviour
 			float deltaY = Mathf.Abs(TouchDelta[1]);
 			if (!TouchFlick && !TouchLong)
 			{
-				// moveThreDis is never assigned in this class, so it stays 0 and any held frame
-				// counts as a move unless a flick or long press is already flagged.
+				// A held frame at or past moveThreDis (10 px) on either axis counts as a move unless a
+				// flick or long press is already flagged.
 				if (deltaX >= moveThreDis || deltaY >= moveThreDis)
 				{
 					TouchMove = true;
@@ -143,9 +147,9 @@ public class InputController : MonoBehaviour
 				float deltaX = Mathf.Abs(TouchDelta[0]);
 				float deltaY = Mathf.Abs(TouchDelta[1]);
 
-				// A flick needs both axes at or past flickThreDis (20 px); failing either axis
-				// cancels it.
-				if (deltaX < flickThreDis || deltaY < flickThreDis)
+				// A flick needs either axis at or past flickThreDis (20 px); short on both cancels
+				// it.
+				if (deltaX < flickThreDis && deltaY < flickThreDis)
 				{
 					TouchFlick = false;
 				}

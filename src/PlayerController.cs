@@ -237,6 +237,8 @@ public class PlayerController : MonoBehaviour
 				status.MaxHP = 50;
 				status.HP = 50;
 				if(status.unitID == 1 || status.unitID == 4){status.Power = 8;}else{status.Power = 10;}
+				originPower = status.Power;
+				firstPower = status.Power;
 				// Every unit starts at the same moveSpeed. Slow and focus change it relative to
 				// this value.
 				status.Speed = moveSpeed;
@@ -1741,8 +1743,8 @@ public class PlayerController : MonoBehaviour
 						unitController.playerController[j].ClearAbnormal();
 						unitController.playerController[j].ChangeAbnormal(101);
 						// Raises an ally's base Power by its addPower only once, while the
-						// caster's starting Power plus that bonus still exceeds the ally's base.
-						if (firstPower + unitController.playerStatus[j].addPower > unitController.playerController[j].originPower) {
+						// ally's starting Power plus that bonus still exceeds its base.
+						if (unitController.playerController[j].firstPower + unitController.playerStatus[j].addPower > unitController.playerController[j].originPower) {
 							unitController.playerController[j].originPower += unitController.playerStatus[j].addPower;
 							unitController.playerStatus[j].Power = unitController.playerController[j].originPower;
 						}
@@ -2758,7 +2760,7 @@ public class PlayerController : MonoBehaviour
 					damage = enemyStatus.Power;
 				}
 			}
-			if(damage < 0){damage = 1;}
+			if(damage < 1){damage = 1;}
 			bool clitFlag = false;
             // The critical chance in percent comes from the attacker's Agi, using integer maths.
             // Agi 26 gives 20, and Agi 130 gives 100.

@@ -123,6 +123,64 @@ public class BattleTests : EngineTest
 	}
 
 	[Fact]
+	public void EnemyResistanceFormWearsOffToItsOwnPower()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		EnemyController enemy = Wave(1).GetChild(0).GetComponent<EnemyController>();
+		CharacterStatus status = enemy.GetComponent<CharacterStatus>();
+		int power = status.Power;
+		for (int i = 0; i < 2; i++)
+		{
+			enemy.ChangeAbnormal(110);
+			Assert.Equal((int)(power * 1.5f), status.Power);
+			Host.Run(11f);
+			Assert.Equal(power, status.Power);
+		}
+	}
+
+	// The touch kind of a gesture, in the frame its release is read.
+	int Gesture(InputController input)
+	{
+		for (int i = 0; i < 10 && input.GetTouchKind() == 0; i++) Host.Step();
+		int kind = input.GetTouchKind();
+		Host.Run(0.5f);
+		return kind;
+	}
+
+	[Fact]
+	public void TouchesAreToldApartAsTapLongPressFlickAndDrag()
+	{
+		Start(2, new int[] { 1, 2, 3, 4, 5 });
+		InputController input = GameObject.Find("InputController").GetComponent<InputController>();
+		Vector2 at = new Vector2(360f, 800f);
+		Host.Drag(at, at, 0.3f);
+		Assert.Equal(1, Gesture(input));
+		Host.Drag(at, at, 0.7f);
+		Assert.Equal(3, Gesture(input));
+		Host.Drag(at, new Vector2(460f, 800f), 0f);
+		Assert.Equal(12, Gesture(input));
+		Host.Drag(at, new Vector2(360f, 700f), 0f);
+		Assert.Equal(14, Gesture(input));
+		Host.Drag(at, new Vector2(460f, 800f), 0.5f);
+		Assert.Equal(2, Gesture(input));
+	}
+
+	[Fact]
+	public void TallerScreenRaisesTheCameraAlongItsTilt()
+	{
+		Screen.height = 1560;
+		try {
+			Start(2, new int[] { 1, 2, 3, 4, 5 });
+		} finally {
+			Screen.height = 1280;
+		}
+		// 9:19.5 is 121 % of the 9:16 base: the view goes 21 % of its size up the tilted screen.
+		Vector3 camera = Camera.main.transform.position;
+		Assert.InRange(camera.y, 118f, 118.3f);
+		Assert.InRange(camera.z, -89.6f, -89.4f);
+	}
+
+	[Fact]
 	public void EmptiedWaveSwitchesToTheNextWhoseEnemiesRun()
 	{
 		Start(2, new int[] { 1, 2, 3, 4, 5 });

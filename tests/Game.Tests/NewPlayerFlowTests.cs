@@ -163,7 +163,13 @@ public class NewPlayerFlowTests : EngineTest
 	public void TutorialBattleMakesPartyAndWavesUsesASkillAndSavesTheClear()
 	{
 		StartToTitle();
-		for (int id = 1; id <= 5; id++) ((GameObject)Resources.Load("Player/Prefabs/player" + id)).transform.Find("Repel");
+		for (int id = 1; id <= 5; id++)
+		{
+			GameObject prefab = (GameObject)Resources.Load("Player/Prefabs/player" + id);
+			prefab.transform.Find("Repel");
+			// The units' own Power, above the tutorial's 10.
+			prefab.GetComponent<CharacterStatus>().Power = 30;
+		}
 		((GameObject)Resources.Load("Enemy/Prefabs/slime1")).transform.Find("Repel");
 		Host.LoadScene("Tutorial");
 		EffectController effects = GameObject.Find("EffectController").GetComponent<EffectController>();
@@ -176,6 +182,9 @@ public class NewPlayerFlowTests : EngineTest
 		Assert.Equal(5, unit.unitMaxNum);
 		Assert.Equal(2, emitter.Find("emitterChild1").childCount);
 		Assert.False(emitter.Find("emitterChild2").gameObject.activeSelf);
+		// Clearing a unit's ailments keeps its tutorial Power.
+		unit.playerController[0].ClearAbnormal();
+		Assert.Equal(10, unit.playerStatus[0].Power);
 
 		foreach (Transform enemy in emitter.Find("emitterChild1")) enemy.SendMessage("DeadMotionEnd");
 		Host.Run(2f);

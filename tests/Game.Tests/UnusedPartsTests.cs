@@ -202,6 +202,35 @@ public class UnusedPartsTests : EngineTest
 		Transform played = effects.CommonEffectRoot.GetChild(0);
 		Assert.True(played.gameObject.activeSelf);
 		Assert.Equal(new Vector3(1f, 2f, 3f), played.position);
+
+		// An effect with a velocity moves that far a second.
+		hit.velocity = new Vector3(3f, 0f, 0f);
+		chain.EffectChainStart(new[] { hit }, 0);
+		Host.Run(1f);
+		Assert.InRange(effects.CommonEffectRoot.GetChild(1).position.x, 3.5f, 4.7f);
+	}
+
+	[Fact]
+	public void UIEffectEndsAfterItsTimeAndShakeSwingsAroundTheTargetsPlace()
+	{
+		EffectController effects = new GameObject("EffectController").AddComponent<EffectController>();
+		effects.UIEffectRoot = new GameObject("UIEffectRoot").transform;
+		effects.UIEffectList.Add(new GameObject("Flash"));
+		GameObject flash = effects.UIEffectPlay("Flash", Vector3.zero, Vector3.zero, null, 0f, 1f, 1);
+		Host.Run(0.5f);
+		Assert.True(flash.activeSelf);
+		Host.Run(1f);
+		Assert.False(flash.activeSelf);
+
+		GameObject target = new GameObject("Window");
+		target.transform.localPosition = new Vector3(50f, 20f, 3f);
+		effects.ShakeObject(target, 1f, 100f, 5f);
+		for (int i = 0; i < 20; i++) {
+			Host.Step();
+			Assert.InRange(target.transform.localPosition.x, 40f, 60f);
+			Assert.Equal(20f, target.transform.localPosition.y);
+			Assert.Equal(3f, target.transform.localPosition.z);
+		}
 	}
 
 	[Fact]
@@ -290,13 +319,21 @@ public class UnusedPartsTests : EngineTest
 		cam.toPos = new Vector3(0f, 0f, 0f);
 		cam.moveFlag = true;
 		Camera.main.orthographicSize = 60f;
+		// The check goes on while the camera comes nearer and ends the move within 2 units.
+		cam.ReturnIniPosCheck();
 		Host.Run(1f);
 		Assert.True(go.transform.position.y < 129f && go.transform.position.y > 0f);
+		cam.ReturnIniPosCheck();
+		Assert.True(cam.moveFlag);
+		Host.Run(1f);
 
 		cam.ReturnIniPosCheck();
 		Assert.False(cam.moveFlag);
 		Assert.Equal(new Vector3(0f, 129f, -208f), go.transform.position);
 		Assert.Equal(115f, Camera.main.orthographicSize);
+		cam.moveFlag = true;
+		cam.ReturnIniPosCheck();
+		Assert.True(cam.moveFlag);
 	}
 
 	[Fact]
