@@ -1702,11 +1702,11 @@ public class PlayerController : MonoBehaviour
 							// Damage depends on the target's attack kind. With Power 50 and
 							// ability 10: kind 1 takes 70, kind 3 takes 25 + 10 = 35, and others
 							// take 60.
-							rndSpear = Mathf.RoundToInt((float)status.Power * 1.2f + (float)status.skillAbility_1);
+							rndSpear = Mathf.RoundToInt(status.Power * 1.2f + status.skillAbility_1);
 						}
 						else if (skillAttackTargetStatus[skn].attackKind == 3)
 						{
-							rndSpear = Mathf.RoundToInt((float)status.Power * 0.5f + (float)status.skillAbility_1);
+							rndSpear = Mathf.RoundToInt(status.Power * 0.5f + status.skillAbility_1);
 						}
 						else
 						{
@@ -1866,9 +1866,9 @@ public class PlayerController : MonoBehaviour
 				// ダメージ増加を判断
 				int damage = 0;
 				if (skillAttackTargetStatus [skn].attackKind == 1) {
-					damage = Mathf.RoundToInt ((float)status.Power * 1.2f + (float)status.skillAbility_1);
+					damage = Mathf.RoundToInt (status.Power * 1.2f + status.skillAbility_1);
 				} else if (skillAttackTargetStatus [skn].attackKind == 3) {
-					damage = Mathf.RoundToInt ((float)status.Power * 0.5f + (float)status.skillAbility_1);
+					damage = Mathf.RoundToInt (status.Power * 0.5f + status.skillAbility_1);
 				} else {
 					damage = status.Power + status.skillAbility_1;
 				}
@@ -2136,8 +2136,8 @@ public class PlayerController : MonoBehaviour
 		// speed from RotationToSpeed, so searchCenter 200 yields an offset of about 20 to 40
 		// units.
 		float y_kaku = y_auler * Mathf.PI / 180;
-		float x = (float)(Mathf.Sin(y_kaku) / 10);
-		float z = (float)(Mathf.Cos(y_kaku) / 10);
+		float x = Mathf.Sin(y_kaku) / 10;
+		float z = Mathf.Cos(y_kaku) / 10;
 		Vector3 vel_vec = new Vector3(x,0,z);
 		return vel_vec;
 	}
@@ -2749,13 +2749,13 @@ public class PlayerController : MonoBehaviour
 	    	{
 	    		commonController.soundEffectController.CurrentSePlay("se_guard1");
             	// Integer truncation applies here. Power 15 halved gives 7.
-            	damage = (int)((float)enemyStatus.Power / 2f);
+            	damage = (int)(enemyStatus.Power / 2f);
 	    	}else{
 	    		commonController.soundEffectController.CurrentSePlay("se_damage1");
 				if(enemyStatus.attackKind == 2)
 				{
 					//回復役のダメージ半減
-	            	damage = (int)((float)enemyStatus.Power / 2f);
+	            	damage = (int)(enemyStatus.Power / 2f);
 				}else{
 					damage = enemyStatus.Power;
 				}
@@ -2768,7 +2768,7 @@ public class PlayerController : MonoBehaviour
 			if (!unitController.tutorialFlag && unitController.RandomCal(AgiEffect))
 			{
 				// A critical multiplies the damage by 1.5 and truncates. 7 becomes 10.
-				damage = (int)((float)damage * 1.5f);
+				damage = (int)(damage * 1.5f);
 				clitFlag = true;
 			}
 
