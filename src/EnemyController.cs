@@ -1623,7 +1623,7 @@ public class EnemyController : MonoBehaviour {
 		int avoid_critical		= playerStatus.Agi * 100 / 130;
 		if(!unitController.tutorialFlag) {
 			if(unitController.RandomCal(avoid_critical)) {
-				condition_number	= (int)((float)condition_number * 1.50f);
+				condition_number	= (int)(condition_number * 1.50f);
 				critical_hit		= true;
 			}
 		}
@@ -1737,8 +1737,8 @@ public class EnemyController : MonoBehaviour {
 		// Returns a unit heading scaled to 0.1: yaw 0 gives (0,0,0.1) and yaw 90 gives (0.1,0,0).
 		// Callers multiply it by a speed.
 		float per1							= y_auler * Mathf.Deg2Rad;
-		float rx							=  (float)((Mathf.Sin(per1)) * 0.1f);
-		float rz							=  (float)((Mathf.Cos(per1)) * 0.1f);
+		float rx							= Mathf.Sin(per1) * 0.1f;
+		float rz							= Mathf.Cos(per1) * 0.1f;
 		Vector3 r_vector					= new Vector3(rx, 0f, rz);
 		
 		return r_vector;
@@ -1918,7 +1918,7 @@ public class EnemyController : MonoBehaviour {
 				// Poison deals 3% of MaxHP every 3 s for 24 s, which is 8 ticks. Since the first
 				// tick comes before the first wait, a MaxHP of 1000 takes 30 per tick. The value
 				// is at least 1.
-				status.abnormalDamage[ab_empty]		= (int)((float)status.MaxHP * 0.03f);
+				status.abnormalDamage[ab_empty]		= (int)(status.MaxHP * 0.03f);
 				if(status.abnormalDamage[ab_empty]	<= 0) {
 					status.abnormalDamage[ab_empty]	= 1;
 				}
@@ -1930,7 +1930,7 @@ public class EnemyController : MonoBehaviour {
 			else if(ab_number == 2) {	//炎上状態
 				// Burn deals 6% every 3 s for 15 s, ticking at 0, 3, 6, 9 and 12 s, which is 5
 				// ticks.
-				status.abnormalDamage[ab_empty]		= (int)((float)status.MaxHP * 0.06f);	//個別のやり方にするので、タイプに入ったデータを参考にする
+				status.abnormalDamage[ab_empty]		= (int)(status.MaxHP * 0.06f);	//個別のやり方にするので、タイプに入ったデータを参考にする
 				if(status.abnormalDamage[ab_empty]	<= 0) {
 					status.abnormalDamage[ab_empty]	= 1;
 				}
@@ -1975,7 +1975,7 @@ public class EnemyController : MonoBehaviour {
 				status.abnormalDelay[ab_empty]		= 10f;
 				// The resistance form multiplies Power by 1.5 and Speed by 2. Expiry in
 				// AbnormalEffect and ClearAbnormal restore both.
-				status.Power						= (int)((float)status.Power * 1.5f);
+				status.Power						= (int)(status.Power * 1.5f);
 				status.Speed						= status.Speed * 2f;
 
 				Vector3 ef_pos			= transform.position;
