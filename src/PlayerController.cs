@@ -2423,7 +2423,7 @@ public class PlayerController : MonoBehaviour
 							myEffectOffset[i,2] = -10;
 							// The aura effect is hidden after 10 s, matching the buff's total
 							// time.
-							System.Collections.IEnumerator myFalse = MyEffectFalseOne(i,10);
+							IEnumerator myFalse = MyEffectFalseOne(i,10);
 							StartCoroutine(myFalse);
 						}
 					}
