@@ -161,8 +161,7 @@ public class DragDropUnit : UIDragDropItem {
 			if(clone.transform.childCount > 0){
 				NGUITools.SetActiveChildren(clone, false);
 			}
-			UISprite ClanChonSprite = clone.GetComponent<UISprite>();
-			ClanChonSprite.depth = cloneDepth;
+			clone.GetComponent<UISprite>().depth = cloneDepth;
 			
 			// Resume the drag event
 			UICamera.currentTouch.dragged = clone;
