@@ -363,7 +363,7 @@ public class UnitStatusController : MonoBehaviour {
 			else if(chiled.name == "SpdLabel")
 			{
 				//AGI
-				chiled.text =chiled.text = characterStatus[selectID-1].Agi.ToString();
+				chiled.text = characterStatus[selectID-1].Agi.ToString();
 			}
 			else if(chiled.name == "LoveLabel")
 			{
