@@ -284,21 +284,21 @@ public class UnitStatusController : MonoBehaviour {
 			}
 			this.charaIcon.mainTexture = this.charaTexture[selectID-1];
 			//タイプマークのスプライト
-			playerName = string.Empty;
-			// Unlisted Ids leave playerName empty, so the previous type icon stays.
+			string typeIconName = string.Empty;
+			// Unlisted Ids leave typeIconName empty, so the previous type icon stays.
 			if(selectID == 1 || selectID == 6) {
-				playerName = "typeIcon1";
+				typeIconName = "typeIcon1";
 			} else if(selectID == 3 || selectID == 8) {
-				playerName = "typeIcon2";
+				typeIconName = "typeIcon2";
 			} else if(selectID == 5 || selectID == 9) {
-				playerName = "typeIcon3";
+				typeIconName = "typeIcon3";
 			} else if(selectID == 4 || selectID == 7) {
-				playerName = "typeIcon10";
+				typeIconName = "typeIcon10";
 			} else if(selectID == 2 || selectID == 10) {
-				playerName = "typeIcon11";
+				typeIconName = "typeIcon11";
 			}
-			if(!string.IsNullOrEmpty(playerName)) {
-				this.TypeIcon.spriteName = playerName;
+			if(!string.IsNullOrEmpty(typeIconName)) {
+				this.TypeIcon.spriteName = typeIconName;
 			}
 
 			//ラベルも変えるなら行う
