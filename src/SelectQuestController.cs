@@ -563,23 +563,23 @@ public class SelectQuestController : MonoBehaviour
 		
 		// 99 means no window is open, so nothing is closed.
 		if (closingNumber < 99) {
-			bool stay = false;
-			// Re-selecting the open window closes it with stay and does not reopen it, so a second
-			// tap toggles it off.
+			bool closeSe = false;
+			// Re-selecting the open window closes it with the close sound and does not reopen it, so
+			// a second tap toggles it off.
 			if (closingNumber == openNumber) {
-				stay = true;
+				closeSe = true;
 			}
-			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowClosing(SingletonMonoBehaviour<CommonController>.Instance.windowController.ActiveWindowNumber, false, true, stay);
+			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowClosing(SingletonMonoBehaviour<CommonController>.Instance.windowController.ActiveWindowNumber, false, true, closeSe);
 		}
 		
 		if (openNumber < 99 && closingNumber != openNumber) {
-			bool windowAnim = true;
-			// The stage list window 3 opens without animation and plays its own tap sound.
+			bool openSe = true;
+			// The stage list window 3 opens without the open sound and plays its own tap sound.
 			if (openNumber == 3) {
-				windowAnim = false;
+				openSe = false;
 				SingletonMonoBehaviour<CommonController>.Instance.soundEffectController.CommonSePlay("se_tap3");
 			}
-			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowOpening(openNumber, false, true, windowAnim);
+			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowOpening(openNumber, false, true, openSe);
 		}
 	}
 	
@@ -595,22 +595,22 @@ public class SelectQuestController : MonoBehaviour
 			}
 		}
 		
-		bool windowAnim = true;
-		bool stay = false;
+		bool openSe = true;
+		bool closeSe = false;
 		int closingNumber = SingletonMonoBehaviour<CommonController>.Instance.windowController.ActiveWindowNumber;
 		
 		if (closingNumber < 99) {
 			// && binds tighter than ||. Going from 5 to 4, closing only (99), or re-tapping the
-			// open window closes with stay and without animation.
+			// open window plays the close sound and not the open sound.
 			if (closingNumber == 5 && openNumber == 4 || openNumber == 99 || openNumber == closingNumber) {
-				windowAnim = false;
-				stay = true;
+				openSe = false;
+				closeSe = true;
 			}
-			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowClosing(closingNumber, false, true, stay);
+			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowClosing(closingNumber, false, true, closeSe);
 		}
 		
 		if (openNumber != 99 && openNumber != closingNumber) {
-			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowOpening(openNumber, false, true, windowAnim);
+			SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowOpening(openNumber, false, true, openSe);
 		}
 	}
 
