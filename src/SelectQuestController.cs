@@ -111,7 +111,7 @@ public class SelectQuestController : MonoBehaviour
 	/// <summary>
 	/// Ten stage boxes. Scene children named "0" to "9" fill these slots in initializeWindow.
 	/// </summary>
-	public SelectQuestController.StageBoxData[] stageBoxData = new SelectQuestController.StageBoxData[10];
+	public StageBoxData[] stageBoxData = new StageBoxData[10];
 	
 	protected Dictionary<string, List<GameDataList.StageList>> questShowList = new Dictionary<string, List<GameDataList.StageList>>();
 	protected int ActiveListNumber = 0;
