@@ -1522,8 +1522,7 @@ public class SelectQuestController : MonoBehaviour
 	{
 		bool res = false;
 		
-		string labelText = string.Empty;
-		labelText = "[675442][d88080]APが不足しています。[-]\n\nこの画面からツイートすると、\n[ff7a03]1日1回までAPを回復できます。[-]\nツイートしますか？";
+		string labelText = "[675442][d88080]APが不足しています。[-]\n\nこの画面からツイートすると、\n[ff7a03]1日1回までAPを回復できます。[-]\nツイートしますか？";
 		SingletonMonoBehaviour<CommonController>.Instance.soundEffectController.CommonSePlay("se_tap1");
 		// decideBtn is cleared first so a "yes" left over from an earlier dialog cannot count as a
 		// confirmation.
