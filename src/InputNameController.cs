@@ -11,7 +11,7 @@ public class InputNameController : MonoBehaviour
 	private UIInput nameInput;
 	private UILabel nameLabel;
 	private IEnumerator NewUserCoroutine;
-	private int m = 0;
+	private int randomNameIndex = 0;
 	
 	[SerializeField]
 	private bool needName	= true;
@@ -54,7 +54,7 @@ public class InputNameController : MonoBehaviour
 			int num = System.Array.IndexOf (GameDataList.defaultName.randomName, nameInput.value);
 			if (0 <= num)
 			{
-				m = num;
+				randomNameIndex = num;
 			}
 		}
 	}
@@ -62,12 +62,12 @@ public class InputNameController : MonoBehaviour
 	private void InputRandomName()
 	{
 		// Advances through randomName and wraps to 0 after the last entry.
-		m++;
-		if (GameDataList.defaultName.randomName.Length <= m)
+		randomNameIndex++;
+		if (GameDataList.defaultName.randomName.Length <= randomNameIndex)
 		{
-			m = 0;
+			randomNameIndex = 0;
 		}
-		nameInput.value = GameDataList.defaultName.randomName[m];
+		nameInput.value = GameDataList.defaultName.randomName[randomNameIndex];
 		SingletonMonoBehaviour<CommonController>.Instance.soundEffectController.CommonSePlay ("se_tap1");
 	}
 	
