@@ -542,7 +542,7 @@ public class DataManager : MonoBehaviour
 		}
 
 		//json前文字列化処理
-		string strdata = ConvertSaveData<T> ((T)data, ret);
+		string strdata = ConvertSaveData<T> (data, ret);
 		// A serializer failure gives null here, so the previous stored value is kept as it was.
 		if (string.IsNullOrEmpty (strdata) || string.IsNullOrEmpty (Savekey))
 		{
@@ -671,7 +671,7 @@ public class DataManager : MonoBehaviour
 		}
 
 		//json前文字列化処理
-		string strdata = ConvertSaveData<T> ((T)data, false);
+		string strdata = ConvertSaveData<T> (data, false);
 
 		if (string.IsNullOrEmpty (strdata) || string.IsNullOrEmpty (Savekey))
 		{
