@@ -532,17 +532,17 @@ public class DataManager : MonoBehaviour
 		}
 
 		string Savekey = data.GetType ().Name;
-		bool ret = false;
+		bool encryptFlg = false;
 
 		int index = EncryptList.FindIndex(x => x == Savekey);
 
 		if (index >= 0)
 		{
-			ret = true;
+			encryptFlg = true;
 		}
 
 		//json前文字列化処理
-		string strdata = ConvertSaveData<T> (data, ret);
+		string strdata = ConvertSaveData<T> (data, encryptFlg);
 		// A serializer failure gives null here, so the previous stored value is kept as it was.
 		if (string.IsNullOrEmpty (strdata) || string.IsNullOrEmpty (Savekey))
 		{
@@ -562,19 +562,19 @@ public class DataManager : MonoBehaviour
 		if (key != null)
 		{
 			string loadkey = key.GetType ().Name;
-			bool ret = false;
+			bool encryptFlg = false;
 
 			int index = EncryptList.FindIndex(x => x == loadkey);
 
 			if (index >= 0)
 			{
-				ret = true;
+				encryptFlg = true;
 			}
 
 			if (PlayerPrefs.HasKey (loadkey))
 			{
 				string finalObj = PlayerPrefs.GetString (loadkey);
-				T obj = ConvertObjectData<T> (key, finalObj, ret);
+				T obj = ConvertObjectData<T> (key, finalObj, encryptFlg);
 				return obj;
 			}
 		}
@@ -641,12 +641,12 @@ public class DataManager : MonoBehaviour
 
 		if (key != null)
 		{
-			bool ret = false;
+			bool encryptFlg = false;
 
 			TextAsset target = (TextAsset)Resources.Load (fileName);
 			if (target != null)
 			{
-				returnflg = ConvertObjectData<T> (key, target.text, ret);
+				returnflg = ConvertObjectData<T> (key, target.text, encryptFlg);
 				return returnflg;
 			}
 		}
