@@ -334,7 +334,7 @@ public class DataCalculation : MonoBehaviour
 		if (totalEXP > 0){
 			// Inverse of getNeedEXP: 288 total EXP gives floor(sqrt(9)) + 1 = 4, so the result is
 			// the level being worked toward, not the last level reached.
-			targetLv = Mathf.FloorToInt(Mathf.Sqrt((int)(totalEXP / 32)))+1;
+			targetLv = Mathf.FloorToInt(Mathf.Sqrt(totalEXP / 32))+1;
 			if (targetLv < 1){targetLv = 1;}
 		}
 		return targetLv;
