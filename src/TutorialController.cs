@@ -153,7 +153,7 @@ public class TutorialController : MonoBehaviour {
 						waveNumLabel.text = "WAVE 1/2";
 				  break;
 					case "SkillWindow" :				
-						GameObject SkillRoot = (GameObject)child.gameObject;
+						GameObject SkillRoot = child.gameObject;
 						foreach(Transform childSkillPanel in SkillRoot.transform){
 							switch(childSkillPanel.name){
 								case "CharaPanel" :		
@@ -167,16 +167,16 @@ public class TutorialController : MonoBehaviour {
 									skillBox = childSkillPanel.GetComponent<UISprite>();
 								  break;
 								case "BtnShadow" :		
-									skillNameShadow = (GameObject)childSkillPanel.gameObject;
+									skillNameShadow = childSkillPanel.gameObject;
 								  break;
 							}
 						}
 				  break;
 					case "PlayerSlider" :				
-						PlayerSliderRoot = (GameObject)child.gameObject;
+						PlayerSliderRoot = child.gameObject;
 				  break;
 					case "EnemySlider" :				
-						EnemySliderRoot = (GameObject)child.gameObject;
+						EnemySliderRoot = child.gameObject;
 				  break;
 					case "PauseBtn" :				
 						// Inspector references take priority, and only missing ones are filled
@@ -184,13 +184,13 @@ public class TutorialController : MonoBehaviour {
 						if(PauseSprite == null){			//なければリセット
 							PauseSprite = child.GetComponent<UISprite>();
 						}
-					  PauseIcon = (GameObject)child.gameObject;
+					  PauseIcon = child.gameObject;
 				  break;
 					case "FastBtn" :				
 						if(FastSprite == null){			//なければリセット
 							FastSprite = child.GetComponent<UISprite>();
 						}
-					  FastIcon = (GameObject)child.gameObject;
+					  FastIcon = child.gameObject;
 				  break;
 				}
 			}
