@@ -541,7 +541,7 @@ public class BattleController : MonoBehaviour
                     // Player slots use the index in setUnitList, not in set0, so the party is
                     // packed without gaps. charaTexture holds 5 entries, which limits the party
                     // size.
-                    unitController.player[i] = (Instantiate(unitPrefab)) as GameObject;
+                    unitController.player[i] = Instantiate(unitPrefab) as GameObject;
                     unitController.player[i].transform.parent = unitObj.transform;
                     unitController.playerController[i] = unitController.player[i].GetComponent<PlayerController>();
                     unitController.playerStatus[i] = unitController.player[i].GetComponent<CharacterStatus>();
@@ -663,7 +663,7 @@ public class BattleController : MonoBehaviour
                     // The spawn height always comes from the prefab, so the Y offset in the stage
                     // data has no effect on position.
                     createPosition.y = enemyPrefab.transform.position.y;
-                    CloneObj = (Instantiate(enemyPrefab, createPosition, Quaternion.Euler(new Vector3(enemyPrefab.transform.eulerAngles.x, stageData.enemyData[i].angleY, enemyPrefab.transform.eulerAngles.z)))) as GameObject;
+                    CloneObj = Instantiate(enemyPrefab, createPosition, Quaternion.Euler(new Vector3(enemyPrefab.transform.eulerAngles.x, stageData.enemyData[i].angleY, enemyPrefab.transform.eulerAngles.z))) as GameObject;
 
                     enemyStatus = CloneObj.GetComponent<CharacterStatus>();
                     if (enemyStatus != null)
@@ -753,7 +753,7 @@ public class BattleController : MonoBehaviour
         GameObject newMap = (GameObject)Resources.Load("Map/Prefabs/map" + mapNumber);
         if (newMap != null)
         {
-            mapObj = (Instantiate(newMap)) as GameObject;
+            mapObj = Instantiate(newMap) as GameObject;
             changeMap = true;
         }
         else
@@ -1867,7 +1867,7 @@ public class BattleController : MonoBehaviour
         SingletonMonoBehaviour<CommonController>.Instance.mainReady = false;
         title = "リタイア確認";
         // Retiring costs the same half AP as a loss, rounded up.
-        int usedAP = Mathf.CeilToInt(StageBaseData.useAP / 2f); ;
+        int usedAP = Mathf.CeilToInt(StageBaseData.useAP / 2f);
         labelText = string.Empty;
         SingletonMonoBehaviour<CommonController>.Instance.soundEffectController.CommonSePlay("se_tap1");
         yield return StartCoroutine(SingletonMonoBehaviour<CommonController>.Instance.windowController.WindowCont("CustomWindow", labelText, title, false, false));
