@@ -377,7 +377,7 @@ namespace UnityEngine
 			SendToAll("OnLevelWasLoaded", Application.loadedLevel);
 		}
 
-		// Rule 2: a lookup that finds nothing gives a new, empty, active object at that place.
+		// A lookup that finds nothing gives a new, empty, active object at that place.
 		internal static GameObject Placeholder(Transform parent, string name)
 		{
 			GameObject go = new GameObject(name, parent != null && parent.gameObject.isPrefab);
@@ -385,7 +385,7 @@ namespace UnityEngine
 			return go;
 		}
 
-		// Rule 3: an engine or NGUI type is added blank where it is asked for.
+		// An engine or NGUI type is added blank where it is asked for.
 		internal static bool IsPlaceholderType(Type t)
 		{
 			return t.Assembly == typeof(Host).Assembly && !t.IsAbstract && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && typeof(Component).IsAssignableFrom(t);
@@ -428,7 +428,7 @@ namespace UnityEngine
 			return !typeof(Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t != typeof(string) && t.GetConstructor(Type.EmptyTypes) != null;
 		}
 
-		// Rule 4: a scene's (or prefab's) component gets its null references as the scene would have set them.
+		// A scene's (or prefab's) component gets its null references as the scene would have set them.
 		internal static void FillReferences(Component c)
 		{
 			foreach (FieldInfo f in Fields(c.GetType())) {
