@@ -17,7 +17,6 @@ public class ServerAPI : SingletonMonoBehaviour<ServerAPI> {
     /// debug builds.
     /// </summary>
     private static bool showTransfer = false;
-    private static Dictionary<string, int> te;
 
 	
 	public static string ShareTitle = "戦姫物語";
