@@ -199,13 +199,13 @@ public class ServerAPI : SingletonMonoBehaviour<ServerAPI> {
 	}
 	
 	/// <summary>
-	/// Despite the variable name, this counts whole seconds since the Unix epoch, truncated toward
-	/// zero; for example 1.7e9 seconds gives "1700000000".
+	/// Counts whole seconds since the Unix epoch, truncated toward zero; for example 1.7e9 seconds
+	/// gives "1700000000".
 	/// </summary>
 	private	string	getUnixTimeString() {
         DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-		Double milliseconds = (DateTime.UtcNow.ToUniversalTime() - unixEpoch).TotalSeconds ;
-        return (((long)(milliseconds)).ToString());
+		Double seconds = (DateTime.UtcNow.ToUniversalTime() - unixEpoch).TotalSeconds ;
+        return (((long)(seconds)).ToString());
 	}
 	
 	public	string	relationCode	= string.Empty;
